@@ -1,0 +1,16 @@
+using UnityEngine;
+using Garberex.Const;
+using Garberex.Data.Battle;
+using Garberex.Utility;
+using Garberex.Utility.Ulinq;
+
+namespace Garberex.Battle {
+    /// <summary>
+    /// ぷれまのみたまのアイコン画面を制御します。
+    /// 
+    /// このコンポーネントを使用するオブジェクトにはインスペクタでアイコンを登録しておく必要があります。
+    /// </summary>
+    public class PlayerBuffIconsCtrl : BaseBuffIconsCtrl {
+
+    }
+}

@@ -1,0 +1,12 @@
+using Garberex.Connection;
+using Garberex.Connection.Model.Common;
+
+
+namespace Garberex.Connection.Model {
+	/***************************************************************/
+	
+    public class AchievementSet {
+    }
+	
+	/***************************************************************/
+}

@@ -1,0 +1,9 @@
+namespace Garberex.Connection.Model
+{
+    /// <summary>
+    /// Empty reply for cancelling a dispatch.
+    /// </summary>
+    public class ExpenditionCancel
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Garberex.Connection.Model
+{
+    /// <summary>
+    /// Empty reply.
+    /// </summary>
+    public class UserUpdateBirthday
+    {
+    }
+}

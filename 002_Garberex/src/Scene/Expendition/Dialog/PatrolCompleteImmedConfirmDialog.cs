@@ -1,0 +1,102 @@
+using UnityEngine;
+using Garberex.Scene.TouchItem;
+using Garberex.Connection.Model.Common;
+using Garberex.Scene.Expendition.Common;
+using Garberex.Utility;
+using Garberex.Tween;
+using Garberex.Connection.Model;
+using Garberex.Const;
+
+namespace Garberex.Scene.Expendition.Dialog
+{
+	/// <summary>
+	/// Asks whether to spend premium currency to finish a patrol now; No reports false, Yes reports
+	/// true.
+	/// </summary>
+	[RequireComponent( typeof( DialogAction ) )]
+	/// <summary>
+	/// パトロール詳細ダイアログ.
+	/// </summary>
+	public class PatrolCompleteImmedConfirmDialog : MonoBehaviour
+	{
+		[SerializeField]
+		UIButton _NoButton;
+		[SerializeField]
+		UIButton _YesButton;
+		[SerializeField]
+		UILabel _MagatamaNumLabel;
+
+		private DialogAction _cache_dialog_action;
+		public DialogAction CacheDialogAction
+		{
+			get
+			{
+				return this._cache_dialog_action
+					?? ( this._cache_dialog_action = GetComponent<DialogAction>() );
+			}
+		}
+		Connection.Model.Common.ExpenditionStatus _expendition_data;
+		public Connection.Model.Common.ExpenditionStatus ExpenditionData{ get{ return this._expendition_data; } }
+
+		public System.Action<bool> OnSelect = ( bool a ) => {};
+
+		// Use this for initialization
+		void Start()
+		{
+			if ( this._NoButton )
+			{
+				EventDelegate.Add( this._NoButton.onClick, () => {
+					this.OnSelect.Invoke( false );
+				} );
+			}
+			if ( this._YesButton )
+			{
+				EventDelegate.Add( this._YesButton.onClick, () => {
+					this.OnSelect.Invoke( true );
+				} );
+			}
+		}
+
+		/// <summary>
+		/// Open the specified parent and expenditionData.
+		/// </summary>
+		public void Open( BasePanel parent, ExpenditionStatus expenditionData )
+		{
+			// Must be set before the label code, which reads it through ExpenditionData.
+			this._expendition_data = expenditionData;
+
+			if ( this._MagatamaNumLabel )
+			{
+				// Read at open only; the label does not follow later balance changes.
+				int owned_num = SingletonMonoBehaviourAuto<GameDataManager>.Instance.User.Magatama;
+				// Not clamped, so a cost above the balance shows a negative result, e.g. 50 owned
+				// and 80 cost gives "50個 → -30個".
+				int remain_num = owned_num - this.ExpenditionData.magatama_to_complete_immediately;
+				// "#,0" adds group separators, so 12345 prints as "12,345".
+				this._MagatamaNumLabel.text = string.Format( "{0:#,0}個 → {1:#,0}個", owned_num, remain_num );
+			}
+
+			if ( this.CacheDialogAction )
+			{
+				this.CacheDialogAction.OpenTween();
+			}
+		}
+
+		/// <summary>
+		/// Close this instance.
+		/// </summary>
+		public void Close()
+		{
+			if ( this.CacheDialogAction )
+			{
+				this.CacheDialogAction.CloseTweenWithDestroy();
+			}
+		}
+
+		// Update is called once per frame
+		void Update()
+		{
+
+		}
+	}
+}
