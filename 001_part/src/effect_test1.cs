@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
 using UnityEngine;
-using UnityScript.Lang;
 
 [Serializable]
 public class effect_test1 : MonoBehaviour

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 
 using UnityEngine;
-using UnityEngine.Assertions;
 
 #if UNITY_EDITOR
 using UnityEditor;

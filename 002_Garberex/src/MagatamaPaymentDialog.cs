@@ -8,6 +8,7 @@ using Garberex.Connection.Model.Common;
 using Garberex.Connection.Service;
 using Garberex.Textures;
 using Garberex.Data.User;
+using Garberex.Scene;
 using Uri = System.Uri;
 using Debug = Garberex.Utility.NotEditor.Debug;
 
@@ -394,8 +395,8 @@ public class MagatamaPaymentDialog : MonoBehaviour {
 	public void onClickMagatamaBuyButton(	ShopPaymentCommodity item )
 	{
 		// With no limit manager in the scene, a tap does nothing.
-		if ( SceneSingletonMonoBehaviour<PaymentLimitManager>.Instance != null ) {
-			SceneSingletonMonoBehaviour<PaymentLimitManager>.Instance.checkPaymentLimit (item, (bool isLimited,ShopPaymentCommodity checkedItem)=>{
+		if ( SingletonMonoBehaviour<PaymentLimitManager>.Instance != null ) {
+			SingletonMonoBehaviour<PaymentLimitManager>.Instance.checkPaymentLimit (item, (bool isLimited,ShopPaymentCommodity checkedItem)=>{
 				if(isLimited){
 					Debug.Log("制限されているので購入処理は行いません");
 				}else{

@@ -6,8 +6,6 @@ using Garberex.Connection.Model.Common;
 using Garberex.Const;
 using Master;
 using Master.Serialize;
-using Garberex.Model.Scene;
-using Util.Sound;
 using Garberex.Scene.MitamaLab;
 using Garberex.Scene;
 

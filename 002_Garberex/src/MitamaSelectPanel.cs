@@ -10,7 +10,6 @@ using Garberex.Utility.NotEditor;
 using Garberex.Connection.Model;
 using Garberex.Connection.Model.Common;
 using System.Collections;
-using Garberex.Components;
 using Debug = Garberex.Utility.NotEditor.Debug;
 
 /// <summary>

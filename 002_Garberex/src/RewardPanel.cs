@@ -6,8 +6,6 @@ using System.Linq;
 
 using Garberex.Panel;
 using Garberex.Utility;
-using Garberex.Utility.Extension;
-using Garberex.Utility.UI.Component;
 
 using Garberex.Const;
 using Garberex.Connection;
@@ -15,7 +13,6 @@ using Garberex.Connection.Model;
 using Garberex.Connection.Service;
 
 using Garberex.UI.DropItem;
-using Garberex.Utility.Unity.Extension;
 
 namespace Garberex
 {

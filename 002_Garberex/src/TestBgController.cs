@@ -1,5 +1,6 @@
 using UnityEngine;
 using Garberex.Utility;
+using NotEditor = Garberex.Utility.NotEditor;
 
 namespace Garberex
 {

@@ -9,8 +9,6 @@ using System.Linq;
 
 using Garberex.Panel;
 using Garberex.Utility;
-using Garberex.Utility.Extension;
-using Garberex.Utility.UI.Component;
 
 using Garberex.Const; 
 
@@ -21,7 +19,7 @@ namespace Garberex
         namespace ExpenditionResult
         {
             [RequireComponent(typeof(UIPanel))]
-            public class TopPanel : Panel.BasePanel
+            public class TopPanel : BasePanel
             {
                 /// <summary>
                 /// Maps a success_level value to the sprite that shows the result text. The list is

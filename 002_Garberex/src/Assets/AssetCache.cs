@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Object = UnityEngine.Object;
 using Garberex.Utility;
-using Garberex.Utility.Extensions;
 using Garberex.Utility.Delegate;
 using System.Linq;
 

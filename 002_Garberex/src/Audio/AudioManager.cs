@@ -256,7 +256,7 @@ namespace Garberex.Audio
         /// BGMを読み込んでおく
         /// </summary>
         /// <param name="bgmFilenames"></param>
-        public void getReadyForBGM(string[] bgmFilenames)
+        public void getReadyForBGM(params string[] bgmFilenames)
         {
             StartCoroutine(loadBGM(bgmFilenames));
         }
@@ -477,7 +477,7 @@ namespace Garberex.Audio
         /// </summary>
         /// <param name="filename"></param>
         /// <param name="isBgmResumeEnabled"></param>
-        public void playJingle(string filename, bool isBgmResumeEnabled)
+        public void playJingle(string filename, bool isBgmResumeEnabled = true)
         {
             if (isDisabled) { return; }
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Text;
 using Garberex.Battle.Onboard;
-using Garberex.Connection.Service.QuestEndService;
+using static Garberex.Connection.Service.QuestEndService;
 using System;
 using Garberex.Connection;
 using Garberex.Utility.NotEditor;

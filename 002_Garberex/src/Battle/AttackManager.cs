@@ -7,7 +7,6 @@ using Garberex.Data.Battle;
 using Garberex.Const;
 using Garberex.Battle.Onboard;
 using Garberex.Connection;
-using Garberex.Config;
 using Garberex.Audio;
 using Garberex.Utility.Delegate;
 using DG.Tweening;
@@ -16,7 +15,7 @@ using Debug = Garberex.Utility.NotEditor.Debug;
 
 namespace Garberex.Battle
 {
-	public class AttackManager : SceneSingletonMonoBehaviour<AttackManager>
+	public class AttackManager : SingletonMonoBehaviour<AttackManager>
 	{
 		private const string ef_player_attack = "ef_player_attack";
 
@@ -72,7 +71,7 @@ namespace Garberex.Battle
 			beManager = SingletonMonoBehaviour<BattleEffectManager>.Instance;
 			playerTeamManager = MitamaTeamManagerGeneric<PlayerTeamManager>.Instance;
 			enemyTeamManager = MitamaTeamManagerGeneric<EnemyTeamManager>.Instance;
-			virtualBoard = SceneSingletonMonoBehaviour<VirtualBoard>.Instance;
+			virtualBoard = SingletonMonoBehaviour<VirtualBoard>.Instance;
 			audioManager = SingletonMonoBehaviour<AudioManager>.Instance;
 
 			// Nine pooled indicators, one for each square of the 3x3 area around the king.
@@ -224,7 +223,7 @@ namespace Garberex.Battle
 				var skillInfo = enemyUnit.info.skill;
 				if (skillInfo != null && BattleUtil.CheckIfGotChance(skillInfo.rate))
 				{
-					yield return this.StartCoroutine(SceneSingletonMonoBehaviour<SpecialAttackManager>.Instance.specialAttackCR(enemyUnit, skillInfo));
+					yield return this.StartCoroutine(SingletonMonoBehaviour<SpecialAttackManager>.Instance.specialAttackCR(enemyUnit, skillInfo, null));
 					// A skill attack counts as complete once its coroutine ends, because the
 					// normal-attack callback is never given to it.
 					completeCounter++;
@@ -480,7 +479,7 @@ namespace Garberex.Battle
 				.SetEase(Ease.InBack)
 					.OnComplete(() =>
 					{
-						mitamaUnit.jump();
+						mitamaUnit.jump(0.1f);
 						Object.Destroy(flyingEffectObject);
 					});
 		}

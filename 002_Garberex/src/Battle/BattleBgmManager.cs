@@ -6,7 +6,7 @@ using Debug = Garberex.Utility.NotEditor.Debug;
 
 namespace Garberex.Battle
 {
-	public class BattleBgmManager : SceneSingletonMonoBehaviour<BattleBgmManager>
+	public class BattleBgmManager : SingletonMonoBehaviour<BattleBgmManager>
 	{
 		#region デバッグ用
 		[SerializeField]

@@ -1,10 +1,9 @@
 using UnityEngine;
 using Garberex.Utility;
-using Garberex.Battle.Guide;
 
 namespace Garberex.Battle
 {
-	public class BattleConfig : SceneSingletonMonoBehaviour<BattleConfig>
+	public class BattleConfig : SingletonMonoBehaviour<BattleConfig>
 	{
 		/// <summary>
 		/// trueならストーリー用操作ガイドを表示しない(ノーマルダンジョン)
@@ -24,6 +23,7 @@ namespace Garberex.Battle
 		public static bool isDebugMenuEnabled = false;
 
 		public static int KomaStyle = 0;
+		public enum style { MARUGOMA = 1, ANIMAL = 3 }
 		[SerializeField]
 		public UIAtlas komaTypeA;
 		[SerializeField]

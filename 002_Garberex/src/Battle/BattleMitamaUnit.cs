@@ -6,12 +6,9 @@ using System.Linq;
 using Garberex.Scene;
 using Garberex.Utility;
 using Garberex.Utility.Delegate;
-using Garberex.Utility.Extension;
-using Garberex.Def;
 using Garberex.Audio;
 
 using Garberex.Battle.Effect;
-using Garberex.Battle.Message;
 using Garberex.Battle.Onboard;
 
 using Garberex.Const;
@@ -526,7 +523,7 @@ namespace Garberex.Battle {
     /// ふきだしの炎, 毒 など.
     /// </summary>
     public void receiveRawDamage(int damageValue, string effectPrefabName = null) {
-      DamageLabelManager.Instance.showDamageLabel(damageValue, transform.position, false);
+      DamageLabelManager.Instance.showDamageLabel(damageValue, transform.position, false, 1f);
 
       if (!string.IsNullOrEmpty(effectPrefabName)) {
         BattleEffectManager.Instance.createWithFilenameAt(effectPrefabName, transform.position);

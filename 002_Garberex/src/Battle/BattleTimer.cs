@@ -10,7 +10,7 @@ using SpeedType = Garberex.Const.ConstBattle.SpeedType;
 
 namespace Garberex.Battle
 {
-	public class BattleTimer : SceneSingletonMonoBehaviour<BattleTimer>
+	public class BattleTimer : SingletonMonoBehaviour<BattleTimer>
 	{
 		private string[] gaugeNormalSpriteNames;
 		/// <summary>

@@ -3,6 +3,7 @@ using System.Collections;
 using Garberex.Audio;
 using Garberex.Const;
 using Garberex.Utility;
+using NotEditor = Garberex.Utility.NotEditor;
 
 namespace Garberex.Battle
 {

@@ -13,6 +13,7 @@ using Garberex.Battle.Onboard;
 using Garberex.Utility.Delegate;
 using Garberex.Data.Battle;
 using Newtonsoft.Json;
+using NotEditor = Garberex.Utility.NotEditor;
 
 namespace Garberex.Battle {
 
@@ -20,7 +21,7 @@ namespace Garberex.Battle {
     /// チュートリアル用のシングルトンマネージャです。
     /// チュートリアル用のロジックを扱います
     /// </summary>
-    public class BattleTutorialManager : SceneSingletonMonoBehaviour<BattleTutorialManager> {
+    public class BattleTutorialManager : SingletonMonoBehaviour<BattleTutorialManager> {
         
         /// <summary>
         /// チュートリアル用データ
@@ -79,7 +80,7 @@ namespace Garberex.Battle {
         void Start() {
             // Looked up in Start, not Awake, so the other scene singletons have had their own
             // Awake first.
-            virtualBoard = SceneSingletonMonoBehaviour<VirtualBoard>.Instance;
+            virtualBoard = SingletonMonoBehaviour<VirtualBoard>.Instance;
             battleScene = SceneRoot<BattleScene>.Instance;
         }
 
@@ -123,7 +124,7 @@ namespace Garberex.Battle {
 
                 NotEditor.Debug.Log("チュートリアルのボス戦に入ります");
                 //チュートリアルボス用BGM再生
-                SceneSingletonMonoBehaviour<BattleBgmManager>.Instance
+                SingletonMonoBehaviour<BattleBgmManager>.Instance
                     .play(SceneRoot<BattleScene>.Instance.questStart.quest.normal_bgm);
                         
                 //垂直盤の向こう側のイメージを消す
@@ -134,7 +135,7 @@ namespace Garberex.Battle {
                 //とき丸のダイアログを退場
                 tokinmaruDialog.outgoing();
                 //平面盤を下から上に移動開始させる
-                battleScene.boardPanel.outgoing();
+                battleScene.boardPanel.outgoing(0.5f);
                 // Return so the lesson BGM and the learning setup below never run for the boss
                 // round.
                 StartCoroutine(battleScene.startNewRoundCR());
@@ -144,13 +145,13 @@ namespace Garberex.Battle {
             NotEditor.Debug.Log("次のチュートリアルを開始します: " + currentState);
             //チュートリアル用のボスBGM以外の場合
             //もし、ボスBGMから来た場合、bgmが変わる指示をする
-            SceneSingletonMonoBehaviour<BattleBgmManager>.Instance.play("bgm05_poser");
+            SingletonMonoBehaviour<BattleBgmManager>.Instance.play("bgm05_poser");
                         
             //垂直盤の向こう側のイメージを復活
             tutorialPanel.learningBg.SetActive(true);
             
             //平面盤を上から下に移動開始させる
-            battleScene.boardPanel.incoming();
+            battleScene.boardPanel.incoming(0.25f);
             
             //学んでください(TeachingManagerクラスを使って)
             teachingManager.startLearning(currentState);
@@ -428,7 +429,7 @@ namespace Garberex.Battle {
             // Tile (7, 8) must be where the opponent's 玉 sits in the tutorial record; komaList[2]
             // below is taken to be that same piece.
             circle1.transform.position =
-                SceneSingletonMonoBehaviour<BoardTilesManager>.Instance.getTileWorldPos(
+                SingletonMonoBehaviour<BoardTilesManager>.Instance.getTileWorldPos(
                     new GridPosition(7, 8));
 
             yield return StartCoroutine(tokinmaruDialog.showMessage("まずは一番光っている\n丸で囲った相手の駒\u3000「玉」（ぎょく）をねらうまる！", false,
@@ -500,7 +501,7 @@ namespace Garberex.Battle {
 
             //矢印を玉の駒へ向ける
             tutorialPanel.showArrows(
-                SceneSingletonMonoBehaviour<BoardTilesManager>.Instance.getTileWorldPos(koma.info.position));
+                SingletonMonoBehaviour<BoardTilesManager>.Instance.getTileWorldPos(koma.info.position));
 
             yield return StartCoroutine(tokinmaruDialog.showMessage("とにかく、ボクの言う通りに\n駒をうごかしてみるまる！", false,
                 true, false, false));
@@ -844,11 +845,11 @@ namespace Garberex.Battle {
             tutorialPanel.showFlashEffect(0.2f);
             yield return new WaitForSeconds(0.2f);
 
-            SceneSingletonMonoBehaviour<BattleTimer>.Instance.show();
+            SingletonMonoBehaviour<BattleTimer>.Instance.show();
             yield return StartCoroutine(tokinmaruDialog.showMessage("相手が弱ってきたまる！\n“すばやさ”にかかっていた\n呪いが解けたみたいまる！",
                 false, true, false, true));
 
-            SceneSingletonMonoBehaviour<BattleTimer>.Instance.startEmphasizeForTutorial();
+            SingletonMonoBehaviour<BattleTimer>.Instance.startEmphasizeForTutorial();
             yield return StartCoroutine(tokinmaruDialog.showMessage("ここの\n“すばやさゲージ”を\nよくみてほしいまる！", false, true, false,
                 true));
 
@@ -858,7 +859,7 @@ namespace Garberex.Battle {
 
             yield return StartCoroutine(tokinmaruDialog.showMessage("さあ！ためしてみるまる！", false, true, false, false));
 
-            SceneSingletonMonoBehaviour<BattleTimer>.Instance.stopEmphasizeForTutorial();
+            SingletonMonoBehaviour<BattleTimer>.Instance.stopEmphasizeForTutorial();
 
             tokinmaruDialog.outgoing();
         }

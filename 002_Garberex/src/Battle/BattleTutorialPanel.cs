@@ -4,6 +4,7 @@ using Garberex.Utility;
 using Garberex.UI;
 using Garberex.Scene;
 using Debug = Garberex.Utility.NotEditor.Debug;
+using Delegate = Garberex.Utility.Delegate;
 
 namespace Garberex.Battle
 {

@@ -7,14 +7,13 @@ using Garberex.Audio;
 using Garberex.Const;
 using Garberex.Data.Battle;
 using Garberex.Utility;
-using Garberex.Utility.Ulinq;
 using Debug = Garberex.Utility.NotEditor.Debug;
 
 namespace Garberex.Battle {
     /// <summary>
     /// 対戦中のボイス管理。
     /// </summary>
-    public class BattleVoiceManager : SceneSingletonMonoBehaviour<BattleVoiceManager> {
+    public class BattleVoiceManager : SingletonMonoBehaviour<BattleVoiceManager> {
 
         #region 型定義
 

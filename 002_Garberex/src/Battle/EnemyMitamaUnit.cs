@@ -11,6 +11,7 @@ using Garberex.Battle.UI;
 using Garberex.Const;
 using Garberex.Battle.Effect;
 using Garberex.Audio;
+using NotEditor = Garberex.Utility.NotEditor;
 
 namespace Garberex.Battle
 {
@@ -632,7 +633,7 @@ namespace Garberex.Battle
         {
             // Any drop_type other than 1 or 2 produces no drop object, and the method returns
             // right after adding coins.
-            SceneSingletonMonoBehaviour<BattleItemCounter>.Instance.increaseCoins(info.coin);
+            SingletonMonoBehaviour<BattleItemCounter>.Instance.increaseCoins(info.coin);
 
             GameObject dropObject = null;
             switch (info.drop_type)
@@ -670,7 +671,7 @@ namespace Garberex.Battle
             // Waits one frame so the ShaderEffectPlane vanishing flag has time to turn on before
             // it is polled.
             yield return null;
-            while(SceneSingletonMonoBehaviour<ShaderEffectPlane>.Instance.isVanishing)
+            while(SingletonMonoBehaviour<ShaderEffectPlane>.Instance.isVanishing)
             {
                 yield return null;
             }

@@ -7,6 +7,7 @@ using Garberex.Connection.Model.Common;
 using Garberex.Connection.Model;
 using Garberex.Battle.Effect;
 using Garberex.Scene;
+using NotEditor = Garberex.Utility.NotEditor;
 
 namespace Garberex.Battle
 {
@@ -38,7 +39,7 @@ namespace Garberex.Battle
             // The pool is pre-sized to 4, matching the four player slots assumed elsewhere.
             enemyPool = new GameObjectPool<EnemyMitamaUnit>(prefabEnemyUnit, 4);
 
-            buffManager = new BuffManager();
+            buffManager = new BuffManager(null);
         }
         #endregion
 
@@ -485,7 +486,7 @@ namespace Garberex.Battle
             if (deadUnitExists)
             {
                 NotEditor.Debug.Log("敵死亡演出スタート");
-                StartCoroutine(SceneSingletonMonoBehaviour<ShaderEffectPlane>.Instance.startVanishingCR(
+                StartCoroutine(SingletonMonoBehaviour<ShaderEffectPlane>.Instance.startVanishingCR(
                     SceneRoot<BattleScene>.Instance.battleStageCamera.vanishingCameraObject, 
                     SceneRoot<BattleScene>.Instance.isBoss));
             }

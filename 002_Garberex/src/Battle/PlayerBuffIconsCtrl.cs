@@ -2,7 +2,6 @@ using UnityEngine;
 using Garberex.Const;
 using Garberex.Data.Battle;
 using Garberex.Utility;
-using Garberex.Utility.Ulinq;
 
 namespace Garberex.Battle {
     /// <summary>

@@ -2,12 +2,9 @@ using System.Collections;
 using System.Collections.Generic; // List<T>
 using UnityEngine;
 
-using Garberex.API;
-using Garberex.API.Battle;
 using Garberex.Audio;
 using Garberex.Const;
-using Garberex.Connection.Model.Battle;
-using Garberex.Connection.Model.Common.Party;
+using static Garberex.Connection.Model.Common.Party;
 using Garberex.Scene;
 using Garberex.Utility;
 using Debug = Garberex.Utility.NotEditor.Debug;

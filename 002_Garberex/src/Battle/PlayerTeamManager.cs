@@ -3,17 +3,15 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-using Garberex.API;
-using Garberex.API.Battle;
 using Garberex.Audio;
+using Garberex.Const;
 using Garberex.Scene;
 using Garberex.Utility;
 using Debug = Garberex.Utility.NotEditor.Debug; // Debug
-using Garberex.Connection.Model.Battle;
 using DG.Tweening;
 using Model = Garberex.Battle.Model;
 using Connection = Garberex.Connection;
-using Garberex.Connection.Model.Common.Party;
+using static Garberex.Connection.Model.Common.Party;
 
 namespace Garberex.Battle
 {

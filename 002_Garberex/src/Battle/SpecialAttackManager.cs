@@ -10,13 +10,14 @@ using Garberex.Const;
 using AttrType = Garberex.Const.ConstCommon.AttrType;
 using VoidDelegate = Garberex.Utility.Delegate.VoidDelegate;
 using MitamaSkill = Garberex.Connection.Model.Common.MitamaSkill;
+using NotEditor = Garberex.Utility.NotEditor;
 
 namespace Garberex.Battle
 {
 	/// <summary>
 	/// 必殺技の管理を行うクラス
 	/// </summary>
-	public class SpecialAttackManager : SceneSingletonMonoBehaviour<SpecialAttackManager>
+	public class SpecialAttackManager : SingletonMonoBehaviour<SpecialAttackManager>
 	{
 		#region private variables
 

@@ -114,10 +114,10 @@ namespace Garberex.Battle
         /// </summary>
         public void init()
         {
-            tutorialManager = SceneSingletonMonoBehaviour<BattleTutorialManager>.Instance;
+            tutorialManager = SingletonMonoBehaviour<BattleTutorialManager>.Instance;
             tutorialPanel = tutorialManager.tutorialPanel;
             tokinmaruDialog = tutorialManager.tokinmaruDialog;
-            virtualBoard = SceneSingletonMonoBehaviour<VirtualBoard>.Instance;
+            virtualBoard = SingletonMonoBehaviour<VirtualBoard>.Instance;
             battleScene = SceneRoot<BattleScene>.Instance;
 
             tutorialPanel.onNextClickCallback = onNext;
@@ -207,7 +207,7 @@ namespace Garberex.Battle
             virtualBoard.onNariKomaCallback = null;
 
             // ダイアログ表示は戻す
-            SceneSingletonMonoBehaviour<BattleUIManager>.Instance.popDialogAll();
+            SingletonMonoBehaviour<BattleUIManager>.Instance.popDialogAll();
             // StopAllCoroutines also ends the sub-state coroutine that may be calling onNext right
             // now, for example Movement_Start. The next sub-state is started after this point, so
             // it survives.
@@ -599,7 +599,7 @@ namespace Garberex.Battle
         {
             // The focus is set before the dialogue so the board tiles reflect it while the
             // promotion zone is explained.
-            SceneSingletonMonoBehaviour<BoardTilesManager>.Instance.updateFocus(new GridPosition(8, 8));
+            SingletonMonoBehaviour<BoardTilesManager>.Instance.updateFocus(new GridPosition(8, 8));
             yield return StartCoroutine(tokinmaruDialog.showMessage("つぎは、駒の「成り」\nについて見ていくまる！\n成りはとても大事まる！", false, true, false, true));
 
             yield return StartCoroutine(tokinmaruDialog.showMessage("駒は相手の陣地にはいるとき、相手の陣地の中で動くときに\n成ることができるまる！", false, true, false, true));
@@ -629,7 +629,7 @@ namespace Garberex.Battle
                 return;
             }
 
-            var boardManager = SceneSingletonMonoBehaviour<BoardTilesManager>.Instance;
+            var boardManager = SingletonMonoBehaviour<BoardTilesManager>.Instance;
             // Row labels 0 to 2 are taken as the three ranks of the opponent's camp. rowLabelArray
             // needs at least three entries.
             for (int i = 0; i < 3; ++i)

@@ -17,7 +17,7 @@ using Debug = Garberex.Utility.NotEditor.Debug;
 namespace Garberex.Battle {
 	// ------------------------------------------------------------
 
-	public class UrawazaManager : SceneSingletonMonoBehaviour<UrawazaManager> {
+	public class UrawazaManager : SingletonMonoBehaviour<UrawazaManager> {
 
 		public override void Awake () {
 			base.Awake();
@@ -34,7 +34,7 @@ namespace Garberex.Battle {
 			Koma[] playerKomaArray = VirtualBoard.Instance.collectPlayerKomas();
 
 			// 自分のみたまリストから生存中のリストを作成する.
-			List<PlayerMitamaUnit> livingMitamaUnitList = PlayerTeamManager.Instance.collectLivingMitamaUnitList();
+			List<BattleMitamaUnit> livingMitamaUnitList = PlayerTeamManager.Instance.collectLivingMitamaUnitList();
 
 
 			// みたまを１件ずつループして条件を満たしているか調査する.

@@ -11,6 +11,7 @@ using Garberex.UI;
 using Garberex.Scene;
 using Garberex.Connection.Service;
 using Garberex.Connection.Model.Common;
+using NotEditor = Garberex.Utility.NotEditor;
 
 namespace Garberex.Connection{
 	/// <summary>

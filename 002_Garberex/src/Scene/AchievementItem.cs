@@ -1,10 +1,7 @@
 using UnityEngine;
 using Garberex.Connection.Model.Common;
 using UnityEngine.SceneManagement;
-using Garberex.Connection.Model.Request;
 using Garberex.Connection;
-using Garberex.Connection.Model.Response;
-using Garberex.Scene.UI;
 
 namespace Garberex.Scene
 {

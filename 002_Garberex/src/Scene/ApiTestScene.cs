@@ -5,10 +5,9 @@ using Garberex.Connection.Model;
 using Garberex.Utility;
 using System.Collections;
 using Garberex.Data.User;
-using Garberex.Data.Quest;
 using Garberex.Connection.Model.Common;
-using Garberex.Connection.Service.Common;
 using Garberex.Utility.NotEditor;
+using NotEditor = Garberex.Utility.NotEditor;
 
 namespace Garberex.Scene
 {
@@ -532,7 +531,7 @@ namespace Garberex.Scene
 					string callBackText = "フレンド一覧取得APIのコールバック\n";
 					FriendListService result = e.result as FriendListService;
 					// Builds a single log entry with one line per friend id.
-					foreach (Friend data in result.response.temp.data.friends)
+					foreach (Garberex.Connection.Model.Common.Friend data in result.response.temp.data.friends)
 					{
 						callBackText += "friend id => " + data.id + "\n";
 					}

@@ -18,6 +18,7 @@ using Garberex.Audio;
 using Garberex.Connection.Model;
 using Garberex.Connection.Service;
 using Garberex.Data.User;
+using NotEditor = Garberex.Utility.NotEditor;
 namespace Garberex.Scene
 {
 	using Const = Garberex.Const.ConstBattle;
@@ -376,7 +377,7 @@ namespace Garberex.Scene
 			});
 			
 			// リーダー台詞のロード
-			SceneSingletonMonoBehaviour<BattleVoiceManager>.Instance.preload( leaderCharacterId );
+			SingletonMonoBehaviour<BattleVoiceManager>.Instance.preload( leaderCharacterId );
 			// BGMの準備完了待ち
 			while (!Garberex.Utility.SingletonMonoBehaviour<Garberex.Audio.AudioManager>.Instance.isReadyForBGM) {
 				yield return null;
@@ -390,7 +391,7 @@ namespace Garberex.Scene
 				BattleTutorialManager.Instance.tutorialPanel.learningBg.SetActive(true);
 				
 			} else {
-				SceneSingletonMonoBehaviour<BattleBgmManager>.Instance.play(questStart.quest.normal_bgm);
+				SingletonMonoBehaviour<BattleBgmManager>.Instance.play(questStart.quest.normal_bgm);
 			}
 			
 			if (!isTutorial) {
@@ -694,15 +695,15 @@ namespace Garberex.Scene
 			
 			if (isNoParams) {
 				// DB連携に切り替えるか聞いてやる
-				var go = Instantiate(SceneSingletonMonoBehaviour<BattleUIManager>.Instance.prefabDebugDataMenu ) as GameObject;
+				var go = Instantiate(SingletonMonoBehaviour<BattleUIManager>.Instance.prefabDebugDataMenu ) as GameObject;
 				var dialog = go.GetComponent<BattleYesNoDialog>();
 				// OKまで消さずに残って貰う
-				SceneSingletonMonoBehaviour<BattleUIManager>.Instance.pushDialog(dialog, false);
+				SingletonMonoBehaviour<BattleUIManager>.Instance.pushDialog(dialog, false);
 
 				while (!dialog.isResponded) {
 					yield return null;
 				}
-				SceneSingletonMonoBehaviour<BattleUIManager>.Instance.popDialog();
+				SingletonMonoBehaviour<BattleUIManager>.Instance.popDialog();
 
 				if (dialog.isYes) {
 					yield return StartCoroutine(loadQuestStartFromServerForDebug());
@@ -717,13 +718,13 @@ namespace Garberex.Scene
 
 			
 			if (isDebugMode) {
-				var go = Instantiate(SceneSingletonMonoBehaviour<BattleUIManager>.Instance.prefabDebugMenu ) as GameObject;
+				var go = Instantiate(SingletonMonoBehaviour<BattleUIManager>.Instance.prefabDebugMenu ) as GameObject;
 				var debugMenu = go.GetComponent<BattleDebugMenu>();
 				
-				SceneSingletonMonoBehaviour<BattleUIManager>.Instance.pushDialog(debugMenu, false);
+				SingletonMonoBehaviour<BattleUIManager>.Instance.pushDialog(debugMenu, false);
 				// デバッグメニューの処理と接続
 				StartCoroutine( debugMenu.waitForResponseCR( () => {
-					SceneSingletonMonoBehaviour<BattleUIManager>.Instance.popDialog();
+					SingletonMonoBehaviour<BattleUIManager>.Instance.popDialog();
 					// デバッグメニュー終了でバトル開始
 					StartCoroutine(startNewRoundCR());
 				} ) );
@@ -847,10 +848,10 @@ namespace Garberex.Scene
 				// 敗北時の処理
 				// 敗北ダイアログを出してジングルを鳴らし、2秒後に消す
 				SingletonMonoBehaviour<AudioManager>.Instance.playJingle("jingle03_battle_lose");
-				SceneSingletonMonoBehaviour<BattleVoiceManager>.Instance.play(leaderCharacterId, BattleVoiceManager.VoiceType.敗北);
+				SingletonMonoBehaviour<BattleVoiceManager>.Instance.play(leaderCharacterId, BattleVoiceManager.VoiceType.敗北);
 				
-				var loseDialog = (GameObject.Instantiate(SceneSingletonMonoBehaviour<BattleUIManager>.Instance.prefabLoseDialog) as GameObject).GetComponent<BattleYesNoDialog>();
-				SceneSingletonMonoBehaviour<BattleUIManager>.Instance.pushDialog(loseDialog);
+				var loseDialog = (GameObject.Instantiate(SingletonMonoBehaviour<BattleUIManager>.Instance.prefabLoseDialog) as GameObject).GetComponent<BattleYesNoDialog>();
+				SingletonMonoBehaviour<BattleUIManager>.Instance.pushDialog(loseDialog);
 				
 				SingletonMonoBehaviour<BattleEffectManager>.Instance.showLose();
 				float time = 0f;
@@ -863,7 +864,7 @@ namespace Garberex.Scene
 					}
 					yield return null;
 				}
-				SceneSingletonMonoBehaviour<BattleUIManager>.Instance.popDialog();
+				SingletonMonoBehaviour<BattleUIManager>.Instance.popDialog();
 				
 				NotEditor.Debug.Log("敗北ダイアログ終了");
 
@@ -886,9 +887,9 @@ namespace Garberex.Scene
 				
 				// コンティニューダイアログを出す
 				int orgMagatamaNum = magatamaNum;
-				var continueDialog = (GameObject.Instantiate(SceneSingletonMonoBehaviour<BattleUIManager>.Instance.prefabContinueDialog) as GameObject).GetComponent<BattleContinueDialog>();
+				var continueDialog = (GameObject.Instantiate(SingletonMonoBehaviour<BattleUIManager>.Instance.prefabContinueDialog) as GameObject).GetComponent<BattleContinueDialog>();
 				continueDialog.labelMagatamaNum.text = orgMagatamaNum.ToString() + "個";
-				SceneSingletonMonoBehaviour<BattleUIManager>.Instance.pushDialog(continueDialog);
+				SingletonMonoBehaviour<BattleUIManager>.Instance.pushDialog(continueDialog);
 				
 				// Declining retirement closes only the retire dialog and loops back to wait on the
 				// same continue dialog.
@@ -913,8 +914,8 @@ namespace Garberex.Scene
 						NotEditor.Debug.Log("コンティニューしない選択");
 						
 						// リタイア確認
-						var retireDialog = (GameObject.Instantiate(SceneSingletonMonoBehaviour<BattleUIManager>.Instance.prefabRetireDialog) as GameObject).GetComponent<BattleYesNoDialog>();
-						SceneSingletonMonoBehaviour<BattleUIManager>.Instance.pushDialog(retireDialog);
+						var retireDialog = (GameObject.Instantiate(SingletonMonoBehaviour<BattleUIManager>.Instance.prefabRetireDialog) as GameObject).GetComponent<BattleYesNoDialog>();
+						SingletonMonoBehaviour<BattleUIManager>.Instance.pushDialog(retireDialog);
 						
 						while (!retireDialog.isResponded) {
 							yield return null;
@@ -928,12 +929,12 @@ namespace Garberex.Scene
 							isContinueDialogRemained = true;
 						}
 						
-						SceneSingletonMonoBehaviour<BattleUIManager>.Instance.popDialog();
+						SingletonMonoBehaviour<BattleUIManager>.Instance.popDialog();
 					}
 					
 				} while (isContinueDialogRemained);
 				
-				SceneSingletonMonoBehaviour<BattleUIManager>.Instance.popDialog();
+				SingletonMonoBehaviour<BattleUIManager>.Instance.popDialog();
 				
 				NotEditor.Debug.Log("コンティニューダイアログ終了");
 				
@@ -955,23 +956,23 @@ namespace Garberex.Scene
 						PersistentData.Save<BattleSceneStatus>(tempStatus, Const.RESUME_FILENAME);
 					}
 					
-					var completeContinueDialog = (GameObject.Instantiate(SceneSingletonMonoBehaviour<BattleUIManager>.Instance.prefabContinueCompleteDialog) as GameObject).GetComponent<BattleContinueCompleteDialog>();
+					var completeContinueDialog = (GameObject.Instantiate(SingletonMonoBehaviour<BattleUIManager>.Instance.prefabContinueCompleteDialog) as GameObject).GetComponent<BattleContinueCompleteDialog>();
 					completeContinueDialog.labelMagatamaBefore.text = orgMagatamaNum.ToString() + "個";
 					completeContinueDialog.labelMagatamaAfter.text = magatamaNum.ToString() + "個";
-					SceneSingletonMonoBehaviour<BattleUIManager>.Instance.pushDialog(completeContinueDialog);
+					SingletonMonoBehaviour<BattleUIManager>.Instance.pushDialog(completeContinueDialog);
 					
 					while (!completeContinueDialog.isResponded) {
 						yield return null;
 					}
-					SceneSingletonMonoBehaviour<BattleUIManager>.Instance.popDialog();
+					SingletonMonoBehaviour<BattleUIManager>.Instance.popDialog();
 					
 					// 全員復活して戦い再開
 					playerTeamManager.reviveAll(100f);
 					playerTeamManager.maximizeSpecialCounter();
 					if (isBoss) {
-						SceneSingletonMonoBehaviour<BattleBgmManager>.Instance.play( questStart.quest.boss_bgm );
+						SingletonMonoBehaviour<BattleBgmManager>.Instance.play( questStart.quest.boss_bgm );
 					} else {
-						SceneSingletonMonoBehaviour<BattleBgmManager>.Instance.play( questStart.quest.normal_bgm );
+						SingletonMonoBehaviour<BattleBgmManager>.Instance.play( questStart.quest.normal_bgm );
 					}
 					
 					// Restarting the main loop passes false for enemy attacks, just as at the
@@ -1020,7 +1021,7 @@ namespace Garberex.Scene
 		public System.Collections.IEnumerator openMagatamaShopCR()
 		{
 			// 機能解放前は項目をマスクする
-			var continuePurchaseDialog = (GameObject.Instantiate(SceneSingletonMonoBehaviour<BattleUIManager>.Instance.prefabContinuePurchaseDialog) as GameObject).GetComponent<BattleYesNoDialog>();
+			var continuePurchaseDialog = (GameObject.Instantiate(SingletonMonoBehaviour<BattleUIManager>.Instance.prefabContinuePurchaseDialog) as GameObject).GetComponent<BattleYesNoDialog>();
 			Transform[] masks = continuePurchaseDialog.GetComponentsInChildren<Transform>();
 			foreach (var mask in masks) {
 				if (mask.name == "Mask") {
@@ -1029,19 +1030,19 @@ namespace Garberex.Scene
 					mask.gameObject.SetActive( ( GameDataManager.Instance.User.released_feature < 1 ) );
 				}
 			}
-			SceneSingletonMonoBehaviour<BattleUIManager>.Instance.pushDialog(continuePurchaseDialog);
+			SingletonMonoBehaviour<BattleUIManager>.Instance.pushDialog(continuePurchaseDialog);
 			
 			while (!continuePurchaseDialog.isResponded) {
 				yield return null;
 			}
-			SceneSingletonMonoBehaviour<BattleUIManager>.Instance.popDialog();
+			SingletonMonoBehaviour<BattleUIManager>.Instance.popDialog();
 			
 			if (continuePurchaseDialog.isYes) {
 				NotEditor.Debug.Log("勾玉購入する選択");
 				
 				bool isPaymentResponded = false;
 				// 決済ダイアログへ
-				var paymentDialog = NGUITools.AddChild(uiRoot.gameObject, SceneSingletonMonoBehaviour<BattleUIManager>.Instance.prefabMagatamaPaymentDialog).GetComponent<MagatamaPaymentDialog>();
+				var paymentDialog = NGUITools.AddChild(uiRoot.gameObject, SingletonMonoBehaviour<BattleUIManager>.Instance.prefabMagatamaPaymentDialog).GetComponent<MagatamaPaymentDialog>();
 				paymentDialog.OnCloseDialog += (int previous, int following, int paid) => {
 					NotEditor.Debug.Log( string.Format( "勾玉 previous: {0}, following: {1}, paid: {2}", previous, following, paid ) );
 					isPaymentResponded = true;
@@ -1145,7 +1146,7 @@ namespace Garberex.Scene
 								enemyTeamManager.updateInitialWaitCountForTutorial("1", 2);
 							}
 							
-							yield return StartCoroutine(BattleTutorialManager.Instance.afterEnemyAttackPresentation5(isLastDropOute, isLastDropCorret));
+							yield return StartCoroutine(BattleTutorialManager.Instance.afterEnemyAttackPresentation5(isLastDropOute, isLastDropCorret, null));
 						}
 						
 					}
@@ -1338,7 +1339,7 @@ namespace Garberex.Scene
 					SingletonMonoBehaviour<BattleEffectManager>.Instance.createWithFilename("warning", EffectCategory.Normal);
 					SingletonMonoBehaviour<AudioManager>.Instance.playSE("se25_boss_ararm", 0f);
 					yield return new WaitForSeconds(2f);
-					SceneSingletonMonoBehaviour<BattleBgmManager>.Instance.play( questStart.quest.boss_bgm );
+					SingletonMonoBehaviour<BattleBgmManager>.Instance.play( questStart.quest.boss_bgm );
 					yield return SingletonMonoBehaviour<BattleEffectManager>.Instance.doEntountPresentationBossCR( battleStageCamera.view3dObject );
 				}
 			}
@@ -1435,11 +1436,11 @@ namespace Garberex.Scene
 		{
 			// サウンド鳴らす
 			SingletonMonoBehaviour<AudioManager>.Instance.playJingle("jingle02_battle_win");
-			SceneSingletonMonoBehaviour<BattleVoiceManager>.Instance.play(leaderCharacterId, BattleVoiceManager.VoiceType.勝利);
+			SingletonMonoBehaviour<BattleVoiceManager>.Instance.play(leaderCharacterId, BattleVoiceManager.VoiceType.勝利);
 			
 			// 勝利ダイアログ
-			var winDialog = (GameObject.Instantiate(SceneSingletonMonoBehaviour<BattleUIManager>.Instance.prefabWinDialog) as GameObject).GetComponent<BattleYesNoDialog>();
-			SceneSingletonMonoBehaviour<BattleUIManager>.Instance.pushDialog(winDialog);
+			var winDialog = (GameObject.Instantiate(SingletonMonoBehaviour<BattleUIManager>.Instance.prefabWinDialog) as GameObject).GetComponent<BattleYesNoDialog>();
+			SingletonMonoBehaviour<BattleUIManager>.Instance.pushDialog(winDialog);
 			
 			// 勝利演出
 			SingletonMonoBehaviour<BattleEffectManager>.Instance.showWin();
@@ -1449,7 +1450,7 @@ namespace Garberex.Scene
 				waitTime += Time.deltaTime;
 				yield return null;
 			}
-			SceneSingletonMonoBehaviour<BattleUIManager>.Instance.popDialog();
+			SingletonMonoBehaviour<BattleUIManager>.Instance.popDialog();
 			
 			if (winDialog.isYes) {
 				// もう一度遊ぶ
@@ -1633,7 +1634,7 @@ namespace Garberex.Scene
 		{
 			NotEditor.Debug.Log("タイムアップしました");
 			if (isTutorial) {
-				SceneSingletonMonoBehaviour<BattleTutorialManager>.Instance.outDialog();	
+				SingletonMonoBehaviour<BattleTutorialManager>.Instance.outDialog();	
 			}
 			
 			// タイマー止めて、UI消す
@@ -1643,7 +1644,7 @@ namespace Garberex.Scene
 			Koma.CancelIfDragging();
 			
 			// もし途中のダイアログが出てたら消す
-			SceneSingletonMonoBehaviour<BattleUIManager>.Instance.popDialogAll();
+			SingletonMonoBehaviour<BattleUIManager>.Instance.popDialogAll();
 			
 			// 候補を消す
 			virtualBoard.stopCandidateAnimation();
@@ -1685,7 +1686,7 @@ namespace Garberex.Scene
 			yield return StartCoroutine( attackManager.startOutePresentationCR( listForHistoryList, value => blockingNum = value ) );
 			
 			if (isCorrect) {
-				SceneSingletonMonoBehaviour<BattleVoiceManager>.Instance.play(leaderCharacterId, BattleVoiceManager.VoiceType.成功);
+				SingletonMonoBehaviour<BattleVoiceManager>.Instance.play(leaderCharacterId, BattleVoiceManager.VoiceType.成功);
 				Const.SpeedType speedType = battleTimer.getSpeedType();
 				switch (speedType) {
 				case Const.SpeedType.Excellent:
@@ -1719,7 +1720,7 @@ namespace Garberex.Scene
 			else
 			{
 				SingletonMonoBehaviour<AudioManager>.Instance.playSE("se12_enemy_adaptation");
-				SceneSingletonMonoBehaviour<BattleVoiceManager>.Instance.play( leaderCharacterId , BattleVoiceManager.VoiceType.惜しい);
+				SingletonMonoBehaviour<BattleVoiceManager>.Instance.play( leaderCharacterId , BattleVoiceManager.VoiceType.惜しい);
 				// After a check that is not correct, the first history list is replayed on the
 				// board. This shows the enemy's answering moves before the near-miss effect.
 				List<HistoryManager.History> historyList = listForHistoryList[0];
@@ -1730,7 +1731,7 @@ namespace Garberex.Scene
 				SingletonMonoBehaviour<BattleEffectManager>.Instance.showOshii();
 			}
 			
-			yield return StartCoroutine(SceneSingletonMonoBehaviour<UrawazaManager>.Instance.doUrawazaIfAvailableCR());
+			yield return StartCoroutine(SingletonMonoBehaviour<UrawazaManager>.Instance.doUrawazaIfAvailableCR());
 			StartCoroutine(playerAttackCR(isCorrect, true));
 		}
 
@@ -1751,7 +1752,7 @@ namespace Garberex.Scene
 			}
 			isPlayerAttacking = true;
 			
-			SceneSingletonMonoBehaviour<BattleVoiceManager>.Instance.clearPlayedVoiceHistory ();
+			SingletonMonoBehaviour<BattleVoiceManager>.Instance.clearPlayedVoiceHistory ();
 			
 			// Damage Map
 			Koma[] playerKomaArray = null;
@@ -1799,7 +1800,7 @@ namespace Garberex.Scene
 			}
 			isEnemyAttacking = true;
 			
-			SceneSingletonMonoBehaviour<BattleVoiceManager>.Instance.clearPlayedVoiceHistory ();
+			SingletonMonoBehaviour<BattleVoiceManager>.Instance.clearPlayedVoiceHistory ();
 			
 			yield return StartCoroutine( attackManager.enemyAttackCR( onEnemyAttackComplete ));
 		}
@@ -1824,7 +1825,7 @@ namespace Garberex.Scene
 			SingletonMonoBehaviour<AudioManager>.Instance.playSE("se16_bad_answer");
 			SingletonMonoBehaviour<BattleEffectManager>.Instance.showFail();
 			
-			SceneSingletonMonoBehaviour<BattleVoiceManager>.Instance.play(leaderCharacterId, BattleVoiceManager.VoiceType.失敗);
+			SingletonMonoBehaviour<BattleVoiceManager>.Instance.play(leaderCharacterId, BattleVoiceManager.VoiceType.失敗);
 			
 			// しばし待機
 			yield return new WaitForSeconds(2f);
@@ -1967,13 +1968,13 @@ namespace Garberex.Scene
 			var settingDialog = go.GetComponent<BattleSettingDialog>();
 			
 			// ダイアログ登録
-			SceneSingletonMonoBehaviour<BattleUIManager>.Instance.pushDialog(settingDialog, false);
+			SingletonMonoBehaviour<BattleUIManager>.Instance.pushDialog(settingDialog, false);
 			
 			// OK押されるまで待機
 			while (!settingDialog.isClosed) {
 				yield return null;
 			}
-			SceneSingletonMonoBehaviour<BattleUIManager>.Instance.popDialog();
+			SingletonMonoBehaviour<BattleUIManager>.Instance.popDialog();
 			
 			// タイマー再開
 			battleTimer.resume();
@@ -1987,7 +1988,7 @@ namespace Garberex.Scene
 		public void onSpecialAttack(PlayerMitamaUnit mitamaUnit, MitamaSkill mitamaSkill)
 		{
 			// タイマー止めなきゃ
-			SceneSingletonMonoBehaviour<BattleTimer>.Instance.stop();
+			SingletonMonoBehaviour<BattleTimer>.Instance.stop();
 			setUiEnabled(false);
 			
 			StartCoroutine(onSpecialAttackCR(mitamaUnit, mitamaSkill));
@@ -1995,7 +1996,7 @@ namespace Garberex.Scene
 		
 		IEnumerator onSpecialAttackCR(PlayerMitamaUnit mitamaUnit, MitamaSkill mitamaSkill)
 		{
-			yield return StartCoroutine(SceneSingletonMonoBehaviour<SpecialAttackManager>.Instance.specialAttackCR(mitamaUnit, mitamaSkill, onSpecialAttackComplete));
+			yield return StartCoroutine(SingletonMonoBehaviour<SpecialAttackManager>.Instance.specialAttackCR(mitamaUnit, mitamaSkill, onSpecialAttackComplete));
 		}
 		
 		void onSpecialAttackComplete(BattleMitamaUnit specialMitamaUnit)

@@ -124,7 +124,7 @@ public class DifficultPlayScene : SceneRoot<DifficultPlayScene> {
         virtualBoard.onDidDropKomaCallback = onDidDropKoma;
 
         //棋譜IDを取得するまでローディング
-		KifuManager.KifuDataType dataType = isPlayMode? KifuManager.KifuDataType.Stage: KifuManager.KifuDataType.Tutorial;
+		KifuManager.KifuDataType dataType = isPlayMode? KifuManager.KifuDataType.HardManual: KifuManager.KifuDataType.Normal;
 		yield return StartCoroutine(kifuManager.initCR(dataType));
 		
 		while(!SingletonMonoBehaviour<DifficultEffectManager>.Instance.isReady) {
@@ -174,27 +174,27 @@ public class DifficultPlayScene : SceneRoot<DifficultPlayScene> {
     }	
 
 	private void playStartVoice() {
-		SceneSingletonMonoBehaviour<BattleVoiceManager>.Instance.playTokinmaru(23);
+		SingletonMonoBehaviour<BattleVoiceManager>.Instance.playTokinmaru(23);
 
 		float melody_delay = 1.5f;
 		// Only records with 1 to 3 answer moves have an intro voice; any other length logs an
 		// error and plays only the surrounding lines.
 		switch (virtualBoard.kifu.answers.Length) {
 		case 1:
-			SceneSingletonMonoBehaviour<BattleVoiceManager>.Instance.playTokinmaru(24, melody_delay);
+			SingletonMonoBehaviour<BattleVoiceManager>.Instance.playTokinmaru(24, melody_delay);
 			break;
 		case 2:
-			SceneSingletonMonoBehaviour<BattleVoiceManager>.Instance.playTokinmaru(25, melody_delay);
+			SingletonMonoBehaviour<BattleVoiceManager>.Instance.playTokinmaru(25, melody_delay);
 			break;
 		case 3:
-			SceneSingletonMonoBehaviour<BattleVoiceManager>.Instance.playTokinmaru(26, melody_delay);
+			SingletonMonoBehaviour<BattleVoiceManager>.Instance.playTokinmaru(26, melody_delay);
 			break;
 		default:
 			Debug.LogError("該当するときん丸ボイスがありません");
 			break;
 		}
 
-		SceneSingletonMonoBehaviour<BattleVoiceManager>.Instance.playTokinmaru(27, melody_delay + 1.25f);
+		SingletonMonoBehaviour<BattleVoiceManager>.Instance.playTokinmaru(27, melody_delay + 1.25f);
 	}
 
 
@@ -224,12 +224,12 @@ public class DifficultPlayScene : SceneRoot<DifficultPlayScene> {
 					answerCount++;
 
 
-					SceneSingletonMonoBehaviour<BattleVoiceManager>.Instance.playTokinmaru(146);
-					SceneSingletonMonoBehaviour<BattleVoiceManager>.Instance.playTokinmaru(149,1f);
+					SingletonMonoBehaviour<BattleVoiceManager>.Instance.playTokinmaru(146);
+					SingletonMonoBehaviour<BattleVoiceManager>.Instance.playTokinmaru(149,1f);
 
 				}else							{
 					SingletonMonoBehaviour<DifficultEffectManager>.Instance.showFail();
-					SceneSingletonMonoBehaviour<BattleVoiceManager>.Instance.playTokinmaru(22);
+					SingletonMonoBehaviour<BattleVoiceManager>.Instance.playTokinmaru(22);
 				}
 			}else {
 				virtualBoard.setKomaUserInteractionEnabled(true);
@@ -238,7 +238,7 @@ public class DifficultPlayScene : SceneRoot<DifficultPlayScene> {
 
 		} else {
 			SingletonMonoBehaviour<DifficultEffectManager>.Instance.showFail2();
-			SceneSingletonMonoBehaviour<BattleVoiceManager>.Instance.playTokinmaru(21);
+			SingletonMonoBehaviour<BattleVoiceManager>.Instance.playTokinmaru(21);
 		}
 		StartCoroutine(PlayNext());
 	}
@@ -295,26 +295,26 @@ public class DifficultPlayScene : SceneRoot<DifficultPlayScene> {
 	public IEnumerator openSettingDialogCR() {
 	  GameObject go = Instantiate(settingDialogPrefab) as GameObject;
       DifficultSettingDialog settingDialog = go.GetComponent<DifficultSettingDialog>();
-	  SceneSingletonMonoBehaviour<BattleUIManager>.Instance.pushDialog(settingDialog);
+	  SingletonMonoBehaviour<BattleUIManager>.Instance.pushDialog(settingDialog);
 
 	  while(!settingDialog.isClosed) {
         yield return null;
 	  }
 
-	  SceneSingletonMonoBehaviour<BattleUIManager>.Instance.popDialog();
+	  SingletonMonoBehaviour<BattleUIManager>.Instance.popDialog();
 	}
 
 	private IEnumerator openResultDialog(int requestResult) {
       GameObject go = Instantiate(resultDialogPrefab) as GameObject;
       DifficultResultDialog resultDialog = go.GetComponent<DifficultResultDialog>();
-	  SceneSingletonMonoBehaviour<BattleUIManager>.Instance.pushDialog(resultDialog);
+	  SingletonMonoBehaviour<BattleUIManager>.Instance.pushDialog(resultDialog);
 	  resultDialog.SetResulInfo(requestResult, currentPoser);
 
 	  while(!resultDialog.isClosed) {
         yield return null;
 	  }
 
-	  SceneSingletonMonoBehaviour<BattleUIManager>.Instance.popDialog();
+	  SingletonMonoBehaviour<BattleUIManager>.Instance.popDialog();
 	}
 	#endregion
 

@@ -5,6 +5,8 @@ using Garberex.Utility;
 using Garberex.Assets;
 using Garberex.Connection.Model;
 using Garberex.Connection.Model.Common;
+using ExpenditionStatus = Garberex.Connection.Model.Common.ExpenditionStatus;
+using AdditionalDrop = Garberex.Connection.Model.Common.AdditionalDrop;
 using Garberex.Scene.ExpenditionResult;
 
 namespace Garberex.Scene

@@ -100,7 +100,7 @@ namespace Garberex.Scene
 			                var sevice_caller = _sender as FriendListService;
 			                response_data = sevice_caller.response.temp.data;
 			            };
-			            yield return SingletonMonoBehaviourAuto<ServerConnectionManager>.Instance.Request (service);
+			            yield return SingletonMonoBehaviourAuto<ServerConnectionManager>.Instance.Request<FriendList> (service);
 			        }
 			        _friend_list_data = response_data;
 			    }
@@ -113,7 +113,7 @@ namespace Garberex.Scene
 			                var sevice_caller = _sender as FriendRequestListService;
 			                response_data = sevice_caller.response.temp.data;
 			            };
-			            yield return SingletonMonoBehaviourAuto<ServerConnectionManager>.Instance.Request (service);
+			            yield return SingletonMonoBehaviourAuto<ServerConnectionManager>.Instance.Request<FriendRequestList> (service);
 			        }
 			        _friend_request_list_data = response_data;
 			    }

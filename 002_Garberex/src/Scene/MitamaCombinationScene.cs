@@ -7,7 +7,6 @@ namespace Garberex.Scene
 		using UnityEngine;
 		using Garberex.Audio;
 		using Garberex.Connection;
-		using Garberex.Connection.Const;
 		using Garberex.Connection.Model;
 		using Garberex.Connection.Model.Common;
 		using Garberex.Connection.Service;

@@ -181,7 +181,7 @@ namespace Garberex.Scene
 				}
 				
 			};
-			yield return ServerConnectionManager.Instance.Request(service);
+			yield return ServerConnectionManager.Instance.Request<MitamaIncreaseMaxInfo>(service);
 			
 		}
 
@@ -255,7 +255,7 @@ namespace Garberex.Scene
 					StartCoroutine(CoExecFailure(echo.response.increaseMax.result));
 				}
 			};
-			yield return ServerConnectionManager.Instance.Request(service);
+			yield return ServerConnectionManager.Instance.Request<MitamaIncreaseMax>(service);
 		}
 
 		IEnumerator CoExecSuccess() {

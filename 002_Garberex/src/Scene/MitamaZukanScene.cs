@@ -69,7 +69,7 @@ namespace Garberex.Scene
 					NotEditorDebug.LogWarning("図鑑一覧API 失敗");
 				}
 			};
-			yield return ServerConnectionManager.Instance.Request(service);
+			yield return ServerConnectionManager.Instance.Request<BookAll>(service);
 
 
 			//BGM読み込み待ち

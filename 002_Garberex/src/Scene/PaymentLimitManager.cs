@@ -9,7 +9,7 @@ using Debug = Garberex.Utility.NotEditor.Debug;
 
 namespace Garberex.Scene
 {
-	public class PaymentLimitManager : SceneSingletonMonoBehaviour<PaymentLimitManager>
+	public class PaymentLimitManager : SingletonMonoBehaviour<PaymentLimitManager>
 	{
 		#region Inspector variable
 		[SerializeField]

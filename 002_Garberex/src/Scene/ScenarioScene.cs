@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 
-using Garberex.Master;
 using Garberex.Utility;
 using Garberex.Audio;
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 
-using Garberex.Master;
 using Garberex.Scene;
 using Garberex.Tween;
 using Garberex.Tutorial;

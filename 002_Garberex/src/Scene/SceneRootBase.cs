@@ -3,10 +3,10 @@ using System;
 using System.Collections;
 using System.Reflection;
 
-using Garberex.Master;
 using Garberex.Scene;
 using Garberex.Tutorial;
 using Garberex.Utility;
+using NotEditor = Garberex.Utility.NotEditor;
 
 namespace Garberex.Scene
 {

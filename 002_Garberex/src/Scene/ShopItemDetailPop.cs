@@ -6,7 +6,6 @@ using UnityEngine;
 using System;
 
 using Garberex.Tween;
-using Garberex.Resource;
 using Garberex.Connection;
 using Garberex.Connection.Model;
 

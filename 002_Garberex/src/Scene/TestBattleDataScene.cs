@@ -106,14 +106,14 @@ namespace Garberex.Scene
 
             questStart.user = new User();
 
-            questStart.helper = new Friend();
+            questStart.helper = new Garberex.Connection.Model.Common.Friend();
             questStart.helper.id = 2;
             questStart.helper.name = "ユーザー名";
             questStart.helper.is_friend = true;
             questStart.helper.achievement = new Achievement();
             questStart.helper.last_logged_in = "2015-09-28 12:23:56";
 
-            questStart.helper.leader = new Friend.Leader();
+            questStart.helper.leader = new Garberex.Connection.Model.Common.Friend.Leader();
             questStart.helper.leader.mitama = new UserMitama();
             questStart.helper.leader.mitama.id = 1;
             questStart.helper.leader.mitama.user_id = 1;

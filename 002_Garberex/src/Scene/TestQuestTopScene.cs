@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Garberex.Utility;
 using Garberex.Audio;
 using UnityEngine.SceneManagement;
+using NotEditor = Garberex.Utility.NotEditor;
 
 namespace Garberex.Scene
 {

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Garberex.Textures;
 using Garberex.Utility;
+using NotEditor = Garberex.Utility.NotEditor;
 
 namespace Garberex.Textures
 {

@@ -9,6 +9,7 @@ namespace Garberex.UI
     public class ConnectionCommonDialog : CommonPopWindowBase
     {
         // ダイアログのタイプ
+        public static class ButtonType { public const int YESNO = 1; public const int OK = 2; }
         [SerializeField]
         private UIWidget _detailType_1;
         [SerializeField]

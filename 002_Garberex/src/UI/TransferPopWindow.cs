@@ -8,6 +8,7 @@ using Garberex.Data.User;
 using Garberex.Scene;
 using Garberex.Utility;
 using Garberex.Tween;
+using NotEditor = Garberex.Utility.NotEditor;
 
 namespace Garberex.UI {
 

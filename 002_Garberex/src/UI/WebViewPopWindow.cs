@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using Garberex.Utility;
 using Garberex.Utility.Delegate;
+using NotEditor = Garberex.Utility.NotEditor;
 
 namespace Garberex.UI {
     /// <summary>

@@ -26,17 +26,17 @@ public class BattleEffectDropCtrl : BattleEffectCtrlBase {
         switch(category) {
             // アイテム枠の座標へ移動させる
             case EffectCategory.ItemDrop:
-                targetLabelGameObject = SceneSingletonMonoBehaviour<BattleItemCounter>.Instance.labelItems.gameObject;
+                targetLabelGameObject = SingletonMonoBehaviour<BattleItemCounter>.Instance.labelItems.gameObject;
                 break;
 
             // 御霊の枠の座標へ移動させる
             case EffectCategory.MitamaDrop:
-                targetLabelGameObject = SceneSingletonMonoBehaviour<BattleItemCounter>.Instance.labelMitamas.gameObject;
+                targetLabelGameObject = SingletonMonoBehaviour<BattleItemCounter>.Instance.labelMitamas.gameObject;
                 break;
 
             default:
                 Garberex.Utility.NotEditor.Debug.LogError($"ドロップエフェクトの移動先が未定義です: {category}");
-                targetLabelGameObject = SceneSingletonMonoBehaviour<BattleItemCounter>.Instance.labelItems.gameObject;
+                targetLabelGameObject = SingletonMonoBehaviour<BattleItemCounter>.Instance.labelItems.gameObject;
                 break;
         }
 
@@ -70,12 +70,12 @@ public class BattleEffectDropCtrl : BattleEffectCtrlBase {
         switch(category) {
             // アイテム数を増やす
             case EffectCategory.ItemDrop:
-                SceneSingletonMonoBehaviour<BattleItemCounter>.Instance.increaseItems(1);
+                SingletonMonoBehaviour<BattleItemCounter>.Instance.increaseItems(1);
                 break;
 
             // 御霊の数を増やす
             case EffectCategory.MitamaDrop:
-                SceneSingletonMonoBehaviour<BattleItemCounter>.Instance.increaseMitamas(1);
+                SingletonMonoBehaviour<BattleItemCounter>.Instance.increaseMitamas(1);
                 break;
 
             default:

@@ -4,7 +4,7 @@ namespace Garberex.Battle.Effect {
     /// <summary>
     /// 数値エフェクトの表示を管理するマネージャクラスです 
     /// </summary>
-    public class DamageLabelManager : Garberex.Utility.SceneSingletonMonoBehaviour<Garberex.Battle.Effect.DamageLabelManager> {
+    public class DamageLabelManager : Garberex.Utility.SingletonMonoBehaviour<Garberex.Battle.Effect.DamageLabelManager> {
         private const int EFFECT_BASE_DEPTH = 0;
 
         [SerializeField]

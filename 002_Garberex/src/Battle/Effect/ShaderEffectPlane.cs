@@ -6,7 +6,7 @@ namespace Garberex.Battle.Effect {
     /// <summary>
     /// シェーダーを掛ける対象の Plane Prefab にアタッチするスクリプトです
     /// </summary>
-    public class ShaderEffectPlane : Garberex.Utility.SceneSingletonMonoBehaviour<ShaderEffectPlane> {
+    public class ShaderEffectPlane : Garberex.Utility.SingletonMonoBehaviour<ShaderEffectPlane> {
         /// <summary> エフェクトレイヤー </summary>
         [SerializeField]
         private GameObject effectLayer;

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Garberex.Battle;
 using Garberex.Connection.Model;
-using Garberex.Connection.Model.Common.Party;
+using static Garberex.Connection.Model.Common.Party;
 using Garberex.Connection.Service;
 
 namespace Garberex.Battle.Model

@@ -6,6 +6,7 @@ using Garberex.Const;
 using Garberex.Data.Battle;
 using Garberex.Utility;
 using UnityEngine;
+using NotEditor = Garberex.Utility.NotEditor;
 
 namespace Garberex.Battle.Onboard
     {
@@ -111,7 +112,7 @@ namespace Garberex.Battle.Onboard
             while (makeKifuOneShot(storedSeed, storedStep) == null);
             testDebugLabel.text = "開始!";
             seedLabel.text = string.Format("1手詰めシード番号: 【{0} : {1}】", storedSeed, storedStep);
-            Garberex.Utility.SceneSingletonMonoBehaviour<BoardTilesManager>.Instance.updateFocus(virtualBoard.kifu.focus);
+            Garberex.Utility.SingletonMonoBehaviour<BoardTilesManager>.Instance.updateFocus(virtualBoard.kifu.focus);
             testAnswerButton.SetActive(true);
             testRetryButton.SetActive(false);
             komaPanel.gameObject.SetActive(true);
@@ -133,7 +134,7 @@ namespace Garberex.Battle.Onboard
             while (makeKifuHard(storedSeed, storedStep) == null);
             testDebugLabel.text = "開始!";
             seedLabel.text = string.Format("3手詰めシード番号: 【{0} : {1}】", storedSeed, storedStep);
-            Garberex.Utility.SceneSingletonMonoBehaviour<BoardTilesManager>.Instance.updateFocus(virtualBoard.kifu.focus);
+            Garberex.Utility.SingletonMonoBehaviour<BoardTilesManager>.Instance.updateFocus(virtualBoard.kifu.focus);
             testAnswerButton.SetActive(true);
             testRetryButton.SetActive(false);
             komaPanel.gameObject.SetActive(true);
@@ -1559,11 +1560,11 @@ namespace Garberex.Battle.Onboard
 
         public void onClickTsumeMode()
             {
-            Garberex.Utility.SceneSingletonMonoBehaviour<Garberex.Battle.UI.BattleUIManager>.Instance.pushDialog(kifuGeneratorModeDialog, false);
+            Garberex.Utility.SingletonMonoBehaviour<Garberex.Battle.UI.BattleUIManager>.Instance.pushDialog(kifuGeneratorModeDialog, false);
             StartCoroutine(kifuGeneratorModeDialog.waitForResponseCR(delegate
             {
                 StartCoroutine(changeTsumeMode(kifuGeneratorModeDialog.numOfTsumeTurns));
-                Garberex.Utility.SceneSingletonMonoBehaviour<Garberex.Battle.UI.BattleUIManager>.Instance.popDialog(false);
+                Garberex.Utility.SingletonMonoBehaviour<Garberex.Battle.UI.BattleUIManager>.Instance.popDialog(false);
             }));
             }
 

@@ -5,7 +5,7 @@ using Garberex.Data.Battle;
 
 namespace Garberex.Battle.Onboard
 {
-  public class BoardTilesManager : SceneSingletonMonoBehaviour<BoardTilesManager>
+  public class BoardTilesManager : SingletonMonoBehaviour<BoardTilesManager>
   {
     private BoardTile[,] tileArray = new BoardTile[9, 9];
 

@@ -106,7 +106,7 @@ public class Koma : MonoBehaviour
 	/// Set to the piece's own position on press; OnDrag redraws the landing preview and plays the
 	/// move sound only when the computed cell differs from this value.
 	/// </summary>
-	private GridPosition prevGridPos = null;		// ドラッグ中の前回位置の図柄を消すため、ドラッグ中の盤面アンカー位置を保存しておく
+	private GridPosition prevGridPos;		// ドラッグ中の前回位置の図柄を消すため、ドラッグ中の盤面アンカー位置を保存しておく
 	/// <summary>
 	/// Reused between calls: storeMovableGridPosList passes it to calcMovableGridPosList and keeps
 	/// the list it returns, and OnPress replaces it with the list showMovableGuide returns.

@@ -7,7 +7,7 @@ namespace Garberex.Battle.Onboard
 /// <summary>
 /// 駒台
 /// </summary>
-public class KomaDai : SceneSingletonMonoBehaviour<KomaDai>
+public class KomaDai : SingletonMonoBehaviour<KomaDai>
 {
 	/// <summary>
 	/// Resting position, read in Awake.

@@ -6,13 +6,11 @@ using Garberex.Const;
 using Garberex.Audio;
 using Garberex.Utility;
 using Garberex.Battle.UI;
-using Garberex.Battle.States;
 using Garberex.Battle.Onboard;
 using Garberex.Scene;
 using Garberex.Data.Battle;
 using Garberex.Data.User;
 using Garberex.Data;
-using Garberex.Api.Api.UserBattle;
 using Debug = Garberex.Utility.NotEditor.Debug;
 
 namespace Garberex.Battle.Onboard
@@ -20,7 +18,7 @@ namespace Garberex.Battle.Onboard
     /// <summary>
     /// 将棋盤コマオブジェクト
     /// </summary>
-    public class VirtualBoard : SceneSingletonMonoBehaviour<VirtualBoard>
+    public class VirtualBoard : SingletonMonoBehaviour<VirtualBoard>
 	{
         /// <summary>
         /// Reports a finished move: whether it matched the answer or mates, whether it gives check,
@@ -131,7 +129,7 @@ namespace Garberex.Battle.Onboard
             // Read before any zoom is applied, so the stored value is the unscaled size.
             defaultClippingSize = clippingPanel.GetViewSize();
 
-            komaDai = SceneSingletonMonoBehaviour<KomaDai>.Instance;
+            komaDai = SingletonMonoBehaviour<KomaDai>.Instance;
         }
         /// <summary>
         /// Rebuilds the board from a puzzle record. Order matters: the zoom and focus are set first
@@ -178,7 +176,7 @@ namespace Garberex.Battle.Onboard
             if(isZoomOutEnabled)
             {
                 // 静的タイルを無効にする
-                SceneSingletonMonoBehaviour<BoardTilesManager>.Instance.enableStatic(false);
+                SingletonMonoBehaviour<BoardTilesManager>.Instance.enableStatic(false);
 
                 // ズーム時は持ち駒も移動
                 moveMochigomaToKomaDai();
@@ -191,7 +189,7 @@ namespace Garberex.Battle.Onboard
                 resetToZoomOut();
 
                 // 位置ラベルを消す
-                SceneSingletonMonoBehaviour<BoardTilesManager>.Instance.clearPosLabels();
+                SingletonMonoBehaviour<BoardTilesManager>.Instance.clearPosLabels();
             }
 
             ///-------------------------
@@ -200,9 +198,9 @@ namespace Garberex.Battle.Onboard
             else
             {
                 // 着目座標の描画
-                SceneSingletonMonoBehaviour<BoardTilesManager>.Instance.updateFocus(this.kifu.focus);
+                SingletonMonoBehaviour<BoardTilesManager>.Instance.updateFocus(this.kifu.focus);
 
-                SceneSingletonMonoBehaviour<BoardTilesManager>.Instance.enableStatic(true);
+                SingletonMonoBehaviour<BoardTilesManager>.Instance.enableStatic(true);
             }
         }
 
@@ -217,7 +215,7 @@ namespace Garberex.Battle.Onboard
             gameObject.transform.localScale = new Vector3(ZOOM_OUT_SCALE, ZOOM_OUT_SCALE, 1f);
 
             komaDai.gameObject.SetActive(false);
-            SceneSingletonMonoBehaviour<BoardTilesManager>.Instance.clearPosLabels();
+            SingletonMonoBehaviour<BoardTilesManager>.Instance.clearPosLabels();
 
             // Matches the clipping to the shrunk board, so that the clipped area keeps the same
             // screen size.
@@ -314,9 +312,9 @@ namespace Garberex.Battle.Onboard
             returnMochigomaToOriginal();
 
             // 着目座標の描画
-            SceneSingletonMonoBehaviour<BoardTilesManager>.Instance.updateFocus(this.kifu.focus);
+            SingletonMonoBehaviour<BoardTilesManager>.Instance.updateFocus(this.kifu.focus);
 
-            SceneSingletonMonoBehaviour<BoardTilesManager>.Instance.enableStatic(true);
+            SingletonMonoBehaviour<BoardTilesManager>.Instance.enableStatic(true);
             this.isZoomOut = false;
 
             boardPanelObject.SetActive(true);
@@ -577,7 +575,7 @@ namespace Garberex.Battle.Onboard
 
 		public void startCandidateAnimation()
 		{
-            if (SceneSingletonMonoBehaviour<BattleConfig>.Instance.isGuideDisabled) return;
+            if (SingletonMonoBehaviour<BattleConfig>.Instance.isGuideDisabled) return;
 
             foreach (var koma in _komaList.Values)
 			{
@@ -1177,7 +1175,7 @@ namespace Garberex.Battle.Onboard
 		/// </summary>
 		/// <param name="koma"></param>
 		/// <param name="dropPosition"></param>
-		public void dropKoma(Koma koma, GridPosition dropPosition, bool nariAndDidDropEnabled, bool isUserOperation = false)
+		public void dropKoma(Koma koma, GridPosition dropPosition, bool nariAndDidDropEnabled = false, bool isUserOperation = false)
 		{
             // Cleared at the start so that a promotion from an earlier move cannot change this
             // move's answer check.
@@ -1329,7 +1327,7 @@ namespace Garberex.Battle.Onboard
                             }
                             else
                             {
-                                if (response == NariConfirmDialog.NariOption.Nari)
+                                if (response == NariConfirmDialog.NariOption.Yes)
                                 {
                                     nariKoma(koma);
                                 }
@@ -1344,7 +1342,7 @@ namespace Garberex.Battle.Onboard
                             BattleUIManager.Instance.popDialog(false);
                         }, showCancelButton);
 
-                        BattleUIManager.Instance.pushDialog(nariConfirmDialog, isFullScreen: false);
+                        BattleUIManager.Instance.pushDialog(nariConfirmDialog, false);
                     }
                 }
                 else

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Garberex.Battle.Rule;
 using Garberex.Connection;
 using Garberex.Connection.Service;
 

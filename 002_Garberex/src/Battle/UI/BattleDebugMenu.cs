@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using Garberex.Battle.Rule;
 using Garberex.Scene;
 using Garberex.Utility.Delegate;
 using Garberex.Utility;

@@ -2,6 +2,7 @@ using UnityEngine;
 using DG.Tweening;
 using Garberex.Connection;
 using Garberex.Utility.Delegate;
+using NotEditor = Garberex.Utility.NotEditor;
 
 namespace Garberex.Battle.UI {
 	/// <summary>

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Garberex.Battle.Rule;
 using Garberex.Utility;
 using Garberex.Scene;
 using Garberex.Connection;

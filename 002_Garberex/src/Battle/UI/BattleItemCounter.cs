@@ -7,7 +7,7 @@ namespace Garberex.Battle.UI {
 	/// Shows the coin, mitama and item counts kept in the battle scene status; the labels only
 	/// mirror those values.
 	/// </summary>
-	public class BattleItemCounter : SceneSingletonMonoBehaviour<BattleItemCounter> {
+	public class BattleItemCounter : SingletonMonoBehaviour<BattleItemCounter> {
 
 		[SerializeField]
 		public UILabel labelCoins;

@@ -9,6 +9,7 @@ using Garberex.Battle.Onboard;
 using Garberex.Scene;
 using Garberex.Battle;
 using Garberex.Utility;
+using NotEditor = Garberex.Utility.NotEditor;
 
 namespace Garberex.Battle.UI {
 	

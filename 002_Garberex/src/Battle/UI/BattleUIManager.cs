@@ -1,19 +1,19 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Garberex.Utility.Delegate;
-using Garberex.Battle.Rule;
 
 using Garberex.Scene;
 using Garberex.Audio;
 using Garberex.Battle;
 using Garberex.Utility;
+using NotEditor = Garberex.Utility.NotEditor;
 
 namespace Garberex.Battle.UI {
 	/// <summary>
 	/// Keeps the dialog stack and counted mask panels; each stack level uses depth 900 + 2n for the
 	/// dialog and the next one up for its input mask.
 	/// </summary>
-	public class BattleUIManager : SceneSingletonMonoBehaviour<BattleUIManager> {
+	public class BattleUIManager : SingletonMonoBehaviour<BattleUIManager> {
 		private const int BASE_DEPTH = 900;
 		private const int BG_MASK_DEPTH = 25;
 		

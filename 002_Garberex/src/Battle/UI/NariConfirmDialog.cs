@@ -5,6 +5,7 @@ using Garberex.Audio;
 using Garberex.Battle;
 using Garberex.Battle.UI;
 using Garberex.Utility;
+using NotEditor = Garberex.Utility.NotEditor;
 
 namespace Garberex.Battle.UI {
 	/// <summary>

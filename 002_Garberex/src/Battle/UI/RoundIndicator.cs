@@ -8,7 +8,7 @@ using Debug = Garberex.Utility.NotEditor.Debug;
 namespace Garberex.Battle.UI {
 	// ------------------------------------------------------------
 
-	public class RoundIndicator : SceneSingletonMonoBehaviour<RoundIndicator> {
+	public class RoundIndicator : SingletonMonoBehaviour<RoundIndicator> {
 
 		[SerializeField]
 		private UILabel				labelRound;

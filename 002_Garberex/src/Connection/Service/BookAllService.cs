@@ -1,6 +1,4 @@
-using JalleRia.Extensions;
 using Garberex.Const;
-using Model;
 using Garberex.Connection.Model.Common;
 using Garberex.Connection.Model;
 

@@ -1,5 +1,6 @@
 using Garberex.Connection.Model;
 using Garberex.Connection.Model.Common;
+using ExpenditionStatus = Garberex.Connection.Model.ExpenditionStatus;
 
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using System;
-using Codeplex.Data;
 using UnityEngine;
 
 namespace Garberex.Connection.Service

@@ -1,4 +1,3 @@
-using Codeplex.Data;
 using Garberex.Connection.Model;
 using Garberex.Connection.Model.Common;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Garberex.Battle.Model.Animation;
 using Garberex.Utility;
 using Garberex.Utility.NotEditor;
 
@@ -8,7 +7,7 @@ namespace Garberex.Difficult.UI {
     /// Scene-scoped singleton holding the minute, second and millisecond labels for the puzzle
     /// timer.
     /// </summary>
-    public class DifficultTimer : SceneSingletonMonoBehaviour<DifficultTimer> {
+    public class DifficultTimer : SingletonMonoBehaviour<DifficultTimer> {
         
         [SerializeField]
         private UILabel minuteLabel;

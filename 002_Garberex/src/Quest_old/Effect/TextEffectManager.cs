@@ -2,7 +2,6 @@ using UnityEngine;
 
 using Garberex.Utility;
 using Garberex.Connection.Model;
-using Garberex.Sound;
 using Garberex.Connection.Service;
 
 using Garberex.Effect;

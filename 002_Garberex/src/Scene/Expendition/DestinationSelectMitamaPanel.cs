@@ -7,6 +7,7 @@ using Garberex.Connection;
 using Garberex.Connection.Model;
 using Garberex.Connection.Service;
 using Garberex.Connection.Model.Common;
+using ExpenditionStatus = Garberex.Connection.Model.Common.ExpenditionStatus;
 using Garberex.Scene.Expendition.DestinationSelectMitama;
 using Garberex.Utility;
 using Garberex.UI;

@@ -7,9 +7,9 @@ using Garberex.Connection;
 using Garberex.Connection.Service;
 using Garberex.Connection.Model;
 using Garberex.Connection.Model.Common;
+using ExpenditionStatus = Garberex.Connection.Model.Common.ExpenditionStatus;
 using Garberex.Utility;
 using Garberex.Scene.Expendition.Top;
-using Garberex.Scene.Expendition.Province;
 using Garberex.Scene.Expendition.Dialog;
 
 namespace Garberex.Scene.Expendition {

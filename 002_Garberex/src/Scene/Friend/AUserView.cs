@@ -40,12 +40,12 @@ namespace Garberex.Scene.Friend
 			get{ return _cache_transform ?? (_cache_transform = transform); }
 		}
 		public FriendScene RootScene { get; private set; }
-		public Model.Common.Friend FriendData { get; private set; }
+		public Garberex.Connection.Model.Common.Friend FriendData { get; private set; }
 		/// <summary>
 		/// friendData.leader.mitama is dereferenced without a check, so it must be non-null
 		/// whenever the leader name, icon or level label is assigned.
 		/// </summary>
-		public virtual void Setup(FriendScene rootScene, Model.Common.Friend friendData, DateTime timestamp)
+		public virtual void Setup(FriendScene rootScene, Garberex.Connection.Model.Common.Friend friendData, DateTime timestamp)
 		{
 			RootScene = rootScene;
 			FriendData = friendData;

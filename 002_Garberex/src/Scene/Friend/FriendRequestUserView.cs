@@ -25,7 +25,7 @@ namespace Garberex.Scene.Friend
 		public Action<FriendRequestUserView> OnApply = delegate {};
 		public Action<FriendRequestUserView> OnReject = delegate {};
         public Action<FriendRequestUserView> OnShowDetail = delegate { };
-		public override void Setup (FriendScene rootScene, Model.Common.Friend friendData, DateTime timestamp)
+		public override void Setup (FriendScene rootScene, Garberex.Connection.Model.Common.Friend friendData, DateTime timestamp)
 		{
 			base.Setup (rootScene, friendData, timestamp);
 

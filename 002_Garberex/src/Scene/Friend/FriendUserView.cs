@@ -17,7 +17,7 @@ namespace Garberex.Scene.Friend
 		public UIButton _iconButton;
 		public Action<FriendUserView> OnRemove = delegate {};
         public Action<FriendUserView> OnShowDetail = delegate { };
-		public override void Setup (FriendScene rootScene, Model.Common.Friend friendData, DateTime timestamp)
+		public override void Setup (FriendScene rootScene, Garberex.Connection.Model.Common.Friend friendData, DateTime timestamp)
 		{
 			base.Setup (rootScene, friendData, timestamp);
 

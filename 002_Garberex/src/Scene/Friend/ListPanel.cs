@@ -54,7 +54,7 @@ namespace Garberex.Scene.Friend
 					                                       ParentScene.FriendListData.friends.Count,
 					                                       ParentScene.FriendListData.max_friend);
 					
-					foreach(Common.Friend data in ParentScene.FriendListData.friends)
+					foreach(Garberex.Connection.Model.Common.Friend data in ParentScene.FriendListData.friends)
 					{
 						GameObject go = NGUITools.AddChild(_UserViewGrid.gameObject, _UserViewPrefab);
 						if(go)
@@ -192,7 +192,7 @@ namespace Garberex.Scene.Friend
 					}
 					
 					// フレンドリスト更新
-					ParentScene.FriendListData.friends.RemoveAll(delegate(Common.Friend a) {
+					ParentScene.FriendListData.friends.RemoveAll(delegate(Garberex.Connection.Model.Common.Friend a) {
 						return (a.id == requestView.FriendData.id);
 					});
 					

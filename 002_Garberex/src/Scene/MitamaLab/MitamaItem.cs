@@ -8,7 +8,6 @@ namespace Garberex.Scene.MitamaLab
     using Garberex.Scene.MitamaLab;
     using Garberex.Textures;
     using Garberex.Utility.NotEditor;
-    using Garberex.UI.Common;
     using Connection.Model.Common;
     using Debug = Garberex.Utility.NotEditor.Debug;
 
@@ -264,7 +263,7 @@ namespace Garberex.Scene.MitamaLab
         /// </summary>
         /// <param name="state">If set to <c>true</c> state.</param>
         /// <param name="number">Number.</param>
-        public void SetMitamaItemState(bool state, int number)
+        public void SetMitamaItemState(bool state, int number = -1)
         {
             // Both branches store number, so passing -1 with state false resets the selection.
             Debug.Log("state >" + state + "number >" + number);

@@ -3,7 +3,6 @@ using Garberex;
 using Garberex.Connection.Model.Common;
 using Garberex.Const;
 using Garberex.Helper;
-using Garberex.Logic.Database;
 using Garberex.Tween;
 
 
@@ -11,8 +10,6 @@ using Garberex.Utility;
 using NotEditor = Garberex.Utility.NotEditor;
 
 using MasterSerialize = Master.Serialize;
-using MasterTable = Master.Serialize.ServerMasterDataTable;
-using DOTweenUtil = Garberex.Tween.DOTweenUtil;
 using Garberex.Textures;
 
 

@@ -5,11 +5,10 @@ using Garberex;
 using Garberex.Connection.Model.Common;
 using Garberex.Helper;
 
-using Garberex.Logic.Database;
 using Garberex.Const;
 using Garberex.UI;
 using Garberex.Utility;
-using MasterTable = Master.Serialize.ServerMasterDataTable;
+using NotEditor = Garberex.Utility.NotEditor;
 
 namespace Garberex.Scene.MitamaLab
 {

@@ -3,12 +3,11 @@ using System.Collections;
 using Garberex.Connection.Model.Common;
 using Garberex.Helper;
 
-using Garberex.Logic.Database;
 using Garberex.Utility;
 
 using MasterSerialize = Master.Serialize;
-using MasterTable = Master.Serialize.ServerMasterDataTable;
 using MasterManager = Master.MasterManager;
+using NotEditor = Garberex.Utility.NotEditor;
 
 namespace Garberex.Scene.MitamaLab
 {

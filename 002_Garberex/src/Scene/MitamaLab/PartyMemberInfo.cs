@@ -2,6 +2,7 @@ using UnityEngine;
 using Garberex.Connection.Model.Common;
 using Garberex.Helper;
 using Garberex.Utility;
+using NotEditor = Garberex.Utility.NotEditor;
 
 namespace Garberex.Scene.MitamaLab
 {

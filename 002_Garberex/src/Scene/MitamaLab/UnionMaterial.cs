@@ -2,6 +2,7 @@ using UnityEngine;
 using Garberex.Textures;
 using Garberex.Utility;
 using Garberex.Const;
+using NotEditor = Garberex.Utility.NotEditor;
 
 
 namespace Garberex.Scene.MitamaLab

@@ -1,6 +1,5 @@
 using Garberex.UI;
 using System.Collections;
-using Garberex.Net;
 using Garberex.Audio;
 using DG.Tweening;
 using Garberex.Helper;
@@ -12,7 +11,7 @@ namespace Garberex.Scene.QuestResult
     /// Result-screen view that shows the helper player's leader and collects a yes or no on sending
     /// them a friend request; the screen cannot advance until one of the two toggles is chosen.
     /// </summary>
-    public sealed class FriendRequest : global::Garberex.UI.AView
+    public sealed class FriendRequest : AView
     {
         [SerializeField]
         private UISprite _Badge;

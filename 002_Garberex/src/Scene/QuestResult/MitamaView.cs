@@ -1,5 +1,3 @@
-using Garberex.Characters;
-using Garberex.Connection.Utils;
 using Garberex.Helper;
 using Garberex.UI;
 using Garberex.Utility;
@@ -7,9 +5,7 @@ using System.Collections;
 using UnityEngine;
 
 using Garberex.Audio;
-using Master.Constant;
 using DG.Tweening;
-using TInput = Garberex.InputManager;
 
 namespace Garberex.Scene.QuestResult
 {

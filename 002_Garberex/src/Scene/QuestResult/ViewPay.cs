@@ -1,31 +1,20 @@
-using TInput = Garberex.InputManager;
 
-using HTingle.Jtingle;
-using HTingle.Jtingle.Base;
 
 using System.Collections;
 using System.Collections.Generic;
 
 using Master;
-using Master.Constant;
 using Master.Serialize;
 
 using Garberex.Audio;
-using Garberex.Characters;
 using Garberex.Effect;
-using Garberex.Game.Battle;
-using Garberex.Input;
-using Garberex.System;
 using Garberex.Utility;
-using Garberex.Net;
 using Garberex.UI;
-using Garberex.Definition;
 
-using Garberex.Quests.Qfixed;
 
 using UnityEngine;
 using Garberex.Helper;
-using Garberex.Connection.Model.Common.Quest;
+using static Garberex.Connection.Model.Common.Quest;
 using DG.Tweening;
 
 namespace Garberex.Scene.QuestResult

@@ -70,7 +70,7 @@ namespace Garberex.Scene.QuestTop
         /// <summary>
         /// クエスト情報を取得する
         /// </summary>
-        public QuestArea AreaData
+        public Garberex.Connection.Model.Common.QuestArea AreaData
         {
             get { return _area_data; }
         }
@@ -79,7 +79,7 @@ namespace Garberex.Scene.QuestTop
 
         #region private members
 
-        private QuestArea _area_data = null;
+        private Garberex.Connection.Model.Common.QuestArea _area_data = null;
 
         #endregion private members
 
@@ -92,7 +92,7 @@ namespace Garberex.Scene.QuestTop
         /// </summary>
         /// <param name="questData"></param>
         /// <returns></returns>
-        public bool OnInitialize(QuestArea areaData, string symbolImage)
+        public bool OnInitialize(Garberex.Connection.Model.Common.QuestArea areaData, string symbolImage)
         {
             _area_data = areaData;
             //アイコン表示

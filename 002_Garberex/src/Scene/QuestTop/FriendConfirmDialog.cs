@@ -73,7 +73,7 @@ namespace Garberex.Scene.QuestTop
 		/// Assumes helperData.leader.mitama and its mitama and status are present; only the skills
 		/// are null-checked.
 		/// </summary>
-		public void Open(Friend helperData)
+		public void Open(Garberex.Connection.Model.Common.Friend helperData)
 		{
 			setAchievement(helperData.achievement);
 			if(_HelperNameLabel)
@@ -141,7 +141,7 @@ namespace Garberex.Scene.QuestTop
 		/// Loads the player and mitama icons one after the other; each is set to 144 by 144 once
 		/// its bundle asset arrives.
 		/// </summary>
-		public IEnumerator SetIcon(Friend helperData)
+		public IEnumerator SetIcon(Garberex.Connection.Model.Common.Friend helperData)
 		{
 			if (_HelperPlayerIcon) {
 				// Asset name is "10" plus the character id padded to two digits, for example id 7

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 using Garberex.UI;
-using Garberex.Connection.Model.QuestTop ;
+using static Garberex.Connection.Model.QuestTop ;
 using Garberex.Connection.Model;
 using Garberex.Connection.Model.Common;
 using Garberex.Utility.NotEditor;

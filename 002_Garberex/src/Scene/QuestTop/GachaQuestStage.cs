@@ -5,7 +5,7 @@ using Garberex.UI;
 using Garberex.Utility;
 using Garberex.Utility.NotEditor;
 using Garberex.Connection.Model.Common;
-using Garberex.Connection.Model.QuestTop;
+using static Garberex.Connection.Model.QuestTop;
 using Garberex.Scene.QuestTop;
 using Debug = Garberex.Utility.NotEditor.Debug;
 
@@ -44,7 +44,7 @@ namespace Garberex.Scene.QuestTop
             get;
             private set;
         }
-        public QuestStage CurrentStageData
+        public Garberex.Connection.Model.Common.QuestStage CurrentStageData
         {
             get;
             private set;

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System;
-using Garberex.Connection.Model.QuestTop;
+using static Garberex.Connection.Model.QuestTop;
 
 namespace Garberex.Scene.QuestTop
 {

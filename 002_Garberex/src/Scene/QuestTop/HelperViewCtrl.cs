@@ -27,10 +27,10 @@ namespace Garberex.Scene.QuestTop
 		private UILabel _LevelLabel;
 		private Transform _cache_transform;
 		private UIWidget _cache_widget;
-		public Action<Friend> OnSelect = (a) => {};
+		public Action<Garberex.Connection.Model.Common.Friend> OnSelect = (a) => {};
 		public Transform CacheTransform{get{return _cache_transform ?? (_cache_transform = base.transform);}}
 		public UIWidget CacheWidget{get{return _cache_widget ?? (_cache_widget = GetComponent<UIWidget>());}}
-		public Friend FriendData {
+		public Garberex.Connection.Model.Common.Friend FriendData {
 			private set;
 			get;
 		}
@@ -38,7 +38,7 @@ namespace Garberex.Scene.QuestTop
 		/// The icon is taken from the cache, so the mitama must already be loaded; null leader or
 		/// mitama is not checked here.
 		/// </summary>
-		public bool OnInitialize(Friend friendData, Assets.MitamaIconCache iconLoader)
+		public bool OnInitialize(Garberex.Connection.Model.Common.Friend friendData, Assets.MitamaIconCache iconLoader)
 		{
 			FriendData = friendData;
 			setAchievement(FriendData.achievement);

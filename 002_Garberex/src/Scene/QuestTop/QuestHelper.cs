@@ -17,10 +17,10 @@ namespace Garberex.Scene.QuestTop
 		[SerializeField]
 		private GameObject _ComfirmDialogPrefab;
 		private UIPanel _cache_panel;
-		public System.Action<Friend> OnFinish = (a) => {};
+		public System.Action<Garberex.Connection.Model.Common.Friend> OnFinish = (a) => {};
 		public UIPanel CachePanel{get{return _cache_panel ?? (_cache_panel = GetComponent<UIPanel>());}}
 		public QuestTopScene.QuestParam QuestData{ get; private set; }
-		public QuestStage CurrentStageData{get;private set;}
+		public Garberex.Connection.Model.Common.QuestStage CurrentStageData{get;private set;}
 		/// <summary>
 		/// Fades the panel in from fully transparent after the helpers' mitama icons are loaded, so
 		/// list rows read their icons from the cache already filled.

@@ -35,7 +35,7 @@ namespace Garberex.Scene.QuestTop
 		public List<EventDelegate> OnFinish = new List<EventDelegate>();
 		public UIPanel CachePanel{get{return _cache_panel ?? (_cache_panel = GetComponent<UIPanel>());}}
 		public QuestTopScene.QuestParam QuestData{ get; private set; }
-		public QuestStage CurrentStageData{get;private set;}
+		public Garberex.Connection.Model.Common.QuestStage CurrentStageData{get;private set;}
 		/// <summary>
 		/// Builds the stage view and one page per valid party, then fades the panel in.
 		/// </summary>

@@ -4,7 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Garberex.Utility;
 using Garberex.Connection.Model.Common;
-using QuestTopScene;
+using static Garberex.Scene.QuestTopScene;
 
 namespace Garberex.Scene.QuestTop
 {

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Garberex.Utility;
 using Garberex.Connection.Model.Common;
-using QuestTopScene;
+using static Garberex.Scene.QuestTopScene;
 using Garberex.Utility.NotEditor;
 using DG.Tweening;
 
@@ -236,7 +236,7 @@ namespace Garberex.Scene.QuestTop
         /// </summary>
         /// <param name="targetArea"></param>
         /// <returns></returns>
-        private IEnumerator setupMapPointView(QuestArea targetArea)
+        private IEnumerator setupMapPointView(Garberex.Connection.Model.Common.QuestArea targetArea)
         {
             if (!MAP_MATRIX.ContainsKey(targetArea.id))
             {
@@ -307,7 +307,7 @@ namespace Garberex.Scene.QuestTop
             yield return null;
         }
 
-        private QuestArea _select_area = null;
+        private Garberex.Connection.Model.Common.QuestArea _select_area = null;
         /// <summary>
         /// 地域選択時のイベント処理
         /// </summary>

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using Garberex.Scene.TouchItem;
 using Garberex.Connection.Model.Common;
 using Garberex.Scene.Expendition.Common;
 using Garberex.Utility;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Garberex.Scene.TouchItem;
 using Garberex.Connection.Model.Common;
 using Garberex.Scene.Expendition.Common;
 using Garberex.Utility;

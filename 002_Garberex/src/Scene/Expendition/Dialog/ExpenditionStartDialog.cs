@@ -1,5 +1,4 @@
 using UnityEngine;
-using Garberex.Scene.TouchItem;
 using Garberex.Connection.Model.Common;
 using Garberex.Utility;
 using Garberex.Const;

@@ -1,6 +1,6 @@
 using UnityEngine;
-using Garberex.Scene.TouchItem;
 using Garberex.Connection.Model.Common;
+using ExpenditionStatus = Garberex.Connection.Model.Common.ExpenditionStatus;
 using Garberex.Scene.Expendition.Common;
 using Garberex.Utility;
 using Garberex.Tween;

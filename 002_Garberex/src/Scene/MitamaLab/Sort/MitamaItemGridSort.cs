@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Garberex.Const;
-using Garberex.Const.ConstCommon;
-using Garberex.Module.UI;
-using Garberex.Scene.MitamaLab.Common;
+using static Garberex.Const.ConstCommon;
 using Garberex.Utility.NotEditor;
 using UnityEngine;
 using Debug = Garberex.Utility.NotEditor.Debug;

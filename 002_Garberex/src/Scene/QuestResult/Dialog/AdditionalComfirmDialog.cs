@@ -1,7 +1,6 @@
 using UnityEngine;
 using DG.Tweening;
 using Garberex.Utility;
-using Garberex.Scene.Shienkan;
 using Garberex.Tween;
 
 namespace Garberex.Scene.QuestResult.Dialog

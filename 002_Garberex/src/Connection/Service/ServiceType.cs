@@ -1,0 +1,9 @@
+namespace Garberex.Connection.Service
+{
+	// 通信方式
+	public enum ServiceType
+	{
+		GET,
+		POST,
+	}
+}

@@ -1,0 +1,90 @@
+// Stand-in for UnityEngine's coroutine and async types: Coroutine, yield instructions, AsyncOperation family (engine stand-in).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class YieldInstruction { }
+
+    public sealed class Coroutine : YieldInstruction
+    {
+        internal enum Wait { None, Frame, Time, EndOfFrame, Child, Async }
+        internal MonoBehaviour m_Owner;
+        internal IEnumerator m_Routine;
+        internal string m_MethodName;
+        internal bool m_Done, m_Implicit;
+        internal Wait m_Wait;
+        internal int m_ResumeFrame;
+        internal double m_ResumeTime;
+        internal Coroutine m_Child;
+        internal AsyncOperation m_Op;
+        internal readonly List<Coroutine> m_Waiters = new List<Coroutine>();
+        internal Coroutine() { }
+    }
+
+    public sealed class WaitForSeconds : YieldInstruction
+    {
+        internal float m_Seconds;
+        public WaitForSeconds(float seconds) { m_Seconds = seconds; }
+    }
+    public sealed class WaitForEndOfFrame : YieldInstruction { }
+    public sealed class WaitForFixedUpdate : YieldInstruction { }
+
+    public abstract class CustomYieldInstruction : IEnumerator
+    {
+        public abstract bool keepWaiting { get; }
+        public object Current { get { return null; } }
+        public bool MoveNext() { return keepWaiting; }
+        public virtual void Reset() { }
+    }
+    public sealed class WaitUntil : CustomYieldInstruction
+    {
+        readonly Func<bool> m_Predicate;
+        public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
+        public override bool keepWaiting { get { return !m_Predicate(); } }
+    }
+    public sealed class WaitWhile : CustomYieldInstruction
+    {
+        readonly Func<bool> m_Predicate;
+        public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
+        public override bool keepWaiting { get { return m_Predicate(); } }
+    }
+    public class WaitForSecondsRealtime : CustomYieldInstruction
+    {
+        readonly float m_End;
+        public WaitForSecondsRealtime(float time) { m_End = Time.realtimeSinceStartup + time; }
+        public override bool keepWaiting { get { return Time.realtimeSinceStartup < m_End; } }
+    }
+
+    public class AsyncOperation : YieldInstruction
+    {
+        internal bool m_IsDone;
+        internal float m_Progress;
+        public bool isDone { get { return m_IsDone; } }
+        public float progress { get { return m_IsDone ? 1f : m_Progress; } }
+        public int priority { get; set; }
+        public bool allowSceneActivation { get; set; } = true;
+        public event Action<AsyncOperation> completed { add { if (m_IsDone) value(this); else m_Completed += value; } remove { m_Completed -= value; } }
+        Action<AsyncOperation> m_Completed;
+        internal void Complete() { m_IsDone = true; m_Progress = 1f; var c = m_Completed; m_Completed = null; c?.Invoke(this); }
+        internal static T Done<T>(T op) where T : AsyncOperation { op.Complete(); return op; }
+    }
+    public class ResourceRequest : AsyncOperation
+    {
+        internal Object m_Asset;
+        public Object asset { get { return m_Asset; } }
+    }
+    public class AssetBundleRequest : AsyncOperation
+    {
+        internal Object m_Asset;
+        internal Object[] m_AllAssets;
+        public Object asset { get { return m_Asset; } }
+        public Object[] allAssets { get { return m_AllAssets ?? (m_Asset != null ? new[] { m_Asset } : new Object[0]); } }
+    }
+    public class AssetBundleCreateRequest : AsyncOperation
+    {
+        internal AssetBundle m_Bundle;
+        public AssetBundle assetBundle { get { return m_Bundle; } }
+    }
+}

@@ -1,0 +1,20 @@
+// Stand-in for UnityEngine.UI (engine stand-in; no rendering): Graphic and Text holding their values.
+namespace UnityEngine.UI
+{
+    public abstract class Graphic : MonoBehaviour
+    {
+        public virtual Color color { get; set; } = Color.white;
+        public virtual Material material { get; set; }
+        public bool raycastTarget { get; set; } = true;
+        public virtual void SetAllDirty() { }
+    }
+    public abstract class MaskableGraphic : Graphic { }
+    public class Text : MaskableGraphic
+    {
+        [SerializeField] protected string m_Text = string.Empty;
+        public virtual string text { get { return m_Text; } set { m_Text = value ?? ""; SetAllDirty(); } }
+        public int fontSize { get; set; } = 14;
+        public Font font { get; set; }
+        public bool supportRichText { get; set; } = true;
+    }
+}

@@ -1,0 +1,111 @@
+// Stand-in for UnityEngine.WWW (engine stand-in): real HTTP through HttpClient on a background task.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net.Http;
+using System.Threading.Tasks;
+
+namespace UnityEngine
+{
+    public class WWW : CustomYieldInstruction, IDisposable
+    {
+        static readonly HttpClient s_Client = new HttpClient { Timeout = TimeSpan.FromSeconds(60) };
+        internal static readonly HashSet<Task> s_InFlight = new HashSet<Task>();
+
+        readonly string m_Url;
+        volatile bool m_Done;
+        byte[] m_Bytes = new byte[0];
+        string m_Error;
+        Dictionary<string, string> m_ResponseHeaders = new Dictionary<string, string>();
+        AssetBundle m_Bundle;
+        Texture2D m_Texture;
+
+        public WWW(string url) : this(url, null, null) { }
+        public WWW(string url, byte[] postData) : this(url, postData, null) { }
+        public WWW(string url, byte[] postData, Dictionary<string, string> headers)
+        {
+            m_Url = url;
+            Track(Task.Run(() => Send(postData, headers, null)));
+        }
+        WWW(string url, string cacheFile) { m_Url = url; Track(Task.Run(() => Send(null, null, cacheFile))); }
+
+        public static WWW LoadFromCacheOrDownload(string url, int version) { return LoadFromCacheOrDownload(url, version, 0u); }
+        public static WWW LoadFromCacheOrDownload(string url, int version, uint crc) { return new WWW(url, Caching.PathFor(url, "v" + version)); }
+        public static WWW LoadFromCacheOrDownload(string url, Hash128 hash) { return LoadFromCacheOrDownload(url, hash, 0u); }
+        public static WWW LoadFromCacheOrDownload(string url, Hash128 hash, uint crc) { return new WWW(url, Caching.PathFor(url, hash.ToString())); }
+
+        void Track(Task t)
+        {
+            lock (s_InFlight) s_InFlight.Add(t);
+            t.ContinueWith(x => { lock (s_InFlight) s_InFlight.Remove(x); });
+        }
+
+        async Task Send(byte[] postData, Dictionary<string, string> headers, string cacheFile)
+        {
+            try
+            {
+                if (cacheFile != null && File.Exists(cacheFile)) { m_Bytes = File.ReadAllBytes(cacheFile); return; }
+                var req = new HttpRequestMessage(postData != null ? HttpMethod.Post : HttpMethod.Get, m_Url);
+                if (postData != null)
+                {
+                    req.Content = new ByteArrayContent(postData);
+                    req.Content.Headers.TryAddWithoutValidation("Content-Type", "application/x-www-form-urlencoded");
+                }
+                if (headers != null)
+                    foreach (var kv in headers)
+                    {
+                        if (string.Equals(kv.Key, "Content-Type", StringComparison.OrdinalIgnoreCase) && req.Content != null)
+                        { req.Content.Headers.Remove("Content-Type"); req.Content.Headers.TryAddWithoutValidation("Content-Type", kv.Value); }
+                        else if (!req.Headers.TryAddWithoutValidation(kv.Key, kv.Value) && req.Content != null) req.Content.Headers.TryAddWithoutValidation(kv.Key, kv.Value);
+                    }
+                using (var resp = await s_Client.SendAsync(req).ConfigureAwait(false))
+                {
+                    m_Bytes = await resp.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
+                    var rh = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+                    foreach (var h in resp.Headers) rh[h.Key.ToUpperInvariant()] = string.Join(",", h.Value);
+                    foreach (var h in resp.Content.Headers) rh[h.Key.ToUpperInvariant()] = string.Join(",", h.Value);
+                    rh["STATUS"] = "HTTP/1.1 " + (int)resp.StatusCode + " " + resp.ReasonPhrase;
+                    m_ResponseHeaders = rh;
+                    if ((int)resp.StatusCode >= 400) m_Error = (int)resp.StatusCode + " " + resp.ReasonPhrase;
+                    else if (cacheFile != null)
+                    {
+                        Directory.CreateDirectory(Path.GetDirectoryName(cacheFile));
+                        File.WriteAllBytes(cacheFile, m_Bytes);
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                var inner = e.InnerException ?? e;
+                m_Error = e is TaskCanceledException ? "Request timeout" : inner.Message;
+            }
+            finally { m_Done = true; }
+        }
+
+        public override bool keepWaiting { get { return !m_Done; } }
+        public bool isDone { get { return m_Done; } }
+        public float progress { get { return m_Done ? 1f : 0f; } }
+        public float uploadProgress { get { return m_Done ? 1f : 0f; } }
+        public int bytesDownloaded { get { return m_Done ? m_Bytes.Length : 0; } }
+        public string url { get { return m_Url; } }
+        public string error { get { return m_Done ? m_Error : null; } }
+        public byte[] bytes { get { return m_Done ? m_Bytes : new byte[0]; } }
+        public string text { get { return m_Done ? TextAsset.Decode(m_Bytes) : ""; } }
+        public Dictionary<string, string> responseHeaders { get { return m_Done ? m_ResponseHeaders : new Dictionary<string, string>(); } }
+        public Texture2D texture { get { return m_Texture ?? (m_Texture = new Texture2D(2, 2) { name = Path.GetFileName(m_Url ?? "") }); } }
+        public Texture2D textureNonReadable { get { return texture; } }
+        public void LoadImageIntoTexture(Texture2D tex) { }
+        public AudioClip GetAudioClip(bool threeD) { return new AudioClip(); }
+        public AssetBundle assetBundle
+        {
+            get
+            {
+                if (m_Bundle == null && m_Done && m_Error == null) m_Bundle = AssetBundle.LoadFromMemory(m_Bytes);
+                return m_Bundle;
+            }
+        }
+        public static string EscapeURL(string s) { return Uri.EscapeDataString(s ?? ""); }
+        public static string UnEscapeURL(string s) { return Uri.UnescapeDataString((s ?? "").Replace('+', ' ')); }
+        public void Dispose() { }
+    }
+}
