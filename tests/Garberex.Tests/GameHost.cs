@@ -29,6 +29,7 @@ namespace Garberex.Tests
             DataDir = Path.Combine(root, "data");
             CopyDir(Path.Combine(RepoRoot, "stubs", "GameServer", "data"), DataDir);
             PlayerLoop.PersistentDataPath = SaveDir;
+            PlayerLoop.DataPath = Path.Combine(RepoRoot, "002_Garberex", "Data");
             Server = new GameServer.Server(FreePort(), DataDir, Path.Combine(RepoRoot, "002_Garberex", "Data", "bundle"));
             Server.Start();
             Garberex.Const.ConstConfig.API_SERVER_BASE_URL = Server.BaseUrl;
@@ -101,11 +102,14 @@ namespace Garberex.Tests
             }
         }
 
-        static string FindRepoRoot()
+        static string FindRepoRoot([System.Runtime.CompilerServices.CallerFilePath] string source = "")
         {
-            for (var d = new DirectoryInfo(AppContext.BaseDirectory); d != null; d = d.Parent)
+            foreach (string start in new[] { AppContext.BaseDirectory, Path.GetDirectoryName(source) })
             {
-                if (File.Exists(Path.Combine(d.FullName, "Garberex.csproj"))) return d.FullName;
+                for (var d = new DirectoryInfo(start); d != null; d = d.Parent)
+                {
+                    if (File.Exists(Path.Combine(d.FullName, "Garberex.csproj"))) return d.FullName;
+                }
             }
             throw new InvalidOperationException("repo root not found");
         }
