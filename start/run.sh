@@ -6,6 +6,9 @@ dotnet build start/Start.csproj -v q -nologo
 dotnet build stubs/GameServer/GameServer.csproj -v q -nologo
 dotnet run --no-build --project stubs/GameServer &
 server=$!
-trap 'kill $server 2>/dev/null' EXIT
+game=
+trap 'kill $server $game 2>/dev/null' EXIT INT TERM
 until (echo > /dev/tcp/127.0.0.1/18080) 2>/dev/null; do sleep 0.2; done
-dotnet run --no-build --project start
+dotnet run --no-build --project start &
+game=$!
+wait $game

@@ -11,7 +11,7 @@ namespace UnityEngine
     {
         internal readonly List<Component> m_Components = new List<Component>();
         internal Transform m_Transform;
-        internal bool m_ActiveSelf = true, m_ActiveCached, m_IsAsset, m_Placeholder, m_DontDestroyOnLoad;
+        internal bool m_ActiveSelf = true, m_ActiveCached, m_IsAsset, m_Placeholder, m_DontDestroyOnLoad, m_SceneRoot;
         internal int m_PlaceholderDepth;
         internal string m_Scene;
         [ThreadStatic] internal static GameObject s_Constructing;
@@ -152,6 +152,8 @@ namespace UnityEngine
             Collect(this, type, l, true, includeInactive, true);
             if (l.Count > 0) return l[0];
             if (m_Placeholder && Placeholders.CanAdd(type) && (includeInactive || activeInHierarchy || m_IsAsset)) return AddComponent(type);
+            // A scene root stands in for the scene's layout: a panel the scene holds is a placeholder child.
+            if (m_SceneRoot && Placeholders.CanAdd(type)) return Placeholders.AddChild(m_Transform, type.Name).gameObject.AddComponent(type);
             return null;
         }
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }

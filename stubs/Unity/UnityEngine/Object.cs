@@ -66,7 +66,7 @@ namespace UnityEngine
                 return copy;
             }
             var map = new Dictionary<Object, Object>();
-            GameObject root = CloneTree(srcGo, map);
+            GameObject root = CloneTree(srcGo, map, srcGo.m_PlaceholderDepth);
             root.name = srcGo.name + "(Clone)";
             foreach (var kv in map)
                 if (kv.Key is Component c && !(c is Transform)) Cloner.CopySerialized(c, (Component)kv.Value, map);
@@ -76,11 +76,11 @@ namespace UnityEngine
             return original is GameObject ? root : map[original];
         }
 
-        static GameObject CloneTree(GameObject src, Dictionary<Object, Object> map)
+        static GameObject CloneTree(GameObject src, Dictionary<Object, Object> map, int baseDepth)
         {
             var go = new GameObject(src.name, true);
             go.m_ActiveSelf = src.m_ActiveSelf; go.layer = src.layer; go.tag = src.tag; go.m_Placeholder = src.m_Placeholder;
-            go.m_PlaceholderDepth = src.m_PlaceholderDepth;
+            go.m_PlaceholderDepth = src.m_PlaceholderDepth - baseDepth;  // a clone of a placeholder prefab is filled like a loaded prefab
             map[src] = go; map[src.transform] = go.transform;
             Transform st = src.transform, dt = go.transform;
             dt.m_LocalPosition = st.m_LocalPosition; dt.m_LocalRotation = st.m_LocalRotation; dt.m_LocalScale = st.m_LocalScale;
@@ -94,7 +94,7 @@ namespace UnityEngine
             foreach (var ch in st.m_Children.ToArray())
             {
                 if (ch.m_Destroyed) continue;
-                GameObject cg = CloneTree(ch.gameObject, map);
+                GameObject cg = CloneTree(ch.gameObject, map, baseDepth);
                 cg.transform.m_Parent = dt; dt.m_Children.Add(cg.transform);
             }
             return go;

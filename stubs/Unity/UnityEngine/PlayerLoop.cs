@@ -408,7 +408,7 @@ namespace UnityEngine
             if (!s_LoadedScenes.Contains(name)) s_LoadedScenes.Add(name);
             Type type = FindSceneType(name);
             s_CreationScene = name;
-            try { CreateSceneObject(name, type == null ? new Type[0] : new[] { type }); }
+            try { CreateSceneObject(name, type == null ? new Type[0] : new[] { type }).m_SceneRoot = true; }
             finally { s_CreationScene = s_ActiveScene; }
             SceneManager.RaiseLoaded(name, mode);
         }
