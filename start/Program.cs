@@ -18,7 +18,7 @@ namespace Garberex.Start
                 typeof(Garberex.Scene.SceneLoader), typeof(Garberex.Audio.AudioManager),
                 typeof(Garberex.Tutorial.TutorialManager), typeof(Garberex.Textures.TextureManager),
                 typeof(AssetBundleManager), typeof(Master.MasterManager),
-                typeof(Garberex.Connection.ServerConnectionManager),
+                typeof(Garberex.Connection.ServerConnectionManager), typeof(Garberex.Scene.PaymentLimitManager),
             };
             foreach (Type type in bootObjects)
             {

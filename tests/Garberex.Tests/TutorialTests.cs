@@ -1,3 +1,179 @@
+using System.IO;
+using System.Linq;
+using Garberex.Battle;
+using Garberex.Scene;
+using Garberex.Tutorial;
+using Garberex.Utility;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Utage;
+using Xunit;
+
 namespace Garberex.Tests
 {
+    public class TutorialTests
+    {
+        /// <summary>
+        /// Stands in for the parts of the scene files that no root field holds: the battle scene's tutorial manager
+        /// (made as BattleScene loads, before its Start) and the home buttons that HomeScene finds by name.
+        /// </summary>
+        sealed class TutorialStage : System.IDisposable
+        {
+            public TutorialStage() { SceneManager.sceneLoaded += OnLoaded; }
+            public void Dispose() { SceneManager.sceneLoaded -= OnLoaded; }
+            static void OnLoaded(UnityEngine.SceneManagement.Scene s, LoadSceneMode mode)
+            {
+                if (s.name == "BattleScene") PlayerLoop.CreateSceneObject("BattleTutorialManager", typeof(BattleTutorialManager));
+                if (s.name != "HomeScene") return;
+                foreach (string name in new[] { "MailButton", "DifficultButton" })
+                {
+                    var icon = new GameObject("icon", typeof(UISprite));
+                    icon.transform.parent = new GameObject(name).transform;
+                    icon.transform.parent.parent = GameObject.Find(s.name).transform;
+                    new GameObject("count", typeof(UILabel)).transform.parent = icon.transform;
+                }
+            }
+        }
+
+        /// <summary>Boots a first run (server step 0) to the title's login and the master data.</summary>
+        static void Boot(GameHost host, int step = 0)
+        {
+            string login = Path.Combine(host.DataDir, "api", "startup", "login.json");
+            File.WriteAllText(login, File.ReadAllText(login).Replace("\"tutorial_step\": 7", "\"tutorial_step\": " + step));
+            host.Boot();
+            GameHost.UntilScene<TitleScene>();
+            GameHost.Until(() => host.Requests("/api/startup/login").Length == 1, "login");
+            SceneLoader.Instance.StartCoroutine(Master.MasterManager.Instance.Load());
+            GameHost.Until(() => Master.MasterManager.Instance.MitamaTable != null, "master");
+        }
+
+        /// <summary>Steps frames, tapping Tokinmaru's messages on, until the condition holds.</summary>
+        static void TapUntil(System.Func<bool> condition, string what)
+        {
+            GameHost.Until(() => { foreach (var d in Object.FindObjectsOfType<BattleTokinmaruDialog>()) d.onClick(); return condition(); }, what);
+        }
+
+        /// <summary>Waits for the story scene's root and hides its panels, as the scene file has them, before the scenario plays.</summary>
+        static TutorialScenarioScene Story()
+        {
+            GameHost.Until(() => Object.FindObjectOfType<TutorialScenarioScene>() != null, "story scene");
+            var story = Object.FindObjectOfType<TutorialScenarioScene>();
+            foreach (var panel in new[] { story.dialogPanel, story.ruleDialogPanel, story.inputPanel }) panel.gameObject.SetActive(false);
+            return story;
+        }
+
+        static bool In(string scene) { return !SceneLoader.Instance.isLoading && SceneLoader.Instance.currentSceneName == scene; }
+
+        [Fact]
+        public void J3_FirstRunSavesEachStepAndEndsAtHome()
+        {
+            using (var host = new GameHost())
+            using (new TutorialStage())
+            {
+                AdvEngine.Scenarios.Clear();
+                AdvEngine.Scenarios["SC50000"] = new[] { "InputWait", "SelectWait" }.Select(n => new AdvCommandSendMessage(n)).ToList();
+                Boot(host);
+                TutorialManager.Instance.ResumeStep();
+                var story = Story();
+                GameHost.Until(() => story.dialogPanel.gameObject.activeSelf, "gender dialog");
+                story.OnClickFemaleButton();
+                story.OnClickSubmitButton();
+                GameHost.Until(() => story.ruleDialogPanel.gameObject.activeSelf, "rule question");
+                story.OnClickNoButton();
+                GameHost.Until(() => In("BattleScene") && BattleTutorialManager.Instance.tutorialData != null, "tutorial battle");
+                Assert.True(((BattleScene.SceneParam)SceneLoader.Instance.sceneParam).isTutorial);
+                // The battle won, as BattleScene ends a tutorial battle.
+                BattleTutorialManager.Instance.StartCoroutine(BattleTutorialManager.Instance.finalPresentation());
+                TapUntil(() => TutorialManager.Instance == null, "tutorial end");
+                Assert.True(In("HomeScene"));
+                Assert.Equal(Enumerable.Range(1, 7).Select(i => "{\"step\":" + i + "}"), host.Requests("/api/user/update_tutorial").Select(r => r.Body));
+                Assert.Equal("{\"koma_style\":2}", host.Requests("/api/user/update_koma").Single().Body);
+                Assert.Contains(System.Uri.EscapeDataString("コハク"), host.Requests("/api/user/update_name").Single().Body);
+                Assert.Equal("{\"sex\":2}", host.Requests("/api/user/update_sex").Single().Body);
+            }
+        }
+
+        /// <summary>What TutorialManager keeps of the answer (its own type is private).</summary>
+        class RuleState { public bool isShowRule; }
+
+        [Theory]
+        [InlineData(true, Const.ConstBattle.TutorialState.All)]   // rules wanted: every lesson, then the boss
+        [InlineData(false, Const.ConstBattle.TutorialState.Boss)] // no rules: the boss battle only
+        public void RulesAnswerPicksTheTutorialBattle(bool showRules, Const.ConstBattle.TutorialState expected)
+        {
+            using (var host = new GameHost())
+            using (new TutorialStage())
+            {
+                AdvEngine.Scenarios.Clear();
+                AdvEngine.Scenarios["SC50000"] = new[] { new AdvCommandSendMessage("SelectWait") }.ToList();
+                Boot(host, 3);
+                TutorialManager.Instance.ResumeStep();
+                var story = Story();
+                GameHost.Until(() => story.ruleDialogPanel.gameObject.activeSelf, "rule question");
+                if (showRules) story.OnClickYesButton(); else story.OnClickNoButton();
+                GameHost.Until(() => In("BattleScene"), "tutorial battle");
+                Assert.Equal(expected, ((BattleScene.SceneParam)SceneLoader.Instance.sceneParam).tutorialState);
+                Assert.Equal("{\"step\":4}", host.Requests("/api/user/update_tutorial").Single().Body);
+                Assert.Equal(showRules, PersistentData.Load<RuleState>("battle_tutorial_state.dat").isShowRule);
+            }
+        }
+
+        [Fact]
+        public void BannedNameIsRefusedAndThePresetComesBack()
+        {
+            using (var host = new GameHost())
+            {
+                host.Reply("api/system/ng_word", 0, "{\"result\":false}");
+                AdvEngine.Scenarios.Clear();
+                AdvEngine.Scenarios["SC50000"] = new[] { new AdvCommandSendMessage("InputWait") }.ToList();
+                Boot(host, 3);
+                TutorialManager.Instance.ResumeStep();
+                var story = Story();
+                GameHost.Until(() => story.dialogPanel.gameObject.activeSelf, "gender dialog");
+                story.OnClickMaleButton();
+                story.inputObject.value = "わるいことば";
+                story.OnClickSubmitButton();
+                GameHost.Until(() => Object.FindObjectOfType<DialogPanel>() != null, "refusal");
+                Assert.Equal("禁止されているワードが含まれています", Object.FindObjectOfType<DialogPanel>().windowText.text);
+                GameHost.Click(Object.FindObjectOfType<DialogPanel>().okButton);
+                PlayerLoop.RunFor(1f);
+                Assert.Equal("コタロウ", story.inputObject.value);
+                Assert.True(story.inputPanel.gameObject.activeSelf && !story.engine.IsEndScenario);
+                Assert.Empty(host.Requests("/api/user/update_name"));
+                Assert.Empty(host.Requests("/api/user/update_tutorial"));
+            }
+        }
+
+        [Fact]
+        public void J3b_MenuLessonStartsTheTutorialBattleAndReturns()
+        {
+            using (var host = new GameHost())
+            using (new TutorialStage())
+            {
+                Boot(host, 7);
+                SceneLoader.Instance.StartCoroutine(GameDataManager.Instance.refresh(null));
+                GameHost.Until(() => GameDataManager.Instance.User != null, "home data");
+                SceneLoader.Instance.loadScene("HomeScene");
+                var home = GameHost.UntilScene<HomeScene>();
+                GameHost.Until(() => home.isReady, "home ready");
+                var footer = home.GetComponentInChildren<Garberex.Panel.FooterPanelControl>();
+                var menuButton = footer.transform.Find("MenuButton").gameObject.AddComponent<UIButton>();
+                EventDelegate.Add(menuButton.onClick, footer.onClickHandler);
+                GameHost.Click(menuButton);
+                PlayerLoop.RunFor(1f);
+                Object.FindObjectOfType<MenuPanelControl>().OnClickBeginnerButton();
+                PlayerLoop.RunFor(1f);
+                var lessons = Object.FindObjectOfType<Garberex.UI.BeginnerPopWindow>();
+                lessons.OnClickSelectButton(lessons.transform.Find("Button_manual_2").gameObject);
+                lessons.ConfirmDialogOnYes();
+                GameHost.Until(() => In("BattleScene") && BattleTutorialManager.Instance.tutorialData != null, "tutorial battle");
+                var battle = (BattleScene.SceneParam)SceneLoader.Instance.sceneParam;
+                Assert.True(battle.isTutorial);
+                Assert.Equal(Const.ConstBattle.TutorialState.Nari, battle.tutorialState);
+                // The lesson over, as TeachingManager ends it: a lesson from the menu goes back there.
+                BattleTutorialManager.Instance.onFinishState();
+                GameHost.Until(() => In("HomeScene"), "back home");
+            }
+        }
+    }
 }

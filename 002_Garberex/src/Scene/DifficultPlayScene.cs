@@ -85,7 +85,7 @@ public class DifficultPlayScene : SceneRoot<DifficultPlayScene> {
 		// With no SceneParam, currentPoser stays unset and the poser_id line below would fail.
 		if(param != null) {
 			currentPoser = param.poser;
-			// A one-move puzzle loads tutorial-type data; anything longer loads stage data.
+			// A one-move puzzle loads the normal kifu set; anything longer loads the hard set.
 			if(currentPoser.moves == 1) {
 				isPlayMode = false;
 			} else {	

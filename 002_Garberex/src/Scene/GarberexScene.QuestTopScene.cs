@@ -973,9 +973,6 @@ namespace Garberex.Scene
                     case QuestTopScene.State.SelectQuestStage:
                         //00898196 操作不能状態になっているのを解除
                         this._BgController.isFixing = false;
-                        // This picks the district again from the server's current data, or keeps
-                        // the present one if it is still valid.
-                        this.QuestData.ResetDistrict();
                         this.togglePanels(this._QuestRootPanel.name, false);
 					break;
 

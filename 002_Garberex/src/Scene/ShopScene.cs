@@ -1214,7 +1214,7 @@ namespace Garberex.Scene
         /// </summary>
         void updateUserItemNum(Item target, int updateNum)
         {
-            var isNewItem = false;
+            var isNewItem = true;
 
             if (_user_items != null)
             {                               
@@ -1235,6 +1235,7 @@ namespace Garberex.Scene
                 //存在しないアイテムは新規追加
                 if(isNewItem)
                 {
+                    target.num = updateNum;
                     items.Add(target);
                     _user_items = items.ToArray();
                 }

@@ -21,7 +21,8 @@ public class Script_SpriteStudio_PartsRoot : MonoBehaviour
     const float FramePerSecond = 60f;
     const int FramesWithoutInformation = 3;
 
-    public Library_SpriteStudio.AnimationInformationPlay[] ListInformationPlay;
+    // A prefab made from an sspj holds its animations; the art isn't here, so each holds the one the code plays first.
+    public Library_SpriteStudio.AnimationInformationPlay[] ListInformationPlay = { new Library_SpriteStudio.AnimationInformationPlay { Name = "anime_1", FrameEnd = FramesWithoutInformation - 1 } };
     /// <summary>Called once the animation has played its times; returning false destroys the object, as SpriteStudio does.</summary>
     public Library_SpriteStudio.FunctionCallBackPlayEnd FunctionPlayEnd;
 

@@ -180,7 +180,9 @@ namespace UnityEngine
     {
         public static Color color { get; set; } = Color.white;
         public static bool enabled { get; set; } = true;
-        public static bool Button(Rect position, string text) { return false; }
+        /// <summary>Host/tests: the label of a button to press; the next GUI.Button with that label reports the click, once.</summary>
+        public static string Press;
+        public static bool Button(Rect position, string text) { if (text == null || text != Press) return false; Press = null; return true; }
         public static bool Button(Rect position, Texture image) { return false; }
         public static void Label(Rect position, string text) { }
         public static void Box(Rect position, string text) { }

@@ -7,7 +7,7 @@ namespace UnityEngine
 {
     internal static class Placeholders
     {
-        internal const int MaxDepth = 2;
+        internal const int MaxDepth = 3;
 
         internal static bool CanAdd(Type t)
         {
@@ -28,8 +28,8 @@ namespace UnityEngine
                 {
                     if (typeof(Object).IsAssignableFrom(ft))
                     {
-                        if ((v as Object) != null || depth >= MaxDepth) continue;
-                        var ph = Make(ft, f.Name, comp.transform, depth + 1);
+                        if ((v as Object) != null) continue;
+                        var ph = Holder(ft, comp.transform) ?? (depth >= MaxDepth ? null : Make(ft, f.Name, comp.transform, depth + 1));
                         if (ph != null) f.SetValue(comp, ph);
                     }
                     else if (v == null)
@@ -41,6 +41,15 @@ namespace UnityEngine
                 }
                 catch (Exception e) { Debug.LogException(e); }
             }
+        }
+
+        // A part's link to the object that holds it (e.g. Automation -> its VirtualBoard) points at that holder, as in the scene.
+        static Component Holder(Type ft, Transform from)
+        {
+            if (!typeof(Component).IsAssignableFrom(ft) || ft.Assembly == typeof(Object).Assembly) return null;
+            for (Transform t = from.m_Parent; t != null; t = t.m_Parent)
+                foreach (var own in t.gameObject.m_Components) if (!own.m_Destroyed && ft.IsInstanceOfType(own)) return own;
+            return null;
         }
 
         static Object Make(Type ft, string name, Transform parent, int depth)

@@ -40,6 +40,7 @@ namespace UnityEngine
             s_Time += s_Delta; s_Unscaled += deltaTime;
             var loads = s_Loads.ToArray(); s_Loads.Clear();
             foreach (var l in loads) Guard(l);
+            if (loads.Length > 0) ResumeLoaded();  // as in Unity, a coroutine waiting on a scene load goes on as it completes: after the new objects' Awake, before their Start
             WaitForNetwork();
             RunStarts();
             foreach (var mb in s_Behaviours.ToArray())
@@ -271,6 +272,12 @@ namespace UnityEngine
             }
         }
 
+        static void ResumeLoaded()
+        {
+            foreach (var c in s_Coroutines.ToArray())
+                if (!c.m_Done && c.m_Wait == Coroutine.Wait.Async && c.m_Op.isDone && s_Frame >= c.m_ResumeFrame) Advance(c);
+        }
+
         static void Finish(Coroutine c)
         {
             c.m_Done = true;
@@ -408,7 +415,7 @@ namespace UnityEngine
             if (!s_LoadedScenes.Contains(name)) s_LoadedScenes.Add(name);
             Type type = FindSceneType(name);
             s_CreationScene = name;
-            try { CreateSceneObject(name, type == null ? new Type[0] : new[] { type }).m_SceneRoot = true; }
+            try { CreateSceneObject(name, type == null ? new Type[0] : new[] { typeof(UIRoot), type }).m_SceneRoot = true; }  // each NGUI scene holds its UI Root
             finally { s_CreationScene = s_ActiveScene; }
             SceneManager.RaiseLoaded(name, mode);
         }
