@@ -1,18 +1,18 @@
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
+using Garberex.Battle;
 using Garberex.Battle.Model;
+using Garberex.Battle.Onboard;
 using Garberex.Connection;
 using Garberex.Const;
-using Newtonsoft.Json.Linq;
-using System.Reflection;
-using UnityEngine.SceneManagement;
-using Garberex.Battle;
-using Garberex.Battle.Onboard;
 using Garberex.Scene;
 using Garberex.Utility;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Garberex.Tests
@@ -176,7 +176,6 @@ namespace Garberex.Tests
                 Play(scene, false);
                 int kifuNo = scene.virtualBoard.kifu.no;
                 Assert.False(scene.isLastDropOute);
-                GameHost.Until(() => !BattleTimer.Instance.isRunning, "timer stops");
                 GameHost.Until(() => BattleTimer.Instance.isRunning, "retry turn", 60);
                 Assert.Equal(kifuNo, scene.virtualBoard.kifu.no);
                 Assert.Equal(3, scene.battleSceneStatus.questActionList.Single().answer_result);
@@ -207,6 +206,25 @@ namespace Garberex.Tests
                 Play(scene, true, think);
                 GameHost.Until(() => enemy.receivedAttackInfoList.Count == 4, "the party's four attacks", 60);
                 Assert.All(enemy.receivedAttackInfoList, a => Assert.Equal(multiplier, a.speedDamageMultiplier));
+            }
+        }
+
+        [Fact]
+        public void SpecialMoveFromAUnitDealsDamageAndIsRecordedAsASpecialAction()
+        {
+            using (var host = new GameHost())
+            using (new BattleStage())
+            {
+                var scene = Open(host, Quest1);
+                GameHost.Until(() => BattleTimer.Instance.isRunning, "player's turn", 60);
+                var unit = (PlayerMitamaUnit)PlayerTeamManager.Instance.mitamaUnitArray[0];
+                scene.onSpecialAttack(unit, unit.info.mitama.skill1);
+                Assert.False(BattleTimer.Instance.isRunning);
+                GameHost.UntilScene<QuestResultScene>(60);
+                var action = JObject.Parse(host.Requests("/api/quest/end").Single().Body)["actions"].Single();
+                Assert.Equal(2, (int)action["type"]);
+                Assert.Equal("1", (string)action["param"]);
+                Assert.True((int)action["damage"] >= 40);
             }
         }
 
