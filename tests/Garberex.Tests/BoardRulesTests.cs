@@ -14,7 +14,7 @@ namespace Garberex.Tests
     public sealed class BoardFixture : IDisposable
     {
         readonly GameHost host = new GameHost();
-        readonly BattleTests.BattleStage stage = new BattleTests.BattleStage();
+        readonly BattleStage stage = new BattleStage();
         public readonly BattleScene Scene;
 
         public BoardFixture()

@@ -24,6 +24,7 @@ namespace Garberex.Tests
         public GameHost()
         {
             PlayerLoop.Reset();
+            UnityEngine.Random.seed = 1;
             string root = Path.Combine(Path.GetTempPath(), "garberex-tests", Guid.NewGuid().ToString("N"));
             SaveDir = Path.Combine(root, "save");
             DataDir = Path.Combine(root, "data");

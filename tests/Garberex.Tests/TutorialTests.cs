@@ -1,6 +1,8 @@
 using System.IO;
 using System.Linq;
 using Garberex.Battle;
+using Garberex.Battle.Onboard;
+using Garberex.Data.Battle;
 using Garberex.Scene;
 using Garberex.Tutorial;
 using Garberex.Utility;
@@ -62,6 +64,28 @@ namespace Garberex.Tests
             return story;
         }
 
+        /// <summary>A drag of the piece to the square, as the player's finger does it.</summary>
+        static void Drag(Koma koma, GridPosition to)
+        {
+            koma.OnPress(true);
+            koma.transform.localPosition = BattleUtil.CalcKomaDrawPosition(to);
+            koma.OnPress(false);
+        }
+
+        /// <summary>Plays the tutorial board's answer; on board 10 taps the first unit and fires its special, as its dialog's skill button does.</summary>
+        static int Answer(BattleScene scene)
+        {
+            var board = scene.virtualBoard;
+            if (board.kifu.no == 10)
+            {
+                var unit = (PlayerMitamaUnit)PlayerTeamManager.Instance.mitamaUnitArray[0];
+                unit.onClickHandler();
+                scene.onSpecialAttack(unit, unit.info.mitama.skill1);
+            }
+            else Drag(board.komaList[board.kifu.answers[0].koma_id], board.kifu.answers[0].position);
+            return board.kifu.no;
+        }
+
         static bool In(string scene) { return !SceneLoader.Instance.isLoading && SceneLoader.Instance.currentSceneName == scene; }
 
         [Fact]
@@ -69,6 +93,7 @@ namespace Garberex.Tests
         {
             using (var host = new GameHost())
             using (new TutorialStage())
+            using (new BattleStage())
             {
                 AdvEngine.Scenarios.Clear();
                 AdvEngine.Scenarios["SC50000"] = new[] { "InputWait", "SelectWait" }.Select(n => new AdvCommandSendMessage(n)).ToList();
@@ -82,9 +107,12 @@ namespace Garberex.Tests
                 story.OnClickNoButton();
                 GameHost.Until(() => In("BattleScene") && BattleTutorialManager.Instance.tutorialData != null, "tutorial battle");
                 Assert.True(((BattleScene.SceneParam)SceneLoader.Instance.sceneParam).isTutorial);
-                // The battle won, as BattleScene ends a tutorial battle.
-                BattleTutorialManager.Instance.StartCoroutine(BattleTutorialManager.Instance.finalPresentation());
-                TapUntil(() => TutorialManager.Instance == null, "tutorial end");
+                // The boss battle as the player plays it, Tokinmaru's messages tapped on: each board answered at once
+                // (board 9 asks for an excellent speed), board 10 with the special he asks for. Its win ends the tutorial battle.
+                var scene = Object.FindObjectOfType<BattleScene>();
+                var boards = new System.Collections.Generic.List<int>();
+                TapUntil(() => { if (In("BattleScene") && BattleTimer.Instance.isRunning && scene.isUiEnabled) boards.Add(Answer(scene)); return TutorialManager.Instance == null; }, "tutorial end");
+                Assert.Equal(new[] { 7, 8, 9, 10 }, boards);
                 Assert.True(In("HomeScene"));
                 Assert.Equal(Enumerable.Range(1, 7).Select(i => "{\"step\":" + i + "}"), host.Requests("/api/user/update_tutorial").Select(r => r.Body));
                 Assert.Equal("{\"koma_style\":2}", host.Requests("/api/user/update_koma").Single().Body);
@@ -149,6 +177,7 @@ namespace Garberex.Tests
         {
             using (var host = new GameHost())
             using (new TutorialStage())
+            using (new BattleStage())
             {
                 Boot(host, 7);
                 SceneLoader.Instance.StartCoroutine(GameDataManager.Instance.refresh(null));
@@ -170,9 +199,29 @@ namespace Garberex.Tests
                 var battle = (BattleScene.SceneParam)SceneLoader.Instance.sceneParam;
                 Assert.True(battle.isTutorial);
                 Assert.Equal(Const.ConstBattle.TutorialState.Nari, battle.tutorialState);
-                // The lesson over, as TeachingManager ends it: a lesson from the menu goes back there.
-                BattleTutorialManager.Instance.onFinishState();
+                // The lesson as the player takes it: a piece, then the rook or bishop, moved into the enemy camp and
+                // promoted, Next after each; then "no" to seeing it again, and a lesson from the menu goes back there.
+                var scene = Object.FindObjectOfType<BattleScene>();
+                var panel = BattleTutorialManager.Instance.tutorialPanel;
+                var promoted = new System.Collections.Generic.List<Const.KomaType>();
+                for (int i = 0; i < 2; i++)
+                {
+                    TapUntil(() => scene.isUiEnabled, "lesson board " + i);
+                    var koma = scene.virtualBoard.komaList.Values.First(k => k.storeMovableGridPosList().Any(p => p.y >= 6));
+                    Drag(koma, koma.storeMovableGridPosList().First(p => p.y >= 6));
+                    var dialog = Object.FindObjectOfType<Garberex.Battle.UI.NariConfirmDialog>();
+                    var yes = new GameObject("YesButton").AddComponent<UIButton>();
+                    yes.transform.parent = dialog.transform;
+                    EventDelegate.Add(yes.onClick, dialog.onClikcHandler);
+                    GameHost.Click(yes);
+                    promoted.Add(koma.info.koma_type);
+                    TapUntil(() => panel.transform.Find("nextButton").gameObject.activeSelf, "Next");
+                    panel.onNextClick();
+                }
+                TapUntil(() => Object.FindObjectOfType<BattleTutorialRetryDialog>() != null, "retry question");
+                GameHost.Click(Object.FindObjectOfType<BattleTutorialRetryDialog>().transform.Find("_CancelButton"));
                 GameHost.Until(() => In("HomeScene"), "back home");
+                Assert.Equal(new[] { Const.KomaType.TOKIN, Const.KomaType.RYU }, promoted);
             }
         }
     }
