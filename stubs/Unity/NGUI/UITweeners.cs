@@ -31,7 +31,6 @@ public abstract class UITweener : MonoBehaviour
         }
     }
 
-    public float tweenFactor { get { return mFactor; } set { mFactor = Mathf.Clamp01(value); } }
 
     protected virtual void Start() { DoUpdate(); }
     protected virtual void Update() { DoUpdate(); }

@@ -52,7 +52,6 @@ namespace UnityEngine
         public static ResourceRequest LoadAsync<T>(string path) where T : Object { return LoadAsync(path, typeof(T)); }
         public static ResourceRequest LoadAsync(string path, Type type) { return AsyncOperation.Done(new ResourceRequest { m_Asset = Load(path, type) }); }
         public static AsyncOperation UnloadUnusedAssets() { return AsyncOperation.Done(new AsyncOperation()); }
-        public static void UnloadAsset(Object assetToUnload) { }
     }
 
     [Serializable]
@@ -106,13 +105,8 @@ namespace UnityEngine
             if (ab != null) ab.name = Path.GetFileName(path);
             return ab;
         }
-        public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary) { return AsyncOperation.Done(new AssetBundleCreateRequest { m_Bundle = LoadFromMemory(binary) }); }
-        public static AssetBundleCreateRequest LoadFromFileAsync(string path) { return AsyncOperation.Done(new AssetBundleCreateRequest { m_Bundle = LoadFromFile(path) }); }
 
-        public bool isStreamedSceneAssetBundle { get { return false; } }
-        public Object mainAsset { get { return null; } }
         public string[] GetAllAssetNames() { var r = new string[m_Entries.Count]; for (int i = 0; i < r.Length; i++) r[i] = m_Entries[i].Key; return r; }
-        public string[] GetAllScenePaths() { return new string[0]; }
         public bool Contains(string name) { return Find(name) != null; }
 
         string Find(string name)
@@ -199,8 +193,6 @@ namespace UnityEngine
             }
             return m;
         }
-        public string[] GetAllAssetBundles() { return m_Names.ToArray(); }
-        public string[] GetAllAssetBundlesWithVariant() { return new string[0]; }
         public Hash128 GetAssetBundleHash(string assetBundleName) { return m_Hashes.TryGetValue(assetBundleName, out var h) ? h : new Hash128(); }
         public string[] GetDirectDependencies(string assetBundleName) { return m_Deps.TryGetValue(assetBundleName, out var d) ? (string[])d.Clone() : new string[0]; }
         public string[] GetAllDependencies(string assetBundleName)
@@ -231,8 +223,6 @@ namespace UnityEngine
         }
         public static bool ready { get { return true; } }
         public static bool enabled { get; set; } = true;
-        public static long maximumAvailableDiskSpace { get; set; } = long.MaxValue;
-        public static long spaceOccupied { get { if (!Directory.Exists(Folder)) return 0; long n = 0; foreach (var f in Directory.GetFiles(Folder)) n += new FileInfo(f).Length; return n; } }
         public static bool IsVersionCached(string url, Hash128 hash) { return File.Exists(PathFor(url, hash.ToString())); }
         public static bool IsVersionCached(string url, int version) { return File.Exists(PathFor(url, "v" + version)); }
         public static bool CleanCache()
@@ -244,16 +234,11 @@ namespace UnityEngine
 
     // ---- art holders (no rendering) ----
     public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-    public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
-    public enum TextureWrapMode { Repeat = 0, Clamp = 1 }
     public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7 }
     public class Texture : Object
     {
         public virtual int width { get; set; } = 2;
         public virtual int height { get; set; } = 2;
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode { get; set; }
-        public int anisoLevel { get; set; }
     }
     public class Texture2D : Texture
     {
@@ -261,13 +246,7 @@ namespace UnityEngine
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
         public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height) { this.format = format; }
         public TextureFormat format { get; private set; } = TextureFormat.RGBA32;
-        public bool LoadImage(byte[] data) { return data != null; }
-        public void SetPixel(int x, int y, Color color) { }
-        public Color GetPixel(int x, int y) { return Color.clear; }
         public void Apply() { }
-        public byte[] EncodeToPNG() { return new byte[0]; }
-        public static Texture2D whiteTexture { get { return new Texture2D(4, 4); } }
-        public static Texture2D blackTexture { get { return new Texture2D(4, 4); } }
     }
     public class RenderTexture : Texture
     {
@@ -276,8 +255,6 @@ namespace UnityEngine
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
         public bool Create() { return true; }
-        public void Release() { }
-        public bool IsCreated() { return true; }
         public static RenderTexture active { get; set; }
     }
     public class Sprite : Object
@@ -289,14 +266,10 @@ namespace UnityEngine
     public class AudioClip : Object
     {
         public float length { get; set; }
-        public int samples { get; set; }
-        public int channels { get; set; } = 2;
-        public int frequency { get; set; } = 44100;
     }
     public class Shader : Object
     {
         public static Shader Find(string name) { return new Shader { name = name }; }
-        public static int PropertyToID(string name) { return name.GetHashCode(); }
     }
     public class Material : Object
     {
@@ -309,26 +282,9 @@ namespace UnityEngine
         public Color color { get; set; } = Color.white;
         public int renderQueue { get; set; } = 3000;
         public void SetFloat(string name, float value) { m_Values[name] = value; }
-        public float GetFloat(string name) { return m_Values.TryGetValue(name, out var v) && v is float f ? f : 0f; }
-        public void SetColor(string name, Color value) { m_Values[name] = value; }
-        public Color GetColor(string name) { return m_Values.TryGetValue(name, out var v) && v is Color c ? c : Color.clear; }
-        public void SetTexture(string name, Texture value) { m_Values[name] = value; }
-        public Texture GetTexture(string name) { return m_Values.TryGetValue(name, out var v) ? v as Texture : null; }
-        public void SetInt(string name, int value) { m_Values[name] = (float)value; }
-        public void SetVector(string name, Vector4 value) { m_Values[name] = value; }
-        public bool HasProperty(string name) { return true; }
     }
     public class Font : Object
     {
         public Material material { get; set; }
-        public bool dynamic { get { return true; } }
-    }
-    public class Mesh : Object
-    {
-        public Vector3[] vertices { get; set; } = new Vector3[0];
-        public int[] triangles { get; set; } = new int[0];
-        public Vector2[] uv { get; set; } = new Vector2[0];
-        public Color[] colors { get; set; } = new Color[0];
-        public void Clear() { vertices = new Vector3[0]; triangles = new int[0]; uv = new Vector2[0]; colors = new Color[0]; }
     }
 }

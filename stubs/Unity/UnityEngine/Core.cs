@@ -9,15 +9,10 @@ namespace UnityEngine
     {
         public static float deltaTime { get { return PlayerLoop.s_Delta; } }
         public static float unscaledDeltaTime { get { return PlayerLoop.s_UnscaledDelta; } }
-        public static float smoothDeltaTime { get { return PlayerLoop.s_Delta; } }
         public static float time { get { return (float)PlayerLoop.s_Time; } }
         public static float unscaledTime { get { return (float)PlayerLoop.s_Unscaled; } }
-        public static float timeSinceLevelLoad { get { return (float)PlayerLoop.s_Time; } }
         public static float realtimeSinceStartup { get { return (float)PlayerLoop.s_Unscaled; } }
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float maximumDeltaTime { get; set; } = 0.333f;
-        public static float timeScale { get { return PlayerLoop.s_TimeScale; } set { PlayerLoop.s_TimeScale = value; } }
-        public static int frameCount { get { return PlayerLoop.s_Frame; } }
     }
 
     // Deterministic per seed: xorshift128 with its own seeding.
@@ -49,11 +44,6 @@ namespace UnityEngine
         {
             get { float a = Range(0f, 2f * Mathf.PI), r = Mathf.Sqrt(value); return new Vector2(Mathf.Cos(a) * r, Mathf.Sin(a) * r); }
         }
-        public static Vector3 onUnitSphere
-        {
-            get { float zz = Range(-1f, 1f), a = Range(0f, 2f * Mathf.PI), r = Mathf.Sqrt(1f - zz * zz); return new Vector3(r * Mathf.Cos(a), r * Mathf.Sin(a), zz); }
-        }
-        public static Vector3 insideUnitSphere { get { return onUnitSphere * Mathf.Pow(value, 1f / 3f); } }
         public static Quaternion rotation { get { return Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f)); } }
     }
 
@@ -78,13 +68,10 @@ namespace UnityEngine
         public static void LogWarningFormat(string format, params object[] args) { Write(LogType.Warning, string.Format(format, args)); }
         public static void LogError(object message) { Write(LogType.Error, S(message)); }
         public static void LogError(object message, Object context) { Write(LogType.Error, S(message)); }
-        public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, string.Format(format, args)); }
         public static void LogException(Exception exception) { Write(LogType.Exception, S(exception)); }
         public static void LogException(Exception exception, Object context) { Write(LogType.Exception, S(exception)); }
         public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
         public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, S(message)); }
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f) { }
         public static void Break() { }
     }
 
@@ -95,8 +82,6 @@ namespace UnityEngine
     }
 
     public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
-    public enum NetworkReachability { NotReachable = 0, ReachableViaCarrierDataNetwork = 1, ReachableViaLocalAreaNetwork = 2 }
-    public enum SystemLanguage { English = 10, Japanese = 22, Unknown = 42 }
 
     public static class Application
     {
@@ -105,23 +90,13 @@ namespace UnityEngine
         internal static void RaiseLog(string text, LogType type) { logMessageReceived?.Invoke(text, "", type); }
 
         public static string persistentDataPath { get { return PlayerLoop.PersistentDataPath; } }
-        public static string temporaryCachePath { get { string p = Path.Combine(PlayerLoop.PersistentDataPath, "tmp"); Directory.CreateDirectory(p); return p; } }
-        public static string dataPath { get { return PlayerLoop.DataPath; } }
-        public static string streamingAssetsPath { get { return Path.Combine(PlayerLoop.DataPath, "StreamingAssets"); } }
         public static void OpenURL(string url) { Debug.Log("Application.OpenURL: " + url); }
         public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
         public static string version { get { return "1.0.0"; } }
-        public static string unityVersion { get { return "5.4.0f3"; } }
         public static string bundleIdentifier { get { return "com.example.game"; } }
         public static string identifier { get { return bundleIdentifier; } }
-        public static string productName { get { return "Game"; } }
         public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
-        public static bool isEditor { get { return false; } }
         public static bool isPlaying { get { return true; } }
-        public static bool isMobilePlatform { get { return true; } }
-        public static SystemLanguage systemLanguage { get { return SystemLanguage.Japanese; } }
-        public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
         public static void Quit() { Debug.Log("Application.Quit"); }
     }
 
@@ -129,7 +104,6 @@ namespace UnityEngine
     {
         public static string operatingSystem { get { return "Android OS (headless stand-in, " + Environment.OSVersion.VersionString + ")"; } }
         public static string deviceModel { get { return "Headless StandIn"; } }
-        public static string deviceName { get { return Environment.MachineName; } }
         public static string deviceUniqueIdentifier
         {
             get
@@ -142,34 +116,23 @@ namespace UnityEngine
                 }
             }
         }
-        public static int systemMemorySize { get { return 2048; } }
-        public static string graphicsDeviceName { get { return "None"; } }
     }
 
-    public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5 }
-    public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
     public static class Screen
     {
         public static int width { get; set; } = 640;
         public static int height { get; set; } = 1136;
-        public static float dpi { get { return 326f; } }
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
-        public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
-        public static void SetResolution(int w, int h, bool fullscreen) { width = w; height = h; }
     }
 
     public static class QualitySettings
     {
         public static int vSyncCount { get; set; }
-        public static int antiAliasing { get; set; }
     }
 
     public static class Profiler
     {
         public static int maxNumberOfSamplesPerFrame { get; set; }
         public static bool enabled { get; set; }
-        public static void BeginSample(string name) { }
-        public static void EndSample() { }
     }
 
     public struct LayerMask
@@ -191,13 +154,6 @@ namespace UnityEngine
                 return i;
             }
         }
-        public static string LayerToName(int layer)
-        {
-            if (layer >= 0 && layer < s_Builtin.Length && s_Builtin[layer] != null) return s_Builtin[layer];
-            lock (s_Custom) foreach (var kv in s_Custom) if (kv.Value == layer) return kv.Key;
-            return "";
-        }
-        public static int GetMask(params string[] names) { int m = 0; foreach (var n in names) m |= 1 << NameToLayer(n); return m; }
     }
 
     public class ScriptableObject : Object
@@ -224,10 +180,6 @@ namespace UnityEngine
         public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
         public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; m_Type2 = requiredComponent3; }
     }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) { } public AddComponentMenu(string menuName, int order) { } }
     [AttributeUsage(AttributeTargets.Method)] public sealed class ContextMenu : Attribute { public ContextMenu(string itemName) { } }
-    [AttributeUsage(AttributeTargets.Method)] public sealed class RuntimeInitializeOnLoadMethodAttribute : Attribute { }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class CreateAssetMenuAttribute : Attribute { public string menuName { get; set; } public string fileName { get; set; } public int order { get; set; } }
 }

@@ -29,7 +29,6 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { m_Seconds = seconds; }
     }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
 
     public abstract class CustomYieldInstruction : IEnumerator
     {
@@ -64,7 +63,6 @@ namespace UnityEngine
         public bool isDone { get { return m_IsDone; } }
         public float progress { get { return m_IsDone ? 1f : m_Progress; } }
         public int priority { get; set; }
-        public bool allowSceneActivation { get; set; } = true;
         public event Action<AsyncOperation> completed { add { if (m_IsDone) value(this); else m_Completed += value; } remove { m_Completed -= value; } }
         Action<AsyncOperation> m_Completed;
         internal void Complete() { m_IsDone = true; m_Progress = 1f; var c = m_Completed; m_Completed = null; c?.Invoke(this); }
@@ -80,11 +78,5 @@ namespace UnityEngine
         internal Object m_Asset;
         internal Object[] m_AllAssets;
         public Object asset { get { return m_Asset; } }
-        public Object[] allAssets { get { return m_AllAssets ?? (m_Asset != null ? new[] { m_Asset } : new Object[0]); } }
-    }
-    public class AssetBundleCreateRequest : AsyncOperation
-    {
-        internal AssetBundle m_Bundle;
-        public AssetBundle assetBundle { get { return m_Bundle; } }
     }
 }

@@ -41,8 +41,6 @@ namespace UnityEngine
         public Transform transform { get { return m_Transform; } }
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
-        public bool CompareTag(string t) { return tag == t; }
-        public bool isStatic { get; set; }
         public bool activeSelf { get { return m_ActiveSelf; } }
         public bool activeInHierarchy
         {
@@ -254,19 +252,6 @@ namespace UnityEngine
             foreach (var go in PlayerLoop.s_Objects.ToArray())
                 if (!go.m_Destroyed && go.name == name && go.activeInHierarchy) return go;
             return null;
-        }
-        public static GameObject FindWithTag(string tag)
-        {
-            foreach (var go in PlayerLoop.s_Objects.ToArray())
-                if (!go.m_Destroyed && go.tag == tag && go.activeInHierarchy) return go;
-            return null;
-        }
-        public static GameObject FindGameObjectWithTag(string tag) { return FindWithTag(tag); }
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            var l = new List<GameObject>();
-            foreach (var go in PlayerLoop.s_Objects.ToArray()) if (!go.m_Destroyed && go.tag == tag && go.activeInHierarchy) l.Add(go);
-            return l.ToArray();
         }
     }
 }

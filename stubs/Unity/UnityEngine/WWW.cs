@@ -16,7 +16,6 @@ namespace UnityEngine
         volatile bool m_Done;
         byte[] m_Bytes = new byte[0];
         string m_Error;
-        Dictionary<string, string> m_ResponseHeaders = new Dictionary<string, string>();
         AssetBundle m_Bundle;
         Texture2D m_Texture;
 
@@ -61,11 +60,6 @@ namespace UnityEngine
                 using (var resp = await s_Client.SendAsync(req).ConfigureAwait(false))
                 {
                     m_Bytes = await resp.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
-                    var rh = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-                    foreach (var h in resp.Headers) rh[h.Key.ToUpperInvariant()] = string.Join(",", h.Value);
-                    foreach (var h in resp.Content.Headers) rh[h.Key.ToUpperInvariant()] = string.Join(",", h.Value);
-                    rh["STATUS"] = "HTTP/1.1 " + (int)resp.StatusCode + " " + resp.ReasonPhrase;
-                    m_ResponseHeaders = rh;
                     if ((int)resp.StatusCode >= 400) m_Error = (int)resp.StatusCode + " " + resp.ReasonPhrase;
                     else if (cacheFile != null)
                     {
@@ -85,17 +79,11 @@ namespace UnityEngine
         public override bool keepWaiting { get { return !m_Done; } }
         public bool isDone { get { return m_Done; } }
         public float progress { get { return m_Done ? 1f : 0f; } }
-        public float uploadProgress { get { return m_Done ? 1f : 0f; } }
-        public int bytesDownloaded { get { return m_Done ? m_Bytes.Length : 0; } }
         public string url { get { return m_Url; } }
         public string error { get { return m_Done ? m_Error : null; } }
         public byte[] bytes { get { return m_Done ? m_Bytes : new byte[0]; } }
         public string text { get { return m_Done ? TextAsset.Decode(m_Bytes) : ""; } }
-        public Dictionary<string, string> responseHeaders { get { return m_Done ? m_ResponseHeaders : new Dictionary<string, string>(); } }
         public Texture2D texture { get { return m_Texture ?? (m_Texture = new Texture2D(2, 2) { name = Path.GetFileName(m_Url ?? "") }); } }
-        public Texture2D textureNonReadable { get { return texture; } }
-        public void LoadImageIntoTexture(Texture2D tex) { }
-        public AudioClip GetAudioClip(bool threeD) { return new AudioClip(); }
         public AssetBundle assetBundle
         {
             get
@@ -104,8 +92,6 @@ namespace UnityEngine
                 return m_Bundle;
             }
         }
-        public static string EscapeURL(string s) { return Uri.EscapeDataString(s ?? ""); }
-        public static string UnEscapeURL(string s) { return Uri.UnescapeDataString((s ?? "").Replace('+', ' ')); }
         public void Dispose() { }
     }
 }

@@ -10,7 +10,6 @@ namespace UnityEngine.Events
 
     public abstract class UnityEventBase
     {
-        public void RemoveAllListeners() { Clear(); }
         internal abstract void Clear();
     }
 
@@ -19,7 +18,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> m_Calls = new List<UnityAction>();
         public void AddListener(UnityAction call) { m_Calls.Add(call); }
-        public void RemoveListener(UnityAction call) { m_Calls.Remove(call); }
         internal override void Clear() { m_Calls.Clear(); }
         public void Invoke() { foreach (var c in m_Calls.ToArray()) c(); }
     }
@@ -29,7 +27,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction<T0>> m_Calls = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) { m_Calls.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { m_Calls.Remove(call); }
         internal override void Clear() { m_Calls.Clear(); }
         public void Invoke(T0 arg0) { foreach (var c in m_Calls.ToArray()) c(arg0); }
     }

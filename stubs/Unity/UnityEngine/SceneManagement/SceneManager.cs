@@ -11,9 +11,6 @@ namespace UnityEngine.SceneManagement
         readonly string m_Name;
         internal Scene(string name) { m_Name = name; }
         public string name { get { return m_Name; } }
-        public bool isLoaded { get { return m_Name != null && PlayerLoop.s_LoadedScenes.Contains(m_Name); } }
-        public bool IsValid() { return m_Name != null; }
-        public int buildIndex { get { return -1; } }
         public string path { get { return m_Name; } }
     }
 
@@ -22,9 +19,7 @@ namespace UnityEngine.SceneManagement
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
         internal static void RaiseLoaded(string name, LoadSceneMode mode) { sceneLoaded?.Invoke(new Scene(name), mode); }
 
-        public static int sceneCount { get { return PlayerLoop.s_LoadedScenes.Count; } }
         public static Scene GetActiveScene() { return new Scene(PlayerLoop.s_ActiveScene); }
-        public static Scene GetSceneByName(string name) { return PlayerLoop.s_LoadedScenes.Contains(name) ? new Scene(name) : new Scene(); }
 
         // The load happens at the start of the next frame (as Unity does), then the operation is done.
         public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
@@ -42,6 +37,5 @@ namespace UnityEngine.SceneManagement
             PlayerLoop.UnloadSceneNow(sceneName);
             return true;
         }
-        public static AsyncOperation UnloadSceneAsync(string sceneName) { UnloadScene(sceneName); return AsyncOperation.Done(new AsyncOperation()); }
     }
 }

@@ -5,7 +5,6 @@ namespace UnityEngine.UI
     {
         public virtual Color color { get; set; } = Color.white;
         public virtual Material material { get; set; }
-        public bool raycastTarget { get; set; } = true;
         public virtual void SetAllDirty() { }
     }
     public abstract class MaskableGraphic : Graphic { }
@@ -15,6 +14,5 @@ namespace UnityEngine.UI
         public virtual string text { get { return m_Text; } set { m_Text = value ?? ""; SetAllDirty(); } }
         public int fontSize { get; set; } = 14;
         public Font font { get; set; }
-        public bool supportRichText { get; set; } = true;
     }
 }
