@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Garberex.Const
 {
@@ -23,15 +24,7 @@ namespace Garberex.Const
 		/// <summary>
 		/// 成った後 → 成る前。キーにある駒が成駒
 		/// </summary>
-		public static readonly Dictionary<KomaType, KomaType> KomaNariReverseDic = new Dictionary<KomaType, KomaType>
-		{
-			{ KomaType.TOKIN,    KomaType.FU },
-			{ KomaType.NARIKYOU, KomaType.KYOUSYA },
-			{ KomaType.NARIKEI,  KomaType.KEIMA },
-			{ KomaType.NARIGIN,  KomaType.GIN },
-			{ KomaType.UMA,      KomaType.KAKU },
-			{ KomaType.RYU,      KomaType.HISYA },
-		};
+		public static readonly Dictionary<KomaType, KomaType> KomaNariReverseDic = KomaNariDic.ToDictionary(pair => pair.Value, pair => pair.Key);
 
 		/// <summary>
 		/// 駒画像名（先手・後手の接頭辞の後ろにつく）
