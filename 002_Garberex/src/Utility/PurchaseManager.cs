@@ -31,18 +31,6 @@ namespace Garberex.Utility
 			public string signature;
 		}
 
-		[Serializable]
-		public class PurchaseRecord
-		{
-			public PurchaseData.Status status;
-			public string product_id;
-			public string signature;
-			public string purchase_data;
-			public int price;
-			public string order_id;
-			public string message;
-		}
-
 		/// <summary>初期化失敗 (商品情報が取れない)</summary>
 		public event Action<string> PurchaseRejectEvent;
 		/// <summary>初期化成功</summary>
@@ -144,7 +132,7 @@ namespace Garberex.Utility
 		/// </summary>
 		public bool isIncompletePurchase()
 		{
-			PurchaseRecord record = PersistentData.Load<PurchaseRecord>(SAVE_FILENAME);
+			PurchaseData record = PersistentData.Load<PurchaseData>(SAVE_FILENAME);
 			return record != null && record.status == PurchaseData.Status.Requested;
 		}
 
@@ -153,7 +141,7 @@ namespace Garberex.Utility
 		/// </summary>
 		public void savePurchaseData(PurchaseData.Status status, string product_id, string signature, string purchase_data, int price, string order_id, string message)
 		{
-			PersistentData.Save(new PurchaseRecord
+			PersistentData.Save(new PurchaseData
 			{
 				status = status,
 				product_id = product_id,
