@@ -679,8 +679,8 @@ public class MitamaSelectPanel : MonoBehaviour
     /// <param name="tableIdx"></param>
     private void initInventoryItems(UIWidget table, int tableIdx)
     {
-        UIScrollView view = table.GetComponentInChildren<UIScrollView>();
-        UIGrid grid = view.GetComponentInChildren<UIGrid>();
+        UIScrollView view = table.GetComponentInChildren<UIScrollView>(true);
+        UIGrid grid = view.GetComponentInChildren<UIGrid>(true);
 
         UIWidget[] widget = grid.GetComponentsInChildren<UIWidget>()
             .Where(obj=>obj.transform.parent == grid.transform)

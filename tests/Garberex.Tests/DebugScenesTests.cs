@@ -102,6 +102,8 @@ namespace Garberex.Tests
                 Layout("HardModeTestScene", BoardObjects, LayBoard);
                 launcher.kifuHardTest();
                 var test = GameHost.UntilScene<HardModeTestScene>();
+                Assert.Matches(@"^\d{4}年\d\d月\d\d日 \d\d時\d\d分\d\d秒$", Field<UILabel>(launcher, "versionLabel").text);
+                Assert.Equal(Field<UILabel>(launcher, "versionLabel").text, Field<UILabel>(test, "labelVersion").text);
                 var seed = Field<UILabel>(test, "labelSeed");
                 GameHost.Until(() => seed.text.StartsWith("seed: "), "puzzle shown");
                 Assert.Contains(VirtualBoard.Instance.kifu.seed.ToString(), seed.text);
@@ -180,9 +182,9 @@ namespace Garberex.Tests
         {
             using (new GameHost())
             {
-                var go = PlayerLoop.CreateSceneObject("effect_test1", typeof(effect_test1));
+                PlayerLoop.CreateSceneObject("effect_test1", typeof(effect_test1));
                 GUI.Press = "たいりょく回復(小)";
-                go.SendMessage("OnGUI");
+                PlayerLoop.Step();
                 Assert.NotNull(GameObject.Find("ef_heal_s(Clone)"));
                 Assert.Null(GameObject.Find("ef_heal_l(Clone)"));
             }

@@ -287,6 +287,13 @@ namespace Garberex.Tests
                 GameHost.Until(() => host.Requests("/api/mitama/sell/exec").Length == 1, "sell exec");
                 Assert.Equal("{\"user_mitama_ids\":[3,4]}", host.Requests("/api/mitama/sell/exec")[0].Body);
                 GameHost.Until(() => GameDataManager.Instance.User.coin == 10300, "coins");
+                var label = GameObject.Find("mitamaNumLabel").GetComponent<UILabel>();
+                Assert.Equal("4/100", label.text);
+                var list = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(host.DataDir, "api/mitama/box/list.json")));
+                list["data"]["user_mitamas"] = new Newtonsoft.Json.Linq.JArray(list["data"]["user_mitamas"].Where(m => (int)m["id"] < 3));
+                host.Reply("api/mitama/box/list", list.ToString());
+                GameHost.Click(Shown<MitamaSellDialog>(d => d.displayType == ConstMitamaLab.MitamaSellDialogType.RESULT).okButton);
+                GameHost.Until(() => label.text == "2/100", "list reloaded after the sale");
             }
         }
 
@@ -335,6 +342,30 @@ namespace Garberex.Tests
                 Assert.Null(Object.FindObjectOfType<MitamaDetailWindow>());
                 GameHost.Click(Item<MitamaSelectPanel>("mitama_book2"));
                 Assert.Equal("ひのこ", Shown<MitamaDetailWindow>().bookMitamaInfo.mitama.name);
+            }
+        }
+
+        [Fact]
+        public void J18_BookEvolutionItemsOpenTheirOwnSortChoices()
+        {
+            using (var host = new GameHost())
+            {
+                string[] choices = { "_unionSort", "_evolSort", "_bookUnionSort", "_bookEvolSort" };
+                Open<MitamaZukanScene>(host, "MitamaZukanScene", () =>
+                {
+                    var panel = GameObject.Find("topPanel").GetComponent<MitamaSelectPanel>();
+                    panel.labType = ConstMitamaLab.LabFunctionType.BOOK;
+                    var prefab = (GameObject)typeof(MitamaSelectPanel).GetField("item_sortSelectDialogPrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(panel);
+                    prefab.GetComponent<MitamaItemSotrSelectDialog>();
+                    foreach (string c in choices) prefab.transform.Find(c).gameObject.SetActive(false);
+                });
+                var list = Object.FindObjectOfType<MitamaSelectPanel>();
+                list.sinkaItemTabButton.name = "SinkaItemTab";
+                EventDelegate.Add(list.sinkaItemTabButton.onChange, list.OnTabChanged);
+                list.TabValueChange(ConstMitamaLab.MaterialType.EVOL);
+                list.OnClickSelectSort();
+                var dialog = Shown<MitamaItemSotrSelectDialog>();
+                Assert.Equal(new[] { "_bookEvolSort" }, choices.Where(c => dialog.transform.Find(c).gameObject.activeSelf));
             }
         }
 

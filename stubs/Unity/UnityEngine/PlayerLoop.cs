@@ -1,4 +1,4 @@
-// Stand-in for Unity's player loop (engine stand-in): the host steps frames; Start/Update/coroutines/LateUpdate/destroy run here.
+// Stand-in for Unity's player loop (engine stand-in): the host steps frames; Start/Update/coroutines/LateUpdate/OnGUI/destroy run here.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -49,6 +49,8 @@ namespace UnityEngine
             RunCoroutines(false);
             foreach (var mb in s_Behaviours.ToArray())
                 if (mb.m_Started && mb.isActiveAndEnabled) Call(mb, "LateUpdate");
+            foreach (var mb in s_Behaviours.ToArray())
+                if (mb.m_Started && mb.isActiveAndEnabled) Call(mb, "OnGUI");
             s_InEndOfFrame = true;
             try { RunCoroutines(true); } finally { s_InEndOfFrame = false; }
             RunDestroys();

@@ -64,7 +64,7 @@ namespace Garberex.Scene.MitamaLab.Sort
 				NGUITools.SetActive(_bookUnionSort, true);
 				break;
 			case MitamaItemSotrSelectDialog.ItemSortType.BOOK_EVOL:
-				NGUITools.SetActive(_bookUnionSort, true);
+				NGUITools.SetActive(_bookEvolSort, true);
 				break;
 			}
 		}
