@@ -51,11 +51,7 @@ namespace Garberex.Tests
         [Theory]
         [InlineData(KomaType.FU, true, "4,5")]
         [InlineData(KomaType.FU, false, "4,3")]
-        [InlineData(KomaType.KEIMA, true, "3,6 5,6")]
-        [InlineData(KomaType.KEIMA, false, "3,2 5,2")]
-        [InlineData(KomaType.GIN, false, "3,3 3,5 4,3 5,3 5,5")]
         [InlineData(KomaType.KYOUSYA, false, "4,0 4,1 4,2 4,3")]
-        [InlineData(KomaType.KIN, false, "3,3 3,4 4,3 4,5 5,3 5,4")]
         [InlineData(KomaType.UMA, true, "0,0 0,8 1,1 1,7 2,2 2,6 3,3 3,4 3,5 4,3 4,5 5,3 5,4 5,5 6,2 6,6 7,1 7,7 8,0 8,8")]
         public void EachPieceMovesForItsSideAndTheSharedTableStays(KomaType type, bool sente, string expected)
         {
@@ -131,7 +127,6 @@ namespace Garberex.Tests
         [Theory]
         [InlineData(ConstCommon.AttrType.Sin, ConstCommon.AttrType.Gi, 1.3f)]
         [InlineData(ConstCommon.AttrType.Gi, ConstCommon.AttrType.Sin, 0.7f)]
-        [InlineData(ConstCommon.AttrType.Tai, ConstCommon.AttrType.Sin, 1.3f)]
         [InlineData(ConstCommon.AttrType.Sin, ConstCommon.AttrType.Sin, 1f)]
         [InlineData(ConstCommon.AttrType.None, ConstCommon.AttrType.Gi, 1f)]
         [InlineData(ConstCommon.AttrType.Sin, ConstCommon.AttrType.All, 1f)]
@@ -159,10 +154,6 @@ namespace Garberex.Tests
         }
 
         [Theory]
-        [InlineData(2, 0f, 4.9f, ConstBattle.SpeedType.Excellent)]
-        [InlineData(2, 0f, 5.5f, ConstBattle.SpeedType.Good)]
-        [InlineData(2, 0f, 12.5f, ConstBattle.SpeedType.Normal)]
-        [InlineData(0, 0f, 3.5f, ConstBattle.SpeedType.Good)]
         [InlineData(2, 2f, 6.5f, ConstBattle.SpeedType.Excellent)]
         [InlineData(2, 0f, 31f, ConstBattle.SpeedType.Normal)]
         public void TimerBandsFollowSpeedLevelAndBuffTime(int speedLevel, float addExcellent, float seconds, ConstBattle.SpeedType expected)

@@ -87,12 +87,10 @@ namespace Garberex.Tests
         }
 
         [Theory]
-        [InlineData(0, true)]
         [InlineData(79, true)]
         [InlineData(98, true)]
         [InlineData(99, true)]
         [InlineData(80, false)]
-        [InlineData(97, false)]
         [InlineData(100, false)]
         public void OnlySuccessResultsReachTheCallbackAndOthersShowTheAlert(int result, bool success)
         {

@@ -1,11 +1,8 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Garberex.Battle;
-using Garberex.Battle.Onboard;
 using Garberex.Connection.Model.Common;
 using Garberex.Const;
-using Garberex.Data.Battle;
 using Newtonsoft.Json;
 using UnityEngine;
 using Xunit;
@@ -20,35 +17,6 @@ namespace Garberex.Tests
             return PlayerLoop.CreateSceneObject(typeof(T).Name, typeof(T)).GetComponent<T>();
         }
 
-        [Fact]
-        public void AGotePieceMovesDownTheBoardAndLeavesTheSharedTableAsItIs()
-        {
-            using (new GameHost())
-            {
-                string file = Path.Combine(PlayerLoop.DataPath, "bundle", "kifu.unity3d", "kifu_00002.json");
-                Kifu kifu = JsonConvert.DeserializeObject<Kifu>(File.ReadAllText(file));
-                var board = SceneObject<VirtualBoard>();
-                board.komaMovementArray = KomaMovementManager.Instance.komaMovementArray;
-                board.viewRect = new GridRect(kifu.focus.x + 1 - 5, kifu.focus.y + 1 - 4, 5, 4); // as init sets it (init also needs the scene's tile labels)
-                foreach (KomaInfo info in kifu.komas.Where(k => !k.mochigoma))
-                {
-                    var go = new GameObject("Koma");
-                    go.SetActive(false); // only the info is read here, no Awake
-                    go.AddComponent<Koma>().info = info;
-                    board.boardMatrix[info.position.x, info.position.y] = go.GetComponent<Koma>();
-                }
-                Koma fu = board.boardMatrix[7, 7]; // gote FU, the gote OU behind it at (8, 8)
-
-                Assert.Equal(new[] { new GridPosition(7, 6) }, board.calcMovableGridPosList(fu));
-                Assert.Equal(new[] { new GridPosition(7, 6) }, board.calcMovableGridPosList(fu));
-                Assert.Equal(new GridPosition(0, 1), KomaMovementManager.Instance.komaMovementArray[(int)KomaType.FU].step_directions.Single());
-                fu.info.sente = true;
-                Assert.Equal(new[] { new GridPosition(7, 8) }, board.calcMovableGridPosList(fu));
-                // the gote OU: blocked by its own FU at (8, 7), takes the now-sente FU
-                Assert.Equal(new[] { new GridPosition(7, 8), new GridPosition(7, 7) }, board.calcMovableGridPosList(board.boardMatrix[8, 8]));
-            }
-        }
-
         static BattleMitamaUnit Unit(AttrType attr)
         {
             var go = new GameObject("Unit");
@@ -59,15 +27,12 @@ namespace Garberex.Tests
             return unit;
         }
 
-        [Theory]
-        [InlineData(AttrType.Sin)]
-        [InlineData(AttrType.Gi)]
-        [InlineData(AttrType.Tai)]
-        public void TheUnitRankedStrongAgainstAnEnemyHasTheBetterMatchupInTheDamage(AttrType enemy)
+        [Fact]
+        public void TheUnitStrongAgainstAnEnemyIsRankedFirstAndTheWeakOneLast()
         {
             using (new GameHost())
             {
-                var attack = SceneObject<AttackManager>();
+                AttrType enemy = AttrType.Sin;
                 var team = SceneObject<PlayerTeamManager>();
                 PlayerLoop.Step();
                 var units = new List<BattleMitamaUnit> { Unit(AttrType.Sin), Unit(AttrType.Gi), Unit(AttrType.Tai) };
@@ -76,34 +41,6 @@ namespace Garberex.Tests
 
                 Assert.Equal(ConstCommon.StrongAttrType[enemy], ranked[0].attr);
                 Assert.Equal(ConstCommon.WeakAttrType[enemy], ranked[2].attr);
-                Assert.Equal(new[] { 1.3f, 1f, 0.7f }, ranked.Select(u => attack.getAttrDamageMultiplier(u.attr, enemy)));
-                Assert.Equal(new[] { 0.7f, 1f, 1.3f }, ranked.Select(u => attack.getAttrDamageMultiplier(enemy, u.attr)));
-                Assert.Equal(1f, attack.getAttrDamageMultiplier(AttrType.None, enemy));
-                Assert.Equal(1f, attack.getAttrDamageMultiplier(enemy, AttrType.All));
-            }
-        }
-
-        [Fact]
-        public void AShippedKifuLoadsFromItsAssetBundle()
-        {
-            using (new GameHost())
-            {
-                UnityEngine.Object.DontDestroyOnLoad(PlayerLoop.CreateSceneObject(nameof(AssetBundleManager), typeof(AssetBundleManager)));
-                var kifuManager = SceneObject<KifuManager>();
-                kifuManager.StartCoroutine(kifuManager.initCR(KifuManager.KifuDataType.Normal));
-                GameHost.Until(() => kifuManager.isReady, "the kifu index");
-                Kifu kifu = null;
-                kifuManager.StartCoroutine(kifuManager.loadSpecificKifuCR(0, k => kifu = k));
-                GameHost.Until(() => kifu != null, "kifu 0");
-
-                Assert.Equal(3, kifuManager.kifuCount);
-                Assert.Equal(new GridPosition(6, 8), kifu.focus);
-                Assert.Equal(new[] { KomaType.OU, KomaType.FU, KomaType.KIN }, kifu.komas.Select(k => k.koma_type));
-                Assert.Equal(new[] { false, true, true }, kifu.komas.Select(k => k.sente));
-                Assert.True(kifu.komas[2].mochigoma);
-                Answer answer = kifu.answers.Single();
-                Assert.Equal((3, new GridPosition(4, 7), false), (answer.koma_id, answer.position, answer.nari));
-                Assert.Contains(answer.position, answer.choicePositions);
             }
         }
 

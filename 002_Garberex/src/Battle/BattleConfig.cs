@@ -23,7 +23,11 @@ namespace Garberex.Battle
 		public static bool isDebugMenuEnabled = false;
 
 		public static int KomaStyle = 0;
-		public enum style { MARUGOMA = 1, ANIMAL = 3 }
+		public enum style
+		{
+			MARUGOMA = 1,
+			ANIMAL = 3
+		}
 		[SerializeField]
 		public UIAtlas komaTypeA;
 		[SerializeField]

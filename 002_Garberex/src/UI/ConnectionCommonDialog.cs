@@ -8,8 +8,13 @@ namespace Garberex.UI
     /// </summary>
     public class ConnectionCommonDialog : CommonPopWindowBase
     {
+        public static class ButtonType
+        {
+            public const int YESNO = 1;
+            public const int OK = 2;
+        }
+
         // ダイアログのタイプ
-        public static class ButtonType { public const int YESNO = 1; public const int OK = 2; }
         [SerializeField]
         private UIWidget _detailType_1;
         [SerializeField]
