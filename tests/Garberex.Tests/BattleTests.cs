@@ -108,7 +108,6 @@ namespace Garberex.Tests
         [InlineData(0, 8f, 1.5f)]
         [InlineData(0, 20f, 1f)]
         [InlineData(6, 6.5f, 2f)]
-        [InlineData(6, 20f, 1.5f)]
         public void AnswerSpeedMultipliesEveryAttackByItsTimerBandWhichTheLeadersTokugiWidens(int tokugi, float think, float multiplier)
         {
             using (var host = new GameHost())

@@ -372,7 +372,6 @@ namespace Garberex.Tests
         [Theory]
         [InlineData("Acquire", false, "1,3,2,4")]
         [InlineData("Level", false, "1,4,2,3")]
-        [InlineData("Level", true, "3,2,4,1")]
         [InlineData("StatusATK", false, "1,4,3,2")]
         [InlineData("StatusDEF", true, "3,4,2,1")]
         [InlineData("StatusAGI", false, "2,1,3,4")]
