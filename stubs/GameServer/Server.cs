@@ -53,8 +53,6 @@ namespace GameServer
         /// <summary>A copy of the requests received so far, oldest first.</summary>
         public RequestLogEntry[] Requests { get { lock (_log) return _log.ToArray(); } }
 
-        public void ClearLog() { lock (_log) _log.Clear(); }
-
         public void Start()
         {
             _listener = new HttpListener();

@@ -154,9 +154,6 @@ public class UIInput : MonoBehaviour
         }
     }
 
-    // What the Enter key does.
-    public void Submit() { Run(onSubmit); }
-
     void Run(List<EventDelegate> handlers)
     {
         if (current != null) return;

@@ -16,7 +16,7 @@ public static class Library_SpriteStudio
 
 public class Script_SpriteStudio_PartsRoot : MonoBehaviour
 {
-    public enum PlayStyle { NO_CHANGE = -1, NORMAL = 0, PINGPONG = 1 }
+    public enum PlayStyle { NO_CHANGE = -1 }
 
     const float FramePerSecond = 60f;
     const int FramesWithoutInformation = 3;

@@ -11,10 +11,8 @@ namespace UnityEngine
     {
         internal byte[] m_Bytes = new byte[0];
         public TextAsset() { }
-        public TextAsset(string text) { m_Bytes = Encoding.UTF8.GetBytes(text ?? ""); }
         internal TextAsset(string name, byte[] bytes) { this.name = name; m_Bytes = bytes; }
         public string text { get { return Decode(m_Bytes); } }
-        public byte[] bytes { get { return m_Bytes; } }
         public override string ToString() { return text; }
         internal static string Decode(byte[] b)
         {
@@ -48,7 +46,6 @@ namespace UnityEngine
             if (o != null) s_Cache[key] = o;
             return o;
         }
-        public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
         public static ResourceRequest LoadAsync<T>(string path) where T : Object { return LoadAsync(path, typeof(T)); }
         public static ResourceRequest LoadAsync(string path, Type type) { return AsyncOperation.Done(new ResourceRequest { m_Asset = Load(path, type) }); }
         public static AsyncOperation UnloadUnusedAssets() { return AsyncOperation.Done(new AsyncOperation()); }
@@ -59,7 +56,6 @@ namespace UnityEngine
     {
         uint u0, u1, u2, u3;
         public Hash128(uint u32_0, uint u32_1, uint u32_2, uint u32_3) { u0 = u32_0; u1 = u32_1; u2 = u32_2; u3 = u32_3; }
-        public bool isValid { get { return (u0 | u1 | u2 | u3) != 0; } }
         public static Hash128 Parse(string hashString)
         {
             string s = (hashString ?? "").Trim().ToLowerInvariant();
@@ -97,17 +93,8 @@ namespace UnityEngine
             catch (InvalidDataException) { Debug.LogError("Failed to decompress data for the AssetBundle 'Memory'."); return null; }
             return ab;
         }
-        public static AssetBundle LoadFromFile(string path) { return LoadFromFile(path, 0); }
-        public static AssetBundle LoadFromFile(string path, uint crc)
-        {
-            if (!File.Exists(path)) { Debug.LogError("Unable to open archive file: " + path); return null; }
-            var ab = LoadFromMemory(File.ReadAllBytes(path));
-            if (ab != null) ab.name = Path.GetFileName(path);
-            return ab;
-        }
 
         public string[] GetAllAssetNames() { var r = new string[m_Entries.Count]; for (int i = 0; i < r.Length; i++) r[i] = m_Entries[i].Key; return r; }
-        public bool Contains(string name) { return Find(name) != null; }
 
         string Find(string name)
         {
@@ -119,8 +106,6 @@ namespace UnityEngine
         }
         byte[] Bytes(string entry) { foreach (var kv in m_Entries) if (kv.Key == entry) return kv.Value; return null; }
 
-        public Object LoadAsset(string name) { return LoadAsset(name, typeof(Object)); }
-        public T LoadAsset<T>(string name) where T : Object { return (T)LoadAsset(name, typeof(T)); }
         public Object LoadAsset(string name, Type type)
         {
             string entry = Find(name);
@@ -145,24 +130,7 @@ namespace UnityEngine
                 default: return typeof(GameObject);
             }
         }
-        public AssetBundleRequest LoadAssetAsync(string name) { return LoadAssetAsync(name, typeof(Object)); }
-        public AssetBundleRequest LoadAssetAsync<T>(string name) { return LoadAssetAsync(name, typeof(T)); }
         public AssetBundleRequest LoadAssetAsync(string name, Type type) { return AsyncOperation.Done(new AssetBundleRequest { m_Asset = LoadAsset(name, type) }); }
-        public Object[] LoadAllAssets() { return LoadAllAssets(typeof(Object)); }
-        public T[] LoadAllAssets<T>() where T : Object { var a = LoadAllAssets(typeof(T)); var r = new T[a.Length]; Array.Copy(a, r, a.Length); return r; }
-        public Object[] LoadAllAssets(Type type)
-        {
-            var l = new List<Object>();
-            foreach (var kv in m_Entries) { var o = LoadAsset(kv.Key, type); if (o != null) l.Add(o); }
-            return l.ToArray();
-        }
-        public AssetBundleRequest LoadAllAssetsAsync() { return LoadAllAssetsAsync(typeof(Object)); }
-        public AssetBundleRequest LoadAllAssetsAsync<T>() { return LoadAllAssetsAsync(typeof(T)); }
-        public AssetBundleRequest LoadAllAssetsAsync(Type type)
-        {
-            var all = LoadAllAssets(type);
-            return AsyncOperation.Done(new AssetBundleRequest { m_AllAssets = all, m_Asset = all.Length > 0 ? all[0] : null });
-        }
         public void Unload(bool unloadAllLoadedObjects)
         {
             if (unloadAllLoadedObjects) foreach (var o in m_Loaded.Values) if (o != null) o.m_Destroyed = true;
@@ -221,10 +189,7 @@ namespace UnityEngine
                 return Path.Combine(Folder, sb + "_" + version);
             }
         }
-        public static bool ready { get { return true; } }
-        public static bool enabled { get; set; } = true;
         public static bool IsVersionCached(string url, Hash128 hash) { return File.Exists(PathFor(url, hash.ToString())); }
-        public static bool IsVersionCached(string url, int version) { return File.Exists(PathFor(url, "v" + version)); }
         public static bool CleanCache()
         {
             try { if (Directory.Exists(Folder)) Directory.Delete(Folder, true); return true; }
@@ -233,8 +198,7 @@ namespace UnityEngine
     }
 
     // ---- art holders (no rendering) ----
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7 }
+    public enum RenderTextureFormat { ARGB32 = 0 }
     public class Texture : Object
     {
         public virtual int width { get; set; } = 2;
@@ -244,9 +208,6 @@ namespace UnityEngine
     {
         public Texture2D() { }
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
-        public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height) { this.format = format; }
-        public TextureFormat format { get; private set; } = TextureFormat.RGBA32;
-        public void Apply() { }
     }
     public class RenderTexture : Texture
     {
@@ -255,36 +216,16 @@ namespace UnityEngine
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
         public bool Create() { return true; }
-        public static RenderTexture active { get; set; }
-    }
-    public class Sprite : Object
-    {
-        public Texture2D texture { get; set; }
-        public Rect rect { get; set; }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return new Sprite { texture = texture, rect = rect }; }
     }
     public class AudioClip : Object
     {
-        public float length { get; set; }
-    }
-    public class Shader : Object
-    {
-        public static Shader Find(string name) { return new Shader { name = name }; }
     }
     public class Material : Object
     {
         readonly Dictionary<string, object> m_Values = new Dictionary<string, object>();
         public Material() { }
-        public Material(Shader shader) { this.shader = shader; }
-        public Material(Material source) { if (source != null) { shader = source.shader; mainTexture = source.mainTexture; color = source.color; renderQueue = source.renderQueue; foreach (var kv in source.m_Values) m_Values[kv.Key] = kv.Value; } }
-        public Shader shader { get; set; }
         public Texture mainTexture { get; set; }
-        public Color color { get; set; } = Color.white;
         public int renderQueue { get; set; } = 3000;
         public void SetFloat(string name, float value) { m_Values[name] = value; }
-    }
-    public class Font : Object
-    {
-        public Material material { get; set; }
     }
 }

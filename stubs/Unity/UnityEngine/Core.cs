@@ -11,7 +11,6 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get { return PlayerLoop.s_UnscaledDelta; } }
         public static float time { get { return (float)PlayerLoop.s_Time; } }
         public static float unscaledTime { get { return (float)PlayerLoop.s_Unscaled; } }
-        public static float realtimeSinceStartup { get { return (float)PlayerLoop.s_Unscaled; } }
         public static float fixedDeltaTime { get; set; } = 0.02f;
     }
 
@@ -44,10 +43,9 @@ namespace UnityEngine
         {
             get { float a = Range(0f, 2f * Mathf.PI), r = Mathf.Sqrt(value); return new Vector2(Mathf.Cos(a) * r, Mathf.Sin(a) * r); }
         }
-        public static Quaternion rotation { get { return Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f)); } }
     }
 
-    public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
+    public enum LogType { Error = 0, Warning = 2, Log = 3, Exception = 4 }
 
     public static class Debug
     {
@@ -61,27 +59,17 @@ namespace UnityEngine
         }
         static string S(object o) { return o == null ? "Null" : o.ToString(); }
         public static void Log(object message) { Write(LogType.Log, S(message)); }
-        public static void Log(object message, Object context) { Write(LogType.Log, S(message)); }
         public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args)); }
         public static void LogWarning(object message) { Write(LogType.Warning, S(message)); }
-        public static void LogWarning(object message, Object context) { Write(LogType.Warning, S(message)); }
         public static void LogWarningFormat(string format, params object[] args) { Write(LogType.Warning, string.Format(format, args)); }
         public static void LogError(object message) { Write(LogType.Error, S(message)); }
-        public static void LogError(object message, Object context) { Write(LogType.Error, S(message)); }
         public static void LogException(Exception exception) { Write(LogType.Exception, S(exception)); }
-        public static void LogException(Exception exception, Object context) { Write(LogType.Exception, S(exception)); }
-        public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
-        public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, S(message)); }
-        public static void Break() { }
     }
 
     public class UnityException : Exception
     {
-        public UnityException() { }
         public UnityException(string message) : base(message) { }
     }
-
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
 
     public static class Application
     {
@@ -92,12 +80,6 @@ namespace UnityEngine
         public static string persistentDataPath { get { return PlayerLoop.PersistentDataPath; } }
         public static void OpenURL(string url) { Debug.Log("Application.OpenURL: " + url); }
         public static int targetFrameRate { get; set; } = -1;
-        public static string version { get { return "1.0.0"; } }
-        public static string bundleIdentifier { get { return "com.example.game"; } }
-        public static string identifier { get { return bundleIdentifier; } }
-        public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
-        public static bool isPlaying { get { return true; } }
-        public static void Quit() { Debug.Log("Application.Quit"); }
     }
 
     public static class SystemInfo
@@ -132,7 +114,6 @@ namespace UnityEngine
     public static class Profiler
     {
         public static int maxNumberOfSamplesPerFrame { get; set; }
-        public static bool enabled { get; set; }
     }
 
     public struct LayerMask
@@ -140,9 +121,6 @@ namespace UnityEngine
         static readonly string[] s_Builtin = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI" };
         static readonly System.Collections.Generic.Dictionary<string, int> s_Custom = new System.Collections.Generic.Dictionary<string, int>();
         int m_Mask;
-        public int value { get { return m_Mask; } set { m_Mask = value; } }
-        public static implicit operator int(LayerMask m) { return m.m_Mask; }
-        public static implicit operator LayerMask(int i) { return new LayerMask { m_Mask = i }; }
         // Unknown (project) layer names get stable numbers from 8 up.
         public static int NameToLayer(string layerName)
         {
@@ -156,30 +134,15 @@ namespace UnityEngine
         }
     }
 
-    public class ScriptableObject : Object
-    {
-        public static ScriptableObject CreateInstance(Type type) { return (ScriptableObject)Activator.CreateInstance(type, true); }
-        public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
-    }
-
     // ---- attributes ----
     public sealed class SerializeField : Attribute { }
     public sealed class HideInInspector : Attribute { }
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public class PropertyAttribute : Attribute { }
     public sealed class TooltipAttribute : PropertyAttribute { public readonly string tooltip; public TooltipAttribute(string tooltip) { this.tooltip = tooltip; } }
-    public sealed class HeaderAttribute : PropertyAttribute { public readonly string header; public HeaderAttribute(string header) { this.header = header; } }
-    public sealed class SpaceAttribute : PropertyAttribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
-    public sealed class RangeAttribute : PropertyAttribute { public readonly float min, max; public RangeAttribute(float min, float max) { this.min = min; this.max = max; } }
-    public sealed class MultilineAttribute : PropertyAttribute { public MultilineAttribute() { } public MultilineAttribute(int lines) { } }
-    public sealed class TextAreaAttribute : PropertyAttribute { public TextAreaAttribute() { } public TextAreaAttribute(int minLines, int maxLines) { } }
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
         public Type m_Type0, m_Type1, m_Type2;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; m_Type2 = requiredComponent3; }
     }
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) { } public AddComponentMenu(string menuName, int order) { } }
-    [AttributeUsage(AttributeTargets.Method)] public sealed class ContextMenu : Attribute { public ContextMenu(string itemName) { } }
 }

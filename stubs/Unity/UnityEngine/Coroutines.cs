@@ -43,18 +43,6 @@ namespace UnityEngine
         public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
         public override bool keepWaiting { get { return !m_Predicate(); } }
     }
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting { get { return m_Predicate(); } }
-    }
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        readonly float m_End;
-        public WaitForSecondsRealtime(float time) { m_End = Time.realtimeSinceStartup + time; }
-        public override bool keepWaiting { get { return Time.realtimeSinceStartup < m_End; } }
-    }
 
     public class AsyncOperation : YieldInstruction
     {
@@ -62,10 +50,7 @@ namespace UnityEngine
         internal float m_Progress;
         public bool isDone { get { return m_IsDone; } }
         public float progress { get { return m_IsDone ? 1f : m_Progress; } }
-        public int priority { get; set; }
-        public event Action<AsyncOperation> completed { add { if (m_IsDone) value(this); else m_Completed += value; } remove { m_Completed -= value; } }
-        Action<AsyncOperation> m_Completed;
-        internal void Complete() { m_IsDone = true; m_Progress = 1f; var c = m_Completed; m_Completed = null; c?.Invoke(this); }
+        internal void Complete() { m_IsDone = true; m_Progress = 1f; }
         internal static T Done<T>(T op) where T : AsyncOperation { op.Complete(); return op; }
     }
     public class ResourceRequest : AsyncOperation

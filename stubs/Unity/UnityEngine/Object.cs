@@ -43,16 +43,7 @@ namespace UnityEngine
             if (t != null) { t.position = position; t.rotation = rotation; }
             return o;
         }
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-        {
-            Object o = Instantiate(original, parent, false);
-            Transform t = o is GameObject go ? go.transform : (o as Component)?.transform;
-            if (t != null) { t.position = position; t.rotation = rotation; }
-            return o;
-        }
         public static T Instantiate<T>(T original) where T : Object { return (T)CloneObject(original, null, false); }
-        public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)CloneObject(original, parent, false); }
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)CloneObject(original, parent, worldPositionStays); }
 
         static Object CloneObject(Object original, Transform parent, bool worldPositionStays)
         {
@@ -149,7 +140,7 @@ namespace UnityEngine
         }
     }
 
-    [Flags] public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
+    [Flags] public enum HideFlags { HideInHierarchy = 1 }
 
     // Copies the serialized fields of a component to its clone, remapping references inside the cloned tree.
     internal static class Cloner

@@ -20,7 +20,6 @@ namespace UnityEngine
         Texture2D m_Texture;
 
         public WWW(string url) : this(url, null, null) { }
-        public WWW(string url, byte[] postData) : this(url, postData, null) { }
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
             m_Url = url;
@@ -28,9 +27,6 @@ namespace UnityEngine
         }
         WWW(string url, string cacheFile) { m_Url = url; Track(Task.Run(() => Send(null, null, cacheFile))); }
 
-        public static WWW LoadFromCacheOrDownload(string url, int version) { return LoadFromCacheOrDownload(url, version, 0u); }
-        public static WWW LoadFromCacheOrDownload(string url, int version, uint crc) { return new WWW(url, Caching.PathFor(url, "v" + version)); }
-        public static WWW LoadFromCacheOrDownload(string url, Hash128 hash) { return LoadFromCacheOrDownload(url, hash, 0u); }
         public static WWW LoadFromCacheOrDownload(string url, Hash128 hash, uint crc) { return new WWW(url, Caching.PathFor(url, hash.ToString())); }
 
         void Track(Task t)
@@ -78,10 +74,7 @@ namespace UnityEngine
 
         public override bool keepWaiting { get { return !m_Done; } }
         public bool isDone { get { return m_Done; } }
-        public float progress { get { return m_Done ? 1f : 0f; } }
-        public string url { get { return m_Url; } }
         public string error { get { return m_Done ? m_Error : null; } }
-        public byte[] bytes { get { return m_Done ? m_Bytes : new byte[0]; } }
         public string text { get { return m_Done ? TextAsset.Decode(m_Bytes) : ""; } }
         public Texture2D texture { get { return m_Texture ?? (m_Texture = new Texture2D(2, 2) { name = Path.GetFileName(m_Url ?? "") }); } }
         public AssetBundle assetBundle

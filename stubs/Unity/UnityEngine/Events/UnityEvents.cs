@@ -21,13 +21,4 @@ namespace UnityEngine.Events
         internal override void Clear() { m_Calls.Clear(); }
         public void Invoke() { foreach (var c in m_Calls.ToArray()) c(); }
     }
-
-    [Serializable]
-    public abstract class UnityEvent<T0> : UnityEventBase
-    {
-        readonly List<UnityAction<T0>> m_Calls = new List<UnityAction<T0>>();
-        public void AddListener(UnityAction<T0> call) { m_Calls.Add(call); }
-        internal override void Clear() { m_Calls.Clear(); }
-        public void Invoke(T0 arg0) { foreach (var c in m_Calls.ToArray()) c(arg0); }
-    }
 }

@@ -11,7 +11,6 @@ namespace UnityEngine.SceneManagement
         readonly string m_Name;
         internal Scene(string name) { m_Name = name; }
         public string name { get { return m_Name; } }
-        public string path { get { return m_Name; } }
     }
 
     public static class SceneManager

@@ -3,8 +3,6 @@ namespace UnityEngine.UI
 {
     public abstract class Graphic : MonoBehaviour
     {
-        public virtual Color color { get; set; } = Color.white;
-        public virtual Material material { get; set; }
         public virtual void SetAllDirty() { }
     }
     public abstract class MaskableGraphic : Graphic { }
@@ -12,7 +10,5 @@ namespace UnityEngine.UI
     {
         [SerializeField] protected string m_Text = string.Empty;
         public virtual string text { get { return m_Text; } set { m_Text = value ?? ""; SetAllDirty(); } }
-        public int fontSize { get; set; } = 14;
-        public Font font { get; set; }
     }
 }
