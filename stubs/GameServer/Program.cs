@@ -7,7 +7,7 @@ using System.Threading;
 
 namespace GameServer
 {
-    public static class Program
+    internal static class Program
     {
         public static int Main(string[] args)
         {

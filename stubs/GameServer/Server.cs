@@ -18,7 +18,7 @@ namespace GameServer
         public string Path;
         public string Query;   // without '?', "" when none
         public string Body;    // "" when none
-        public string[] AuthHeaders; // names of the cookie/auth headers present (not checked)
+        internal string[] AuthHeaders; // names of the cookie/auth headers present (not checked)
 
         public override string ToString()
         {
@@ -30,13 +30,13 @@ namespace GameServer
     /// <summary>The server stand-in: HttpListener on 127.0.0.1:port.</summary>
     public class Server : IDisposable
     {
-        public const string AssetBase = "/assetbundles/Android/";
+        private const string AssetBase = "/assetbundles/Android/";
         static readonly string[] AuthHeaderNames = { "Cookie", "App-auth", "Login-auth", "User-auth", "User-id", "App-version", "timestamp" };
         static readonly DateTimeOffset EntryTime = new DateTimeOffset(2000, 1, 1, 0, 0, 0, TimeSpan.Zero);
 
-        public int Port { get; private set; }
-        public string DataDir { get; private set; }
-        public string BundleDir { get; private set; }
+        private int Port { get; set; }
+        private string DataDir { get; set; }
+        private string BundleDir { get; set; }
         public string BaseUrl { get { return "http://127.0.0.1:" + Port; } }
 
         readonly List<RequestLogEntry> _log = new List<RequestLogEntry>();
@@ -63,7 +63,7 @@ namespace GameServer
             Console.WriteLine("[GameServer] listening on " + BaseUrl + " data=" + DataDir + " bundles=" + BundleDir);
         }
 
-        public void Stop()
+        private void Stop()
         {
             if (_listener == null) return;
             _listener.Close();
@@ -131,7 +131,7 @@ namespace GameServer
         // ---- asset host ----
 
         /// <summary>Bundle names: every directory under the bundle dir whose name ends with ".unity3d", relative, '/'-separated, sorted.</summary>
-        public string[] BundleNames()
+        private string[] BundleNames()
         {
             if (!Directory.Exists(BundleDir)) return new string[0];
             return Directory.GetDirectories(BundleDir, "*.unity3d", SearchOption.AllDirectories)
@@ -140,7 +140,7 @@ namespace GameServer
         }
 
         /// <summary>The zip of a bundle's folder (entries sorted, fixed timestamps); an empty zip when the folder is missing.</summary>
-        public byte[] BundleZip(string bundleName)
+        private byte[] BundleZip(string bundleName)
         {
             string dir = Path.Combine(BundleDir, bundleName);
             var files = new List<KeyValuePair<string, byte[]>>();
@@ -155,7 +155,7 @@ namespace GameServer
         }
 
         /// <summary>The manifest bundle: entry "AssetBundleManifest", lines "name\thash\t" (no dependencies), joined by '\n'.</summary>
-        public byte[] ManifestZip()
+        private byte[] ManifestZip()
         {
             string text = string.Join("\n", BundleNames().Select(name => name + "\t" + Md5Hex(BundleZip(name)) + "\t"));
             return Zip(new List<KeyValuePair<string, byte[]>> {
@@ -184,7 +184,7 @@ namespace GameServer
             return ms.ToArray();
         }
 
-        public static string Md5Hex(byte[] bytes)
+        private static string Md5Hex(byte[] bytes)
         {
             return Convert.ToHexString(MD5.HashData(bytes)).ToLowerInvariant();
         }
@@ -192,7 +192,7 @@ namespace GameServer
         static uint[] _crcTable;
 
         /// <summary>CRC-32 (IEEE, reflected, polynomial 0xEDB88320).</summary>
-        public static uint Crc32(byte[] bytes)
+        private static uint Crc32(byte[] bytes)
         {
             if (_crcTable == null)
             {

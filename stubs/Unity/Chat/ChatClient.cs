@@ -16,8 +16,8 @@ namespace Chat
 
 		readonly Queue<ChatMessage> inbox = new Queue<ChatMessage>();
 
-		public string UserName { get; private set; }
-		public string Room { get; private set; }
+		private string UserName { get; set; }
+		private string Room { get; set; }
 
 		public ChatClient(string userName)
 		{

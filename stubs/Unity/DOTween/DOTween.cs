@@ -124,7 +124,7 @@ namespace DG.Tweening
         }
     }
 
-    public sealed class DOTweenComponent : MonoBehaviour
+    internal sealed class DOTweenComponent : MonoBehaviour
     {
         void Update() { DOTween.Update(Time.deltaTime); }
     }

@@ -13,7 +13,7 @@ public class EventDelegate
 
     public class Parameter
     {
-        public Type expectedType = typeof(void);
+        internal Type expectedType = typeof(void);
         public object value { get; set; }
     }
 
@@ -24,7 +24,7 @@ public class EventDelegate
     MethodInfo mMethod;
     ParameterInfo[] mParameterInfos;
     Parameter[] mParameters;
-    public bool oneShot;
+    [SerializeField] internal bool oneShot;
 
     public EventDelegate() { }
     public EventDelegate(Callback call) { Set(call); }
@@ -58,7 +58,7 @@ public class EventDelegate
         for (int i = 0; i < mParameters.Length; ++i) mParameters[i] = new Parameter { expectedType = mParameterInfos[i].ParameterType };
     }
 
-    public bool Execute()
+    private bool Execute()
     {
         if (!mCached) Cache();
         if (mCallback != null) { mCallback(); return true; }
@@ -111,7 +111,7 @@ public class EventDelegate
 
     public static EventDelegate Add(List<EventDelegate> list, Callback callback) { return Add(list, callback, false); }
 
-    public static EventDelegate Add(List<EventDelegate> list, Callback callback, bool oneShot)
+    internal static EventDelegate Add(List<EventDelegate> list, Callback callback, bool oneShot)
     {
         if (list == null) { Debug.LogWarning("Attempting to add a callback to a list that's null"); return null; }
         foreach (EventDelegate del in list) if (del != null && del.Equals(callback)) return del;
@@ -123,7 +123,7 @@ public class EventDelegate
     public static void Add(List<EventDelegate> list, EventDelegate ev) { Add(list, ev, ev.oneShot); }
 
     // Adds a copy (sharing the parameters), skipping a delegate already in the list.
-    public static void Add(List<EventDelegate> list, EventDelegate ev, bool oneShot)
+    internal static void Add(List<EventDelegate> list, EventDelegate ev, bool oneShot)
     {
         if (list == null) { Debug.LogWarning("Attempting to add a callback to a list that's null"); return; }
         foreach (EventDelegate del in list) if (del != null && del.Equals(ev)) return;
@@ -135,10 +135,10 @@ public class EventDelegate
 
 public class BetterList<T> : IEnumerable<T>
 {
-    public T[] buffer = new T[0];
-    public int size;
+    private T[] buffer = new T[0];
+    internal int size;
 
-    public T this[int i] { get { return buffer[i]; } set { buffer[i] = value; } }
+    internal T this[int i] { get { return buffer[i]; } set { buffer[i] = value; } }
 
     public void Add(T item)
     {
@@ -146,7 +146,7 @@ public class BetterList<T> : IEnumerable<T>
         buffer[size++] = item;
     }
 
-    public bool Remove(T item)
+    internal bool Remove(T item)
     {
         int i = Array.IndexOf(buffer, item, 0, size);
         if (i < 0) return false;

@@ -21,7 +21,7 @@ public static class NGUITools
 
     public static void SetActive(GameObject go, bool state) { SetActive(go, state, true); }
 
-    public static void SetActive(GameObject go, bool state, bool compatibilityMode)
+    private static void SetActive(GameObject go, bool state, bool compatibilityMode)
     {
         if (!go) return;
         if (state) Activate(go.transform, compatibilityMode);
@@ -62,7 +62,7 @@ public static class NGUITools
 
 public static class NGUIText
 {
-    public static int fontSize = 16;
+    internal static int fontSize = 16;
 
     // No font here: every character is taken as fontSize wide, every line as fontSize high.
     public static Vector2 CalculatePrintedSize(string text)

@@ -81,10 +81,10 @@ public class UIToggle : MonoBehaviour
     public static BetterList<UIToggle> list = new BetterList<UIToggle>();
     public static UIToggle current;
 
-    public int group;
+    [SerializeField] private int group;
     public UIWidget activeSprite;
-    public bool startsActive;
-    public bool optionCanBeNone;
+    [SerializeField] private bool startsActive;
+    [SerializeField] private bool optionCanBeNone;
     public List<EventDelegate> onChange = new List<EventDelegate>();
     bool mIsActive = true, mStarted;
 
@@ -131,9 +131,9 @@ public class UIToggle : MonoBehaviour
 
 public class UIInput : MonoBehaviour
 {
-    public static UIInput current;
+    private static UIInput current;
 
-    public UILabel label;
+    [SerializeField] private UILabel label;
     public List<EventDelegate> onSubmit = new List<EventDelegate>();
     public List<EventDelegate> onChange = new List<EventDelegate>();
     [SerializeField] protected string mValue = "";
@@ -175,7 +175,7 @@ public class UIPopupList : MonoBehaviour
 {
     public static UIPopupList current;
 
-    public List<EventDelegate> onChange = new List<EventDelegate>();
+    [SerializeField] private List<EventDelegate> onChange = new List<EventDelegate>();
     [SerializeField] string mSelectedItem;
 
     public string value

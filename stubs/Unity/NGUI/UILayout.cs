@@ -6,16 +6,16 @@ using UnityEngine;
 
 public class UIGrid : MonoBehaviour
 {
-    public enum Arrangement { Horizontal }
+    internal enum Arrangement { Horizontal }
     public enum Sorting { None, Alphabetic, Horizontal, Vertical, Custom }
 
-    public Arrangement arrangement = Arrangement.Horizontal;
+    [SerializeField] private Arrangement arrangement = Arrangement.Horizontal;
     public Sorting sorting = Sorting.None;
-    public int maxPerLine;
-    public float cellWidth = 200f;
-    public float cellHeight = 200f;
+    [SerializeField] private int maxPerLine;
+    [SerializeField] private float cellWidth = 200f;
+    [SerializeField] private float cellHeight = 200f;
     public bool animateSmoothly;
-    public bool hideInactive;
+    [SerializeField] private bool hideInactive;
     public Comparison<Transform> onCustomSort;
 
     // Repositions on the next frame.

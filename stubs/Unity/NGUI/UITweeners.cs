@@ -8,20 +8,20 @@ public abstract class UITweener : MonoBehaviour
     public enum Method { Linear, EaseIn, EaseOut, EaseInOut }
     public enum Style { Once, Loop, PingPong }
 
-    public static UITweener current;
+    private static UITweener current;
 
     public Method method = Method.Linear;
     public Style style = Style.Once;
-    public bool ignoreTimeScale = true;
-    public float delay;
+    [SerializeField] private bool ignoreTimeScale = true;
+    [SerializeField] private float delay;
     public float duration = 1f;
-    public int tweenGroup;
+    [SerializeField] internal int tweenGroup;
     public List<EventDelegate> onFinished = new List<EventDelegate>();
 
     bool mStarted;
     float mStartTime, mDuration, mAmountPerDelta = 1000f, mFactor;
 
-    public float amountPerDelta
+    private float amountPerDelta
     {
         get
         {
@@ -71,7 +71,7 @@ public abstract class UITweener : MonoBehaviour
         else Sample(mFactor, false);
     }
 
-    public void Sample(float factor, bool isFinished)
+    private void Sample(float factor, bool isFinished)
     {
         float val = Mathf.Clamp01(factor);
         if (method == Method.EaseIn) val = 1f - Mathf.Sin(0.5f * Mathf.PI * (1f - val));
@@ -88,7 +88,7 @@ public abstract class UITweener : MonoBehaviour
     public void PlayForward() { Play(true); }
     public void PlayReverse() { Play(false); }
 
-    public void Play(bool forward)
+    internal void Play(bool forward)
     {
         mAmountPerDelta = Mathf.Abs(amountPerDelta);
         if (!forward) mAmountPerDelta = -mAmountPerDelta;
@@ -123,7 +123,7 @@ public class TweenAlpha : UITweener
 public class TweenPosition : UITweener
 {
     public Vector3 from, to;
-    public bool worldSpace;
+    [SerializeField] private bool worldSpace;
 
     protected override void OnUpdate(float factor, bool isFinished)
     {
@@ -134,13 +134,13 @@ public class TweenPosition : UITweener
 
 public class TweenScale : UITweener
 {
-    public Vector3 from = Vector3.one, to = Vector3.one;
+    [SerializeField] private Vector3 from = Vector3.one, to = Vector3.one;
     protected override void OnUpdate(float factor, bool isFinished) { transform.localScale = from * (1f - factor) + to * factor; }
 }
 
 public class TweenRotation : UITweener
 {
-    public Vector3 from, to;
+    [SerializeField] private Vector3 from, to;
     protected override void OnUpdate(float factor, bool isFinished) { transform.localRotation = Quaternion.Euler(from * (1f - factor) + to * factor); }
 }
 
@@ -148,12 +148,12 @@ public class TweenRotation : UITweener
 // once all of them have finished.
 public class UIPlayTween : MonoBehaviour
 {
-    public static UIPlayTween current;
+    private static UIPlayTween current;
 
     public GameObject tweenTarget;
-    public int tweenGroup;
-    public bool includeChildren;
-    public bool resetOnPlay;
+    [SerializeField] private int tweenGroup;
+    [SerializeField] private bool includeChildren;
+    [SerializeField] private bool resetOnPlay;
     public List<EventDelegate> onFinished = new List<EventDelegate>();
     int mActive;
 

@@ -70,13 +70,13 @@ public class UILabel : UIWidget
 [System.Serializable]
 public class UISpriteData
 {
-    public string name = "Sprite";
+    [SerializeField] internal string name = "Sprite";
     public int width, height;
 }
 
 public class UIAtlas : MonoBehaviour
 {
-    public List<UISpriteData> spriteList = new List<UISpriteData>();
+    [SerializeField] private List<UISpriteData> spriteList = new List<UISpriteData>();
 
     // Never null: a sprite the atlas lacks is added blank (the art is not here).
     public UISpriteData GetSprite(string name)
@@ -109,6 +109,6 @@ public class UIPanel : UIRect
 
 public class UIRoot : MonoBehaviour
 {
-    public int manualHeight = 720;
+    [SerializeField] private int manualHeight = 720;
     public int activeHeight { get { return manualHeight; } }
 }

@@ -30,7 +30,7 @@ namespace UnityEngine
 
         public static Object Load(string path) { return Load(path, typeof(Object)); }
         public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
-        public static Object Load(string path, Type systemTypeInstance)
+        private static Object Load(string path, Type systemTypeInstance)
         {
             string key = path + "|" + systemTypeInstance.FullName;
             if (s_Cache.TryGetValue(key, out var hit) && hit != null) return hit;
@@ -47,7 +47,7 @@ namespace UnityEngine
             return o;
         }
         public static ResourceRequest LoadAsync<T>(string path) where T : Object { return LoadAsync(path, typeof(T)); }
-        public static ResourceRequest LoadAsync(string path, Type type) { return AsyncOperation.Done(new ResourceRequest { m_Asset = Load(path, type) }); }
+        private static ResourceRequest LoadAsync(string path, Type type) { return AsyncOperation.Done(new ResourceRequest { m_Asset = Load(path, type) }); }
         public static AsyncOperation UnloadUnusedAssets() { return AsyncOperation.Done(new AsyncOperation()); }
     }
 
@@ -55,7 +55,7 @@ namespace UnityEngine
     public struct Hash128
     {
         uint u0, u1, u2, u3;
-        public Hash128(uint u32_0, uint u32_1, uint u32_2, uint u32_3) { u0 = u32_0; u1 = u32_1; u2 = u32_2; u3 = u32_3; }
+        private Hash128(uint u32_0, uint u32_1, uint u32_2, uint u32_3) { u0 = u32_0; u1 = u32_1; u2 = u32_2; u3 = u32_3; }
         public static Hash128 Parse(string hashString)
         {
             string s = (hashString ?? "").Trim().ToLowerInvariant();
@@ -76,8 +76,8 @@ namespace UnityEngine
         readonly List<KeyValuePair<string, byte[]>> m_Entries = new List<KeyValuePair<string, byte[]>>();
         readonly Dictionary<string, Object> m_Loaded = new Dictionary<string, Object>();
 
-        public static AssetBundle LoadFromMemory(byte[] binary) { return LoadFromMemory(binary, 0); }
-        public static AssetBundle LoadFromMemory(byte[] binary, uint crc)
+        internal static AssetBundle LoadFromMemory(byte[] binary) { return LoadFromMemory(binary, 0); }
+        private static AssetBundle LoadFromMemory(byte[] binary, uint crc)
         {
             if (binary == null) return null;
             var ab = new AssetBundle();
@@ -106,7 +106,7 @@ namespace UnityEngine
         }
         byte[] Bytes(string entry) { foreach (var kv in m_Entries) if (kv.Key == entry) return kv.Value; return null; }
 
-        public Object LoadAsset(string name, Type type)
+        private Object LoadAsset(string name, Type type)
         {
             string entry = Find(name);
             string key = (entry ?? name) + "|" + type.FullName;
@@ -162,7 +162,7 @@ namespace UnityEngine
             return m;
         }
         public Hash128 GetAssetBundleHash(string assetBundleName) { return m_Hashes.TryGetValue(assetBundleName, out var h) ? h : new Hash128(); }
-        public string[] GetDirectDependencies(string assetBundleName) { return m_Deps.TryGetValue(assetBundleName, out var d) ? (string[])d.Clone() : new string[0]; }
+        private string[] GetDirectDependencies(string assetBundleName) { return m_Deps.TryGetValue(assetBundleName, out var d) ? (string[])d.Clone() : new string[0]; }
         public string[] GetAllDependencies(string assetBundleName)
         {
             var result = new List<string>(); var stack = new Stack<string>(GetDirectDependencies(assetBundleName));
@@ -201,20 +201,20 @@ namespace UnityEngine
     public enum RenderTextureFormat { ARGB32 = 0 }
     public class Texture : Object
     {
-        public virtual int width { get; set; } = 2;
-        public virtual int height { get; set; } = 2;
+        internal virtual int width { get; set; } = 2;
+        internal virtual int height { get; set; } = 2;
     }
     public class Texture2D : Texture
     {
         public Texture2D() { }
-        public Texture2D(int width, int height) { this.width = width; this.height = height; }
+        internal Texture2D(int width, int height) { this.width = width; this.height = height; }
     }
     public class RenderTexture : Texture
     {
-        public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; this.depth = depth; }
+        private RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; this.depth = depth; }
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth) { this.format = format; }
-        public int depth { get; set; }
-        public RenderTextureFormat format { get; set; }
+        private int depth { get; set; }
+        private RenderTextureFormat format { get; set; }
         public bool Create() { return true; }
     }
     public class AudioClip : Object

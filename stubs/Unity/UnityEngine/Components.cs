@@ -9,16 +9,16 @@ namespace UnityEngine
     {
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
-        public bool orthographic { get; set; }
-        public float orthographicSize { get; set; } = 5f;
+        private bool orthographic { get; set; }
+        private float orthographicSize { get; set; } = 5f;
         public int cullingMask { get; set; } = -1;
         public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Color backgroundColor { get; set; } = Color.black;
         public RenderTexture targetTexture { get; set; }
         public float aspect { get { return pixelWidth / (float)pixelHeight; } set { } }
-        public int pixelWidth { get { return (int)(Screen.width * rect.width); } }
-        public int pixelHeight { get { return (int)(Screen.height * rect.height); } }
+        private int pixelWidth { get { return (int)(Screen.width * rect.width); } }
+        private int pixelHeight { get { return (int)(Screen.height * rect.height); } }
         // Orthographic-style mapping around the camera (enough for UI code; no rendering).
         float HalfH { get { return orthographic ? orthographicSize : 1f; } }
         public Vector3 ViewportToWorldPoint(Vector3 p) { float h = HalfH, w = h * aspect; return transform.TransformPoint(new Vector3((p.x * 2f - 1f) * w, (p.y * 2f - 1f) * h, p.z)); }
@@ -81,7 +81,7 @@ namespace UnityEngine
         internal string m_State;
         public void SetBool(string name, bool value) { m_Params[name] = value; }
         public void Play(string stateName) { Play(stateName, -1, 0f); }
-        public void Play(string stateName, int layer, float normalizedTime) { m_State = stateName; }
+        private void Play(string stateName, int layer, float normalizedTime) { m_State = stateName; }
         public void Rebind() { m_Params.Clear(); m_State = null; }
     }
 

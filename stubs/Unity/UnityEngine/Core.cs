@@ -8,7 +8,7 @@ namespace UnityEngine
     public static class Time
     {
         public static float deltaTime { get { return PlayerLoop.s_Delta; } }
-        public static float unscaledDeltaTime { get { return PlayerLoop.s_UnscaledDelta; } }
+        internal static float unscaledDeltaTime { get { return PlayerLoop.s_UnscaledDelta; } }
         public static float time { get { return (float)PlayerLoop.s_Time; } }
         public static float unscaledTime { get { return (float)PlayerLoop.s_Unscaled; } }
         public static float fixedDeltaTime { get; set; } = 0.02f;
@@ -20,7 +20,7 @@ namespace UnityEngine
         static uint x, y, z, w;
         static int s_Seed;
         static Random() { InitState((int)DateTime.Now.Ticks); }
-        public static void InitState(int seed)
+        private static void InitState(int seed)
         {
             s_Seed = seed;
             x = (uint)seed; y = x * 1812433253u + 1u; z = y * 1812433253u + 1u; w = z * 1812433253u + 1u;
@@ -45,7 +45,7 @@ namespace UnityEngine
         }
     }
 
-    public enum LogType { Error = 0, Warning = 2, Log = 3, Exception = 4 }
+    internal enum LogType { Error = 0, Warning = 2, Log = 3, Exception = 4 }
 
     public static class Debug
     {
@@ -66,15 +66,15 @@ namespace UnityEngine
         public static void LogException(Exception exception) { Write(LogType.Exception, S(exception)); }
     }
 
-    public class UnityException : Exception
+    internal class UnityException : Exception
     {
-        public UnityException(string message) : base(message) { }
+        internal UnityException(string message) : base(message) { }
     }
 
     public static class Application
     {
-        public delegate void LogCallback(string condition, string stackTrace, LogType type);
-        public static event LogCallback logMessageReceived;
+        internal delegate void LogCallback(string condition, string stackTrace, LogType type);
+        private static event LogCallback logMessageReceived;
         internal static void RaiseLog(string text, LogType type) { logMessageReceived?.Invoke(text, "", type); }
 
         public static string persistentDataPath { get { return PlayerLoop.PersistentDataPath; } }
@@ -138,11 +138,11 @@ namespace UnityEngine
     public sealed class SerializeField : Attribute { }
     public sealed class HideInInspector : Attribute { }
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public class PropertyAttribute : Attribute { }
-    public sealed class TooltipAttribute : PropertyAttribute { public readonly string tooltip; public TooltipAttribute(string tooltip) { this.tooltip = tooltip; } }
+    public sealed class TooltipAttribute : PropertyAttribute { private readonly string tooltip; public TooltipAttribute(string tooltip) { this.tooltip = tooltip; } }
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
-        public Type m_Type0, m_Type1, m_Type2;
+        internal Type m_Type0, m_Type1, m_Type2;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
     }
 }

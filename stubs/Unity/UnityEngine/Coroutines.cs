@@ -32,7 +32,7 @@ namespace UnityEngine
 
     public abstract class CustomYieldInstruction : IEnumerator
     {
-        public abstract bool keepWaiting { get; }
+        internal abstract bool keepWaiting { get; }
         public object Current { get { return null; } }
         public bool MoveNext() { return keepWaiting; }
         public virtual void Reset() { }
@@ -41,7 +41,7 @@ namespace UnityEngine
     {
         readonly Func<bool> m_Predicate;
         public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting { get { return !m_Predicate(); } }
+        internal override bool keepWaiting { get { return !m_Predicate(); } }
     }
 
     public class AsyncOperation : YieldInstruction

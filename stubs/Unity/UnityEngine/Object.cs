@@ -16,7 +16,7 @@ namespace UnityEngine
         public string name { get { return GetName(); } set { SetName(value); } }
         internal virtual string GetName() { return m_Name; }
         internal virtual void SetName(string value) { m_Name = value; }
-        public HideFlags hideFlags { get; set; }
+        internal HideFlags hideFlags { get; set; }
 
         static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.m_Destroyed; }
         public static implicit operator bool(Object o) { return !IsNull(o); }
@@ -105,7 +105,7 @@ namespace UnityEngine
             PlayerLoop.ScheduleDestroy(obj, t);
         }
         public static void DestroyImmediate(Object obj) { DestroyImmediate(obj, false); }
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) { if (obj != null) PlayerLoop.DestroyNow(obj); }
+        private static void DestroyImmediate(Object obj, bool allowDestroyingAssets) { if (obj != null) PlayerLoop.DestroyNow(obj); }
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
@@ -120,7 +120,7 @@ namespace UnityEngine
             return all.Length > 0 ? all[0] : null;
         }
         public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
-        public static Object[] FindObjectsOfType(Type type)
+        private static Object[] FindObjectsOfType(Type type)
         {
             var list = new List<Object>();
             foreach (var go in PlayerLoop.s_Objects.ToArray())
@@ -140,7 +140,7 @@ namespace UnityEngine
         }
     }
 
-    [Flags] public enum HideFlags { HideInHierarchy = 1 }
+    [Flags] internal enum HideFlags { HideInHierarchy = 1 }
 
     // Copies the serialized fields of a component to its clone, remapping references inside the cloned tree.
     internal static class Cloner

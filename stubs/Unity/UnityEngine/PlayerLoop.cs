@@ -11,9 +11,9 @@ namespace UnityEngine
 {
     public static class PlayerLoop
     {
-        public static float DeltaTime = 1f / 60f;
+        private static float DeltaTime = 1f / 60f;
         /// <summary>Real seconds a frame may wait for WWW requests in flight before running coroutines (0 = don't wait).</summary>
-        public static float NetworkWaitSeconds = 30f;
+        private static float NetworkWaitSeconds = 30f;
 
         internal static readonly List<GameObject> s_Objects = new List<GameObject>();
         internal static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();

@@ -72,7 +72,7 @@ namespace UnityEngine
             finally { m_Done = true; }
         }
 
-        public override bool keepWaiting { get { return !m_Done; } }
+        internal override bool keepWaiting { get { return !m_Done; } }
         public bool isDone { get { return m_Done; } }
         public string error { get { return m_Done ? m_Error : null; } }
         public string text { get { return m_Done ? TextAsset.Decode(m_Bytes) : ""; } }

@@ -14,7 +14,7 @@ namespace Utage
         public AdvUiManager UiManager { get; } = new AdvUiManager();
         public SoundManager SoundManager { get; } = new SoundManager();
         /// <summary>Receives OnDoCommand/OnWait (Utage's scenario player's SendMessage target); default: the root object above the engine.</summary>
-        public GameObject SendMessageTarget { get; set; }
+        private GameObject SendMessageTarget { get; set; }
         public string StartScenarioLabel { get; set; }
         public bool IsLoading { get; private set; } = true;
         public bool IsEndScenario { get; private set; }

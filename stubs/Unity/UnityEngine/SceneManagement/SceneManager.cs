@@ -22,7 +22,7 @@ namespace UnityEngine.SceneManagement
 
         // The load happens at the start of the next frame (as Unity does), then the operation is done.
         public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
-        public static void LoadScene(string sceneName, LoadSceneMode mode) { PlayerLoop.QueueSceneLoad(sceneName, mode, null); }
+        private static void LoadScene(string sceneName, LoadSceneMode mode) { PlayerLoop.QueueSceneLoad(sceneName, mode, null); }
         public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {

@@ -3,7 +3,7 @@ namespace UnityEngine.UI
 {
     public abstract class Graphic : MonoBehaviour
     {
-        public virtual void SetAllDirty() { }
+        internal virtual void SetAllDirty() { }
     }
     public abstract class MaskableGraphic : Graphic { }
     public class Text : MaskableGraphic
