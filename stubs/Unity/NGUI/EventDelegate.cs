@@ -1,6 +1,5 @@
 // Stand-in for NGUI's EventDelegate and BetterList<T> (NGUI 3.x, global namespace): delegate lists that run their handlers.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
@@ -133,12 +132,10 @@ public class EventDelegate
     }
 }
 
-public class BetterList<T> : IEnumerable<T>
+public class BetterList<T>
 {
     private T[] buffer = new T[0];
-    internal int size;
-
-    internal T this[int i] { get { return buffer[i]; } set { buffer[i] = value; } }
+    private int size;
 
     public void Add(T item)
     {
@@ -155,7 +152,4 @@ public class BetterList<T> : IEnumerable<T>
         buffer[size] = default(T);
         return true;
     }
-
-    public IEnumerator<T> GetEnumerator() { for (int i = 0; i < size; ++i) yield return buffer[i]; }
-    IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
 }

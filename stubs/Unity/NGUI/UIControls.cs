@@ -81,17 +81,15 @@ public class UIToggle : MonoBehaviour
     public static BetterList<UIToggle> list = new BetterList<UIToggle>();
     public static UIToggle current;
 
-    [SerializeField] private int group;
     public UIWidget activeSprite;
     [SerializeField] private bool startsActive;
-    [SerializeField] private bool optionCanBeNone;
     public List<EventDelegate> onChange = new List<EventDelegate>();
     bool mIsActive = true, mStarted;
 
     public bool value
     {
         get { return mStarted ? mIsActive : startsActive; }
-        set { if (!mStarted) startsActive = value; else if (group == 0 || value || optionCanBeNone) Set(value); }
+        set { if (!mStarted) startsActive = value; else Set(value); }
     }
 
     void OnEnable() { list.Add(this); }
@@ -107,19 +105,11 @@ public class UIToggle : MonoBehaviour
 
     void OnClick() { if (enabled) value = !value; }
 
-    // Turning one toggle of a group on turns the others of its group off; onChange runs with UIToggle.current set
-    // (also at Start, as in NGUI).
+    // onChange runs with UIToggle.current set (also at Start, as in NGUI).
     void Set(bool state)
     {
         if (!mStarted) { mIsActive = startsActive = state; return; }
         if (mIsActive == state) return;
-        if (group != 0 && state)
-            for (int i = 0, imax = list.size; i < imax;)
-            {
-                UIToggle tg = list[i];
-                if (tg != this && tg.group == group) tg.Set(false);
-                if (list.size != imax) { imax = list.size; i = 0; } else ++i;
-            }
         mIsActive = state;
         if (activeSprite != null) activeSprite.alpha = state ? 1f : 0f;
         if (current != null) return;

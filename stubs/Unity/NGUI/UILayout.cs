@@ -6,16 +6,10 @@ using UnityEngine;
 
 public class UIGrid : MonoBehaviour
 {
-    internal enum Arrangement { Horizontal }
     public enum Sorting { None, Alphabetic, Horizontal, Vertical, Custom }
 
-    [SerializeField] private Arrangement arrangement = Arrangement.Horizontal;
     public Sorting sorting = Sorting.None;
-    [SerializeField] private int maxPerLine;
-    [SerializeField] private float cellWidth = 200f;
-    [SerializeField] private float cellHeight = 200f;
     public bool animateSmoothly;
-    [SerializeField] private bool hideInactive;
     public Comparison<Transform> onCustomSort;
 
     // Repositions on the next frame.
@@ -29,11 +23,7 @@ public class UIGrid : MonoBehaviour
     {
         List<Transform> list = new List<Transform>();
         Transform myTrans = transform;
-        for (int i = 0; i < myTrans.childCount; ++i)
-        {
-            Transform t = myTrans.GetChild(i);
-            if (!hideInactive || (t && t.gameObject.activeSelf)) list.Add(t);
-        }
+        for (int i = 0; i < myTrans.childCount; ++i) list.Add(myTrans.GetChild(i));
         if (sorting == Sorting.Alphabetic) list.Sort((a, b) => string.Compare(a.name, b.name));
         else if (sorting == Sorting.Horizontal) list.Sort((a, b) => a.localPosition.x.CompareTo(b.localPosition.x));
         else if (sorting == Sorting.Vertical) list.Sort((a, b) => b.localPosition.y.CompareTo(a.localPosition.y));
@@ -41,16 +31,11 @@ public class UIGrid : MonoBehaviour
         return list;
     }
 
-    // Lays the children out in rows (Horizontal) or columns (Vertical) of maxPerLine cells (0: one line), at once.
+    // Lays the children out at once in one row of cells of NGUI's default size (200): no scene here sets another.
     public void Reposition()
     {
-        int x = 0, y = 0;
-        foreach (Transform t in GetChildList())
-        {
-            float depth = t.localPosition.z;
-            t.localPosition = arrangement == Arrangement.Horizontal ? new Vector3(cellWidth * x, -cellHeight * y, depth) : new Vector3(cellWidth * y, -cellHeight * x, depth);
-            if (++x >= maxPerLine && maxPerLine > 0) { x = 0; ++y; }
-        }
+        int x = 0;
+        foreach (Transform t in GetChildList()) t.localPosition = new Vector3(200f * x++, 0f, t.localPosition.z);
     }
 }
 

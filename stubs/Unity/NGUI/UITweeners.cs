@@ -12,14 +12,11 @@ public abstract class UITweener : MonoBehaviour
 
     public Method method = Method.Linear;
     public Style style = Style.Once;
-    [SerializeField] private bool ignoreTimeScale = true;
-    [SerializeField] private float delay;
     public float duration = 1f;
-    [SerializeField] internal int tweenGroup;
     public List<EventDelegate> onFinished = new List<EventDelegate>();
 
     bool mStarted;
-    float mStartTime, mDuration, mAmountPerDelta = 1000f, mFactor;
+    float mDuration, mAmountPerDelta = 1000f, mFactor;
 
     private float amountPerDelta
     {
@@ -36,14 +33,12 @@ public abstract class UITweener : MonoBehaviour
     protected virtual void Update() { DoUpdate(); }
     protected virtual void OnDisable() { mStarted = false; }
 
-    // One frame: advance the factor by the (unscaled when ignoreTimeScale) delta after the delay; a finished Once tween
+    // One frame: advance the factor by the unscaled delta; a finished Once tween
     // disables itself and runs onFinished with UITweener.current set (one-shot handlers are dropped, the others kept).
     protected void DoUpdate()
     {
-        float delta = ignoreTimeScale ? Time.unscaledDeltaTime : Time.deltaTime;
-        float time = ignoreTimeScale ? Time.unscaledTime : Time.time;
-        if (!mStarted) { delta = 0f; mStarted = true; mStartTime = time + delay; }
-        if (time < mStartTime) return;
+        float delta = Time.unscaledDeltaTime;
+        if (!mStarted) { delta = 0f; mStarted = true; }
         mFactor += duration == 0f ? 1f : amountPerDelta * delta;
         if (style == Style.Loop) { if (mFactor > 1f) mFactor -= Mathf.Floor(mFactor); }
         else if (style == Style.PingPong)
@@ -123,13 +118,8 @@ public class TweenAlpha : UITweener
 public class TweenPosition : UITweener
 {
     public Vector3 from, to;
-    [SerializeField] private bool worldSpace;
 
-    protected override void OnUpdate(float factor, bool isFinished)
-    {
-        Vector3 v = from * (1f - factor) + to * factor;
-        if (worldSpace) transform.position = v; else transform.localPosition = v;
-    }
+    protected override void OnUpdate(float factor, bool isFinished) { transform.localPosition = from * (1f - factor) + to * factor; }
 }
 
 public class TweenScale : UITweener
@@ -144,16 +134,12 @@ public class TweenRotation : UITweener
     protected override void OnUpdate(float factor, bool isFinished) { transform.localRotation = Quaternion.Euler(from * (1f - factor) + to * factor); }
 }
 
-// Plays the tweeners of tweenTarget (and its children with includeChildren) of its tweenGroup; onFinished runs
-// once all of them have finished.
+// Plays the tweeners of tweenTarget; onFinished runs once all of them have finished.
 public class UIPlayTween : MonoBehaviour
 {
     private static UIPlayTween current;
 
     public GameObject tweenTarget;
-    [SerializeField] private int tweenGroup;
-    [SerializeField] private bool includeChildren;
-    [SerializeField] private bool resetOnPlay;
     public List<EventDelegate> onFinished = new List<EventDelegate>();
     int mActive;
 
@@ -164,12 +150,9 @@ public class UIPlayTween : MonoBehaviour
         mActive = 0;
         GameObject go = tweenTarget == null ? gameObject : tweenTarget;
         if (!NGUITools.GetActive(go)) return;
-        UITweener[] tweens = includeChildren ? go.GetComponentsInChildren<UITweener>() : go.GetComponents<UITweener>();
-        foreach (UITweener tw in tweens)
+        foreach (UITweener tw in go.GetComponents<UITweener>())
         {
-            if (tw.tweenGroup != tweenGroup) continue;
             ++mActive;
-            if (resetOnPlay) { tw.Play(forward); tw.ResetToBeginning(); }
             EventDelegate.Add(tw.onFinished, OnFinished, true);
             tw.Play(forward);
         }

@@ -109,6 +109,5 @@ public class UIPanel : UIRect
 
 public class UIRoot : MonoBehaviour
 {
-    [SerializeField] private int manualHeight = 720;
-    public int activeHeight { get { return manualHeight; } }
+    public int activeHeight { get { return 720; } }  // NGUI's default manual height: no scene here sets another
 }
