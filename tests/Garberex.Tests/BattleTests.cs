@@ -20,9 +20,7 @@ namespace Garberex.Tests
 
         internal static BattleScene Open(GameHost host, object param)
         {
-            host.Boot();
-            GameHost.UntilScene<TitleScene>();
-            GameHost.Until(() => host.Requests("/api/startup/login").Length == 1, "login");
+            host.BootToLogin();
             SceneLoader.Instance.StartCoroutine(GameDataManager.Instance.refresh(null));
             GameHost.Until(() => GameDataManager.Instance.User != null, "home");
             SceneLoader.Instance.loadScene("BattleScene", param);
@@ -172,9 +170,7 @@ namespace Garberex.Tests
     
         static QuestResultScene OpenResult(GameHost host)
         {
-            host.Boot();
-            GameHost.UntilScene<TitleScene>();
-            GameHost.Until(() => host.Requests("/api/startup/login").Length == 1, "login");
+            host.BootToLogin();
             var end = JObject.Parse(File.ReadAllText(Path.Combine(host.DataDir, "api", "quest", "end.json")))["data"].ToObject<Garberex.Connection.Model.QuestEnd>();
             SceneLoader.Instance.loadScene("QuestResultScene", QuestResultScene.SceneParam.Create(end));
             return GameHost.UntilScene<QuestResultScene>();

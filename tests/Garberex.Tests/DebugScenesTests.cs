@@ -15,9 +15,7 @@ namespace Garberex.Tests
         /// <summary>Boots to the title (logged in, home fetched, as from the home screen), then loads a scene (laid out by Layout) and waits until it is ready.</summary>
         internal static T Open<T>(GameHost host, string scene, Type[] sceneObjects, Action layout = null) where T : SceneRootBase
         {
-            host.Boot();
-            GameHost.UntilScene<TitleScene>();
-            GameHost.Until(() => host.Requests("/api/startup/login").Length == 1, "login");
+            host.BootToLogin();
             SceneLoader.Instance.StartCoroutine(GameDataManager.Instance.refresh(null));
             GameHost.Until(() => GameDataManager.Instance.Parties != null, "home");
             Layout(scene, sceneObjects, layout);

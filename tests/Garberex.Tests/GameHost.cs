@@ -60,6 +60,14 @@ namespace Garberex.Tests
 
         public void Boot() { Garberex.Start.Boot.StartGame(); }
 
+        /// <summary>Boots and steps frames until the title has logged in.</summary>
+        public void BootToLogin()
+        {
+            Boot();
+            UntilScene<Garberex.Scene.TitleScene>();
+            Until(() => Requests("/api/startup/login").Length == 1, "login");
+        }
+
         /// <summary>Steps frames until the condition holds; fails the test on timeout.</summary>
         public static void Until(Func<bool> condition, string what, float seconds = 120f)
         {

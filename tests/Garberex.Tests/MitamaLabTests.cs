@@ -16,9 +16,7 @@ namespace Garberex.Tests
         /// <summary>Boots to the title, fetches home and the master data, then loads the scene.</summary>
         static T Open<T>(GameHost host, string scene, System.Action layout = null) where T : SceneRootBase
         {
-            host.Boot();
-            GameHost.UntilScene<TitleScene>();
-            GameHost.Until(() => host.Requests("/api/startup/login").Length == 1, "login");
+            host.BootToLogin();
             SceneLoader.Instance.StartCoroutine(GameDataManager.Instance.refresh(null));
             SceneLoader.Instance.StartCoroutine(Master.MasterManager.Instance.Load());
             GameHost.Until(() => GameDataManager.Instance.User != null && Master.MasterManager.Instance.MitamaTable != null, "home and master");

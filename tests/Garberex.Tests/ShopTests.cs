@@ -83,9 +83,7 @@ namespace Garberex.Tests
         /// <summary>Boots, logs in, fetches home, then loads the scene and waits until it is ready.</summary>
         protected static T Open<T>(GameHost host, string scene, object param = null) where T : SceneRootBase
         {
-            host.Boot();
-            GameHost.UntilScene<TitleScene>();
-            GameHost.Until(() => host.Requests("/api/startup/login").Length == 1, "login");
+            host.BootToLogin();
             SceneLoader.Instance.StartCoroutine(GameDataManager.Instance.refresh(null));
             GameHost.Until(() => GameDataManager.Instance.User != null, "home");
             SceneLoader.Instance.loadScene(scene, param);

@@ -42,9 +42,7 @@ namespace Garberex.Tests
         {
             string login = Path.Combine(host.DataDir, "api", "startup", "login.json");
             File.WriteAllText(login, File.ReadAllText(login).Replace("\"tutorial_step\": 7", "\"tutorial_step\": " + step));
-            host.Boot();
-            GameHost.UntilScene<TitleScene>();
-            GameHost.Until(() => host.Requests("/api/startup/login").Length == 1, "login");
+            host.BootToLogin();
             SceneLoader.Instance.StartCoroutine(Master.MasterManager.Instance.Load());
             GameHost.Until(() => Master.MasterManager.Instance.MitamaTable != null, "master");
         }
