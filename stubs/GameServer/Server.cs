@@ -34,9 +34,9 @@ namespace GameServer
         static readonly string[] AuthHeaderNames = { "Cookie", "App-auth", "Login-auth", "User-auth", "User-id", "App-version", "timestamp" };
         static readonly DateTimeOffset EntryTime = new DateTimeOffset(2000, 1, 1, 0, 0, 0, TimeSpan.Zero);
 
-        private int Port { get; set; }
-        private string DataDir { get; set; }
-        private string BundleDir { get; set; }
+        readonly int Port;
+        readonly string DataDir;
+        readonly string BundleDir;
         public string BaseUrl { get { return "http://127.0.0.1:" + Port; } }
 
         readonly List<RequestLogEntry> _log = new List<RequestLogEntry>();

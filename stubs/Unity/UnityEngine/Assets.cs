@@ -211,10 +211,7 @@ namespace UnityEngine
     }
     public class RenderTexture : Texture
     {
-        private RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; this.depth = depth; }
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth) { this.format = format; }
-        private int depth { get; set; }
-        private RenderTextureFormat format { get; set; }
+        public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { this.width = width; this.height = height; }
         public bool Create() { return true; }
     }
     public class AudioClip : Object

@@ -120,7 +120,6 @@ namespace UnityEngine
     {
         static readonly string[] s_Builtin = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI" };
         static readonly System.Collections.Generic.Dictionary<string, int> s_Custom = new System.Collections.Generic.Dictionary<string, int>();
-        int m_Mask;
         // Unknown (project) layer names get stable numbers from 8 up.
         public static int NameToLayer(string layerName)
         {
@@ -138,7 +137,7 @@ namespace UnityEngine
     public sealed class SerializeField : Attribute { }
     public sealed class HideInInspector : Attribute { }
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public class PropertyAttribute : Attribute { }
-    public sealed class TooltipAttribute : PropertyAttribute { private readonly string tooltip; public TooltipAttribute(string tooltip) { this.tooltip = tooltip; } }
+    public sealed class TooltipAttribute : PropertyAttribute { public TooltipAttribute(string tooltip) { } }
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {

@@ -61,7 +61,6 @@ namespace UnityEngine
     public class AssetBundleRequest : AsyncOperation
     {
         internal Object m_Asset;
-        internal Object[] m_AllAssets;
         public Object asset { get { return m_Asset; } }
     }
 }

@@ -5,10 +5,9 @@ public class WebViewObject : MonoBehaviour
 {
     public delegate void Callback(string msg);
 
-    Callback callback;
     bool visibility;
 
-    public void Init(Callback cb = null, bool transparent = false) { callback = cb; }
+    public void Init(Callback cb = null, bool transparent = false) { }
 
     public void SetMargins(int left, int top, int right, int bottom) { }
 
