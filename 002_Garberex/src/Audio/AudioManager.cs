@@ -69,9 +69,12 @@ namespace Garberex.Audio
         float fadeoutProgress;
 
         /// <summary>
-        /// Stays null until getReadyForBGM runs, so playBGM before that throws on the cache lookup.
+        /// Replaced with a fresh dictionary each time getReadyForBGM runs.
         /// </summary>
-        Dictionary<string, AudioClip> bgmCacheDic;
+        Dictionary<string, AudioClip> bgmCacheDic = new Dictionary<string, AudioClip>();
+
+        bool isBgmPaused = false;
+        Coroutine fadeOutCoroutine;
         Dictionary<string, AudioClip> seCacheDic = new Dictionary<string, AudioClip>();
 
         AudioSource voiceAudioSource;
@@ -356,6 +359,8 @@ namespace Garberex.Audio
             }
 
             bgmSource.Stop();
+            isBgmPaused = false;
+            stopFadeOut();
 
             if (bgmCacheDic.ContainsKey(filename))
             {
@@ -397,6 +402,7 @@ namespace Garberex.Audio
         {
             if (isDisabled) { return; }
 
+            if (bgmState == StateForBGM.Playing) { isBgmPaused = true; }
             bgmSource.Pause();
             // Marked as Stop, so fadeOutBGM is refused while a jingle has the music paused.
             bgmState = StateForBGM.Stop;
@@ -406,9 +412,20 @@ namespace Garberex.Audio
         {
             if (isDisabled) { return; }
 
-            // State is not set back to Playing, so a fade after resuming is refused until playBGM
-            // is called again.
+            // Only music paused by pauseBGM is resumed, and the state goes back to Playing.
+            if (!isBgmPaused) { return; }
+            isBgmPaused = false;
             bgmSource.Play();
+            bgmState = StateForBGM.Playing;
+        }
+
+        void stopFadeOut()
+        {
+            if (fadeOutCoroutine != null)
+            {
+                StopCoroutine(fadeOutCoroutine);
+                fadeOutCoroutine = null;
+            }
         }
 
         public void stopBGM()
@@ -416,6 +433,8 @@ namespace Garberex.Audio
             if (isDisabled) { return; }
 
             bgmSource.Stop();
+            isBgmPaused = false;
+            stopFadeOut();
             bgmState = StateForBGM.Stop;
         }
 
@@ -438,7 +457,7 @@ namespace Garberex.Audio
             fadeoutDuration = duration;
             bgmState = StateForBGM.Fading;
 
-            StartCoroutine(fadeOutCR());
+            fadeOutCoroutine = StartCoroutine(fadeOutCR());
         }
 
         // フェードアウトの実体
