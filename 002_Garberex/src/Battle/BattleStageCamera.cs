@@ -296,6 +296,7 @@ namespace Garberex.Battle
 			if (isReverse) {
 				this.encountCameraPos = transform.localPosition;
 				encountCameraPos.y = initialCameraPos.y;
+				encountCameraPos.z -= battleCameraDeltaZ;
 			} else {
 				// Children are detached before the zoom so they stay in place while the camera
 				// moves and its view rect changes; the vanishing camera stays attached.
