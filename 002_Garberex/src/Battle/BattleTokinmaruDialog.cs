@@ -272,6 +272,8 @@ namespace Garberex.Battle
 
         public void onFadeoutComplete()
         {
+            isDisplaying = false;
+            alphaTweener.ResetToBeginning();
             this.gameObject.SetActive(false);
         }
 
