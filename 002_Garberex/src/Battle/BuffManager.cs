@@ -201,10 +201,10 @@ public class BuffManager {
 
 
         // 入力したバフと同じ種類のバフを探す
-        // ただし、期限の種別 (expiringType) が異なれば、無関係なバフとする
+        // ただし、期限の種別 (expiringType) が異なれば、無関係なバフとする（能力変動は期限の種別によらず同じ種類とする）
         BuffEntity[] results = currentBuffList.Where(x =>
             x.type == buffEntity.type && 
-            x.expiringType == buffEntity.expiringType
+            (x.expiringType == buffEntity.expiringType || isParameterLevelBuff(buffEntity.type))
         ).ToArray();
 
         BuffEntity foundBuff = null;
@@ -268,6 +268,7 @@ public class BuffManager {
                 // 1 + -1 = 0, which is removed below.
                 buffEntity.value1 += foundBuff.value1;
                 buffEntity.value1 = UnityEngine.Mathf.Clamp(buffEntity.value1, -2f, 2f);
+                foundBuff.expiringType = buffEntity.expiringType;
             }
 
             Garberex.Utility.NotEditor.Debug.Log("BuffEntity 更新");
