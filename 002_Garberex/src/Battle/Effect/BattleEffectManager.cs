@@ -87,7 +87,7 @@ namespace Garberex.Battle.Effect {
                     // The timed destroyer is turned off because this instance goes back to the
                     // pool instead of being destroyed; otherwise a pooled object could vanish
                     // while it is still referenced.
-                    var destroyer = gObj.GetComponent("SM_destroyT2hisTimed") as MonoBehaviour;
+                    var destroyer = gObj.GetComponent("SM_destroyThisTimed") as MonoBehaviour;
                     if ( destroyer != null ) {
                         destroyer.enabled = false;      // 自分で破棄するため、destroyer を無効化しておく
                     }
