@@ -66,6 +66,9 @@ namespace Garberex.Battle.Effect {
         /// Runs as fade-in 0.25s, hold 0.5s, then fade-out 0.25s, for about 1 second in all.
         /// </summary>
         public void show(int number = 999) {
+            StopAllCoroutines();
+            transform.DOKill();
+            numberSpritePool.releaseAll();
             gameObject.SetActive(true);
             createNumbers(number);
             transform.localScale = START_SCALE;
