@@ -543,7 +543,12 @@ namespace Garberex.Battle
             if (abRequest == null)
             {
                 NotEditor.Debug.LogError("AssetBundleLoadAssetOperation is null");
-                // An early exit here never increments the counter, so isReadyForSspj stays false.
+                // A missing request still counts toward completion, like a failed load.
+                sspjLoadCounter++;
+                if (sspjLoadCounter == sspjMaxLoadCount)
+                {
+                    isReadyForSspj = true;
+                }
                 yield break;
             }
 
