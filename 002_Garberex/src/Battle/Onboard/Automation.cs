@@ -1213,13 +1213,16 @@ namespace Garberex.Battle.Onboard
                     continue;
                     }
                 // Each hand piece type is tried once, since identical hand pieces give the same
-                // drops. Pieces on the board are still all tried, even when their type was already
-                // added to the list.
+                // drops. Pieces on the board are all tried, and only hand piece types are added to
+                // the list.
                 if (koma.info.mochigoma && checkedKomaList.Contains(koma.info.koma_type))
                     {
                     continue;
                     }
-                checkedKomaList.Add(koma.info.koma_type);
+                if (koma.info.mochigoma)
+                    {
+                    checkedKomaList.Add(koma.info.koma_type);
+                    }
                 List<Garberex.Data.Battle.GridPosition> movableGridPosList = koma.storeMovableGridPosList(true);
                 foreach (var pos in movableGridPosList)
                     {
