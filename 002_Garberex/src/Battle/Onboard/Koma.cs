@@ -27,8 +27,8 @@ public class Koma : MonoBehaviour
 	private const float DROP_OFFSET_Y = 0.0f;
 
 	/// <summary>
-	/// Static callback shared by every piece; OnDestroy of any one piece clears it and
-	/// CurrentDraggingKoma.
+	/// Static callback shared by every piece; OnDestroy of a piece clears CurrentDraggingKoma
+	/// only when that piece is the selected one.
 	/// </summary>
 	public delegate void OnDropKomaDelegate( Koma koma);
 	public static OnDropKomaDelegate OnDropKomaCallback = null;
@@ -134,10 +134,11 @@ public class Koma : MonoBehaviour
 	}
 	void OnDestroy()
 	{
-		// Static state outlives this instance, so it is cleared here to avoid keeping a reference
-		// to a destroyed piece.
-		CurrentDraggingKoma = null;
-		OnDropKomaCallback = null;
+		// Static state outlives this instance, so the selection is cleared here when it refers
+		// to this piece, to avoid keeping a reference to a destroyed piece.
+		if ( CurrentDraggingKoma == this) {
+			CurrentDraggingKoma = null;
+		}
 	}
 
 	public void changeKomaAtlas()
