@@ -1482,7 +1482,7 @@ namespace Garberex.Battle.Onboard
 			/////////////////////////
 			/// コールバック
 			/////////////////////////
-            if (this.onDidDropKomaCallback != null || this.kifu.answers == null)
+            if (this.onDidDropKomaCallback != null)
             {
                 this.onDidDropKomaCallback(isCorrect, isOute, escapeList);
             }
