@@ -100,13 +100,13 @@ namespace Garberex.Battle.UI {
 			
 			currentDialog.transform.parent = uiRoot.transform;
 			currentDialog.transform.localScale = Vector3.one;
-			// Worked example: the third dialog pushed gets depth 906, a bg mask at 903 and an fg
+			// Worked example: the third dialog pushed gets depth 906, a bg mask at 905 and an fg
 			// mask at 907.
 			currentDialog.uiPanel.depth = BASE_DEPTH + dialogStack.Count * 2;
 			
 			if (!currentDialog.isDefaultBgMaskDisabled) {
 				// The per-dialog background copy is made from the fgMask prefab too.
-				currentDialog.setBgMaskObject(fgMask.gameObject, BASE_DEPTH + dialogStack.Count);
+				currentDialog.setBgMaskObject(fgMask.gameObject, BASE_DEPTH + dialogStack.Count * 2 - 1);
 				pushBgMask();
 			}
 			
@@ -156,9 +156,9 @@ namespace Garberex.Battle.UI {
 			if (dialogStack.Count != 0) {
 				foreach (BattleDialogBase d in dialogStack) {
 					d.cancel();
-					// Destroy gets the component here, not its GameObject.
+					// Destroy gets the dialog's whole GameObject here.
 					if (d.isDestroyOnPopEnabled) {
-						Destroy(d);
+						Destroy(d.gameObject);
 					} 
 					// Called once per remaining dialog, whether or not that dialog uses the
 					// background mask.
