@@ -97,7 +97,7 @@ namespace Garberex.Connection{
 							{
 								object val = fieldInfo.GetValue(service.requestData);
 								// For a field a = 1 and b = "x" this yields "?a=1&b=x".
-								requestUrl += delimiter + member.Name + "=" + val.ToString();
+								requestUrl += delimiter + member.Name + "=" + Convert.ToString(val);
 								delimiter = "&";
 							}
 						}
@@ -140,9 +140,8 @@ namespace Garberex.Connection{
 															NullValueHandling = NullValueHandling.Ignore
 														});
 				}
-				// Encoded as ASCII, so any non-ASCII characters in the JSON are replaced before
-				// sending.
-				var postData = System.Text.Encoding.ASCII.GetBytes(postJson.ToCharArray());
+				// Encoded as UTF-8, so non-ASCII characters in the JSON are kept intact.
+				var postData = System.Text.Encoding.UTF8.GetBytes(postJson.ToCharArray());
 				NotEditor.Debug.Log("Request => " + postJson);
 				
 				Dictionary<string, string> headers = new Dictionary<string, string>();
