@@ -44,10 +44,10 @@ namespace Garberex.Connection.Service {
 
 	public class Request{
 		/// <summary>
-		/// Private fields are not found by the public field lookup in the manager, so book_id is
-		/// never added to the query.
+		/// Public fields are found by the public field lookup in the manager, so book_id is
+		/// added to the query.
 		/// </summary>
-		private int book_id;
+		public int book_id;
 		public Request() { }
 	}
 
