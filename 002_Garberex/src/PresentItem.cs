@@ -53,14 +53,14 @@ public class PresentItem : MonoBehaviour {
 			switch (displayMode) {
 			case DisplayMode.LIST:
 				Debug.Log("データあり"+_item.delivered_at+" "+_item.item.type);
-				// The message goes into the format string itself, so a brace in the message text
-				// can make string.Format throw.
-				presentText.text	= string.Format (_item.message+"\n配布日時：{0}", _item.delivered_at);
+				// The message is passed as a format argument, so braces in the message text
+				// are shown as written.
+				presentText.text	= string.Format ("{0}\n配布日時：{1}", _item.message, _item.delivered_at);
 				numtText.text		= string.Format ("{0}個", _item.item.num);
 				iconImage.mainTexture = SingletonMonoBehaviour<TextureManager>.Instance.getItmeIconTexture (_item.item.id.ToString ());
 				break;
 			case DisplayMode.POP:
-				presentText.text	= string.Format (_item.message+"\n配布日時：{0}", _item.delivered_at);
+				presentText.text	= string.Format ("{0}\n配布日時：{1}", _item.message, _item.delivered_at);
 				numtText.text		= string.Format ("{0}個", _item.item.num);
 				iconImage.mainTexture = SingletonMonoBehaviour<TextureManager>.Instance.getItmeIconTexture (_item.item.id.ToString ());
 				break;
