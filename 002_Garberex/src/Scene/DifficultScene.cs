@@ -153,11 +153,11 @@ namespace Garberex.Scene
 			// Only the first daily puzzle is shown; an empty posers array would throw here.
 			if (poserTopData.today != null) {
 				Debug.Log(poserTopData.today.posers.Length);
-				// These flags are inverted: the sprites are shown when the puzzle is not new or
-				// not cleared.
-				NGUITools.SetActive(_isNew.gameObject, poserTopData.today.posers[0].is_new ? false : true);
+				// The sprites are shown when the puzzle is new or
+				// cleared.
+				NGUITools.SetActive(_isNew.gameObject, poserTopData.today.posers[0].is_new);
 
-				NGUITools.SetActive(_isCleared.gameObject, poserTopData.today.posers[0].is_cleared ? false : true);
+				NGUITools.SetActive(_isCleared.gameObject, poserTopData.today.posers[0].is_cleared);
 
 				// Cleared puzzles show the reward image at full colour with the "get" mark hidden;
 				// uncleared ones are greyed with the mark shown.
