@@ -74,6 +74,8 @@ namespace Garberex.Scene.Expendition
 				ps.ClosePanelAction(() => {
 					Destroy(gameObject);
 				});
+			} else {
+				Destroy(gameObject);
 			}
 		}
 
