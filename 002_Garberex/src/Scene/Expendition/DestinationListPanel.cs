@@ -27,7 +27,10 @@ namespace Garberex.Scene.Expendition
 		{
 			// Enemy icons are loaded before any view is built so DestinationViewCtrl can read them
 			// from the cache; duplicate icon ids are skipped.
-			if( DemoniconCache )
+			if( DemoniconCache
+				&& ExpenditionDestinationData != null
+				&& ExpenditionDestinationData.expenditions != null
+			)
 			{
 				List<int> demon_ids = new List<int>();
 				foreach( var expendition_data in ExpenditionDestinationData.expenditions )
@@ -47,7 +50,10 @@ namespace Garberex.Scene.Expendition
 				yield return DemoniconCache.Load( demon_ids.ToArray() );
 			}
 
-			if( ItemIconCache )
+			if( ItemIconCache
+				&& ExpenditionDestinationData != null
+				&& ExpenditionDestinationData.expenditions != null
+			)
 			{
 				// Unlike the enemy ids, drop items are not deduplicated here.
 				List<Item> item_ids = new List<Item>();
