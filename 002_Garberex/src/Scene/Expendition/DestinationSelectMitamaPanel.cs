@@ -127,7 +127,9 @@ namespace Garberex.Scene.Expendition
 		/// </summary>
 		protected override IEnumerator OnInitialize ()
 		{
-			if( MitamaIconCache )
+			if( MitamaIconCache
+				 && MitamaListData != null
+				 && MitamaListData.user_mitamas != null )
 			{
 				List<UserMitama> mitama_ids = new List<UserMitama>();
 				foreach( var mitama_data in MitamaListData.user_mitamas )
