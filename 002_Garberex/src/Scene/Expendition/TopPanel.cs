@@ -101,7 +101,7 @@ namespace Garberex.Scene.Expendition {
             {
                 EventDelegate.Add(_ExpenditionDoneButton.onClick, () => OnGoExpendition());
             }
-            if (MitamaIconCache)
+            if (MitamaIconCache && null != ExpenditionStatusData && null != ExpenditionStatusData.status)
             {
                 List<UserMitama> mitamas = new List<UserMitama> ();
                 foreach (var expendition in ExpenditionStatusData.status)
@@ -603,7 +603,7 @@ namespace Garberex.Scene.Expendition {
         /// </summary>
         public void updateExpenditionStatus()
         {
-            if (_ExpenditionDoneButton)
+            if (_ExpenditionDoneButton && ExpenditionStatusData != null)
             {
                 // Sending a new expedition is allowed only while a slot is free.
                 _ExpenditionDoneButton.isEnabled = ExpenditionStatusData.isEmptySlot;
