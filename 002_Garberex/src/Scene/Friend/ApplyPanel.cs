@@ -50,7 +50,7 @@ namespace Garberex.Scene.Friend
 		{
 			if(_UserViewGrid)
 			{
-				if(ParentScene && ParentScene.FriendListData != null)
+				if(ParentScene && ParentScene.FriendRequestListData != null)
 				{
 					foreach(FriendRequestList.FriendRequest data in ParentScene.FriendRequestListData.requests)
 					{
