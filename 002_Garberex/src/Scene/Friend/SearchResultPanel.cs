@@ -189,8 +189,11 @@ namespace Garberex.Scene.Friend
 
 			// ----
 			var user_data = this.Param.searchUser;
-			// Assumes searchUser, its leader and mitama are non-null; a null search result throws
-			// here.
+			if(user_data == null) {
+
+				yield break;
+			}
+			// Assumes the leader and mitama of searchUser are non-null.
 			var mitama_data = user_data.leader.mitama;
 
 			// ---
