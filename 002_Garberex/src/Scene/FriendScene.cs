@@ -124,6 +124,7 @@ namespace Garberex.Scene
 			if((bool)MitamaIconCache){
 				List<Connection.Model.Common.UserMitama> mitama_ids = new List<Connection.Model.Common.UserMitama> ();
 				
+				if(null != FriendListData)
 				foreach( var friend_data in FriendListData.friends){
 					if(null == friend_data || null == friend_data.leader || null == friend_data.leader.mitama){
 						continue;
@@ -131,6 +132,7 @@ namespace Garberex.Scene
 					mitama_ids.Add(friend_data.leader.mitama);
 				}
 
+				if(null != FriendRequestListData)
 				foreach( var request_data in FriendRequestListData.requests){
 					if(null == request_data || null == request_data.friend || null == request_data.friend.leader || null == request_data.friend.leader.mitama){
 						continue;
