@@ -246,20 +246,24 @@ namespace Garberex.Scene
 			
 			go.transform.parent = transform;
 
-			menuSettingViewPop_ = go.GetComponent<MenuSettingPopWindow>();
-			menuSettingViewPop_.onShow();
+			var settingViewPop = go.GetComponent<MenuSettingPopWindow>();
+			menuSettingViewPop_ = settingViewPop;
+			settingViewPop.onShow();
 			
 			// The window instance is kept in a field so CloseMenuPanel can close it from outside;
 			// clearing the field after the loop keeps CloseMenuPanel from closing it a second
 			// time.
-			while( !menuSettingViewPop_.isClosed )
+			while( !settingViewPop.isClosed )
 			{
 				yield return null;
 			}
 			
-			isClicked_ = false;
-			
-			menuSettingViewPop_ = null;
+			if(menuSettingViewPop_ == settingViewPop)
+			{
+				isClicked_ = false;
+				
+				menuSettingViewPop_ = null;
+			}
 		}
 		
 		/// <summary>
