@@ -1135,7 +1135,6 @@ namespace Garberex.Scene
 						dialogPop.SetUnionDialogInfo(null, null, false, false);
 						EventDelegate.Add(dialogPop.buttonOK.onClick, () => {
 								dialogPop.onClose();
-								OnClickConfirm4Button();
 						});
 
 						dialogPop.onShow();
