@@ -276,13 +276,13 @@ namespace Garberex.Scene
 				else {
 					selectMaterials = null;
 					combinationButton.isEnabled = false;
+					isEnough = false;
 				}
 				// evolMaterialGrid is dereferenced here even though the earlier block guards it
 				// against null.
 				evolMaterialGrid.Reposition();
 
-				// Stays enabled when there are no materials at all, since isEnough starts true and
-				// only a material with enough false clears it.
+				// Disabled when there are no materials at all, or when a material has enough false.
 				_evolutionExecButton.isEnabled = isEnough ? true : false;
 			}
 			else {
