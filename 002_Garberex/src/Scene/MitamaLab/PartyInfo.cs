@@ -49,8 +49,8 @@ namespace Garberex.Scene.MitamaLab
 						_master_chara_ability = MasterManager.Instance.CharacterTable.FindAbility((int)partyInfo.character.character.ability_id);
 					}
 
-					abilityName.text = _master_chara_ability.name;
-					abilityDesc.text = _master_chara_ability.description;
+					abilityName.text = _master_chara_ability != null ? _master_chara_ability.name : string.Empty;
+					abilityDesc.text = _master_chara_ability != null ? _master_chara_ability.description : string.Empty;
 					
 				}
 				else
