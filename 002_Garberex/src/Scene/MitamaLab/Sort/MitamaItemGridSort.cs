@@ -419,9 +419,8 @@ namespace Garberex.Scene.MitamaLab.Sort
                     // The evol material grid is sorted with its own order, CurrentOrderby_Evol.
                     if (null == this._evolGrid) { return; }
                     // Unlike the other two branches, func is already taken from func_table_evol
-                    // before the lab type switch. For a lab type not listed below, or a BOOK key
-                    // that func_table_bookEvol lacks but func_table_evol has, such as Have, that
-                    // comparator stays in use.
+                    // before the lab type switch. For a lab type not listed below, that
+                    // comparator stays in use; the BOOK case clears it first.
                     if (this.func_table_evol != null &&
                         this.func_table_evol.ContainsKey(this.CurrentSortType))
                     {
@@ -440,6 +439,7 @@ namespace Garberex.Scene.MitamaLab.Sort
                             }
                             break;
                         case ConstMitamaLab.LabFunctionType.BOOK:
+                            func = null;
                             if (func_table_bookEvol != null &&
                                 func_table_bookEvol.ContainsKey(this.CurrentSortType))
                             {
