@@ -187,16 +187,16 @@ namespace Garberex.Scene.QuestResult
                         updateLevel(_current_level_data.level, 1.0f, true);
 
                         AudioManager.Instance.playSE("se21_specialskill_invocation");
+                        this._current_level_data = this.MitamaData.MasterMitamaData.FindGrowth(this._current_level_data.level + 1);
                         base_exp = _current_level_data.exp;
                         this.current_exp = base_exp;
-                        this._current_level_data = this.MitamaData.MasterMitamaData.FindGrowth(this._current_level_data.level + 1);
                         if (_current_level_data.level == _final_level_data.level)
                         {
                             limit_exp = this.MitamaData.ExpTo;
                         }
                         else
                         {
-                            this.limit_exp = this._current_level_data.exp;
+                            this.limit_exp = this.MitamaData.MasterMitamaData.FindGrowth(this._current_level_data.level + 1).exp;
                         }
                     }
                     else
