@@ -41,13 +41,13 @@ namespace Garberex.Scene.QuestTop
 			if (PartyData == null) {
 				return false;
 			}
-			if(_CharaName){
+			if(_CharaName && helperData != null){
 				_CharaName.text = helperData.name;
 			}
-			if(_CharaIcon){
+			if(_CharaIcon && helperData != null){
 				StartCoroutine(SetIcon(helperData.leader.character.character_id));
 			}
-			if(_TypeIcon){
+			if(_TypeIcon && helperData != null){
 				string spriteName = string.Empty;
 				// Any attribute not listed falls to the none icon.
 				switch(helperData.leader.character.character.attr){
@@ -80,7 +80,7 @@ namespace Garberex.Scene.QuestTop
 				createMitamaView(member.mitama, loader);
 			}
 			SetSpeedGuage (sumSpeed);
-			// The null check comes after helperData has already been read above.
+			// The helper's leader is added last when a helper is given.
 			if(helperData != null){
 				createMitamaView(helperData.leader.mitama, loader, true);
 			}
