@@ -75,7 +75,7 @@ namespace Garberex.Scene.QuestTop
 				{
 					// Invalid parties get no page and no validPartys entry, keeping indices
 					// aligned.
-					if(!party_data.isValid){continue;}
+					if(party_data == null || !party_data.isValid){continue;}
 					var target = NGUITools.AddChild(_PartyViewContainer.gameObject, _PartyViewPrefab);
 					if(null == target){continue;}
 					var party_view = target.GetComponent<PartyViewCtrl>();
