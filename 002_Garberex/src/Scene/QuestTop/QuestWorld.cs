@@ -261,6 +261,7 @@ namespace Garberex.Scene.QuestTop
 
             //コールバック設定
             area_view.OnSelectArea += onSelectArea;
+            _area_view_list.Add(area_view);
 
             if (area_view.CacheTransform)
             {
