@@ -36,7 +36,7 @@ namespace Garberex.Scene
         {
             // Resources.LoadAsync takes a path without the extension, so the .json file is found
             // under this name.
-            yield return StartCoroutine(loadQuestStartJsonCR("QeustStartEdited"));
+            yield return StartCoroutine(loadQuestStartJsonCR("QuestStartEdited"));
 
             // Writing must follow the load; questStart is null until loadQuestStartJsonCR
             // finishes.
