@@ -267,6 +267,12 @@ public class TutorialScenarioScene : SceneRoot<TutorialScenarioScene> {
 				yield return null;
 			}
 
+			if ( isNGWord ) {
+				// 禁止ワード処理
+				DialogManager.Show( "禁止されているワードが含まれています", resetName );
+				yield break;
+			}
+
 			// 性別変更
 			if ( SingletonMonoBehaviourAuto<ServerConnectionManager>.Instance ) {
 				connectComplete = false;
