@@ -105,7 +105,7 @@ namespace Garberex
                             });
                     }
 
-                    Garberex.Connection.Model.Common.ExpenditionStatus expendition_status_data = this.ParentScene.sceneParam.expenditionCompleteData.status;
+                    Garberex.Connection.Model.Common.ExpenditionStatus expendition_status_data = (null != this.ParentScene && this.ParentScene.sceneParam != null && this.ParentScene.sceneParam.expenditionCompleteData != null) ? this.ParentScene.sceneParam.expenditionCompleteData.status : null;
                     if (expendition_status_data != null)
                     {                        
                         if (this.MitamaIconCache)
@@ -122,22 +122,22 @@ namespace Garberex
                             }
                         }
 
-                        if (this._ExpenditionName)
+                        if (this._ExpenditionName && expendition_status_data.expendition != null)
                         {
                             this._ExpenditionName.text = expendition_status_data.expendition.name;
                         }
 
-                        if (this._ExpenditionEnemyName)
+                        if (this._ExpenditionEnemyName && expendition_status_data.expendition != null)
                         {
                             this._ExpenditionEnemyName.text = expendition_status_data.expendition.enemy_name;
                         }
 
-                        if (this._ExpenditionStrengthName)
+                        if (this._ExpenditionStrengthName && expendition_status_data.expendition != null)
                         {
                             this._ExpenditionStrengthName.text = ConstExpendition.GetStrengthText(expendition_status_data.expendition.strength);
                         }
 
-                        if (this._EnemyAttrIconSprite)
+                        if (this._EnemyAttrIconSprite && expendition_status_data.expendition != null)
                         {
                             string attrIcon = string.Empty;
                             // The attr value is cast from int. None and any value not listed both
@@ -164,7 +164,7 @@ namespace Garberex
                             this._EnemyAttrIconSprite.spriteName = attrIcon;
                         }
 
-                        if (this._ExpenditionPlaceLabel)
+                        if (this._ExpenditionPlaceLabel && expendition_status_data.expendition != null)
                         {
                             this._ExpenditionPlaceLabel.text = expendition_status_data.expendition.place_name;
                         }
@@ -177,18 +177,18 @@ namespace Garberex
                             this._RemainTimeLabel.text = string.Format("{0:D2}:{1:D2}:{2:D2}", expendition_status_data.required_time / 3600, (expendition_status_data.required_time/60) % 60, expendition_status_data.required_time % 60);
                         }
 
-                        if (this._MitamaNameLabel)
+                        if (this._MitamaNameLabel && expendition_status_data.mitama != null)
                         {
                             this._MitamaNameLabel.text = expendition_status_data.mitama.mitama.name;
                         }
 
-                        if (this._MitamaLevelLabel)
+                        if (this._MitamaLevelLabel && expendition_status_data.mitama != null)
                         {
                             // Shows text such as Lv.12.
                             this._MitamaLevelLabel.text = "Lv." + expendition_status_data.mitama.level.ToString();
                         }
 
-                        if (this._ProficiencyLabel)
+                        if (this._ProficiencyLabel && expendition_status_data.expendition != null)
                         {
                             this._ProficiencyLabel.text = expendition_status_data.expendition.proficiency.ToString();
                         }
@@ -200,7 +200,7 @@ namespace Garberex
                             this._MitamaIconTexture.mainTexture = this.ParentScene.CacheMitamaIcon.Get(expendition_status_data.mitama);
                         }
 
-                        if (this._EnemyIconTexture && this.ParentScene && this.ParentScene.CacheDemonIcon)
+                        if (this._EnemyIconTexture && this.ParentScene && this.ParentScene.CacheDemonIcon && expendition_status_data.expendition != null)
                         {
                             this._EnemyIconTexture.mainTexture = this.ParentScene.CacheDemonIcon.Get(expendition_status_data.expendition.icon_id);
                         }
