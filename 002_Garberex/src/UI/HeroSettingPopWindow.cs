@@ -287,6 +287,7 @@ namespace Garberex.UI
 			// Throws if no dialog is open; meant for the close buttons of the sub-dialogs.
 			this.action_dialog.CloseTween(true);
 			this.action_dialog = null;
+			this.isClicked = false;
 		}
 		
 		public void OnCompleteButton()
