@@ -248,8 +248,7 @@ namespace Garberex.UI {
         }
 
         /// <summary>
-        /// Opens panel 1 from another panel; action_setting is not stored, so action_dialog is left
-        /// null afterwards.
+        /// Opens panel 1 from another panel; action_dialog then points at panel 1.
         /// </summary>
         public void OpneTransferSetting()
         {
@@ -257,6 +256,7 @@ namespace Garberex.UI {
             action_dialog = null;
             _detailtype_1.SetActive( true );
             DialogAction action_setting = _detailtype_1.GetComponent<DialogAction>();
+            action_dialog = action_setting;
             action_setting.OpenTween();
         }
 
