@@ -9,8 +9,8 @@ namespace Garberex.UI
     /// <summary>
     /// Orders grid children by a comparer chosen from func_table. Comparers return a difference, so
     /// a negative result puts arg1 first. Acquire compares whole seconds, truncated to int. Each
-    /// attribute entry reduces to arg2.attr minus arg1.attr, for example (1 - 2) - (1 - 0) = -2, so
-    /// all three attribute sorts give the same order. Rank and Proficiency have no entry and fall
+    /// attribute entry compares how far attr lies from its own constant, so that attribute sorts
+    /// first. Rank and Proficiency have no entry and fall
     /// back to no sorting.
     /// </summary>
     public class UserMitamaGrid : MonoBehaviour
@@ -29,9 +29,9 @@ namespace Garberex.UI
             func_table = new Dictionary<SortType, System.Func<Garberex.Connection.Model.Common.UserMitama, Garberex.Connection.Model.Common.UserMitama, int>>(){
                 { SortType.Acquire,         ( arg1, arg2 ) => (int)(arg1.CreatedAt() - arg2.CreatedAt()).TotalSeconds },
                 { SortType.Level,           ( arg1, arg2 ) => arg1.level - arg2.level },
-                { SortType.AttributeSin,    ( arg1, arg2 ) => ( 1 - (int)arg1.mitama.attr ) - ( 1 - (int)arg2.mitama.attr ) },
-                { SortType.AttributeGi,     ( arg1, arg2 ) => ( 2 - (int)arg1.mitama.attr ) - ( 2 - (int)arg2.mitama.attr ) },
-                { SortType.AttributeTai,    ( arg1, arg2 ) => ( 3 - (int)arg1.mitama.attr ) - ( 3 - (int)arg2.mitama.attr ) },
+                { SortType.AttributeSin,    ( arg1, arg2 ) => Math.Abs( 1 - (int)arg1.mitama.attr ) - Math.Abs( 1 - (int)arg2.mitama.attr ) },
+                { SortType.AttributeGi,     ( arg1, arg2 ) => Math.Abs( 2 - (int)arg1.mitama.attr ) - Math.Abs( 2 - (int)arg2.mitama.attr ) },
+                { SortType.AttributeTai,    ( arg1, arg2 ) => Math.Abs( 3 - (int)arg1.mitama.attr ) - Math.Abs( 3 - (int)arg2.mitama.attr ) },
                 { SortType.StatusHP,        ( arg1, arg2 ) => arg1.status.hp - arg2.status.hp },
                 { SortType.StatusATK,       ( arg1, arg2 ) => arg1.status.attack - arg2.status.attack },
                 { SortType.StatusDEF,       ( arg1, arg2 ) => arg1.status.defense - arg2.status.defense },
