@@ -105,7 +105,7 @@ namespace GameServer
                 if (File.Exists(file))
                     Send(ctx, File.ReadAllBytes(file), "application/json; charset=utf-8");
                 else
-                    Send(ctx, Encoding.UTF8.GetBytes("{\"status\":200,\"result\":500,\"message\":\"not found\",\"alert\":{\"code\":500,\"message\":\"no data file for "
+                    Send(ctx, Encoding.UTF8.GetBytes("{\"status\":0,\"result\":500,\"message\":\"not found\",\"alert\":{\"code\":500,\"message\":\"no data file for "
                         + path + "\"},\"data\":null}"), "application/json; charset=utf-8");
             }
             else if (path == AssetBase + "Android")

@@ -49,7 +49,7 @@ namespace Garberex.Tests
         /// <summary>A reply in the client's response shape with the given result and data.</summary>
         public void Reply(string apiPath, int result, string data)
         {
-            Reply(apiPath, "{\"status\":200,\"result\":" + result + ",\"message\":\"\",\"alert\":{\"code\":" + result
+            Reply(apiPath, "{\"status\":0,\"result\":" + result + ",\"message\":\"\",\"alert\":{\"code\":" + result
                 + ",\"message\":\"alert " + result + "\"},\"data\":" + data + "}");
         }
 

@@ -169,7 +169,7 @@ namespace Garberex.Tests
 
             async void Serve()
             {
-                byte[] reply = Encoding.UTF8.GetBytes("{\"status\":200,\"result\":0,\"message\":\"\",\"alert\":null,\"data\":null}");
+                byte[] reply = Encoding.UTF8.GetBytes("{\"status\":0,\"result\":0,\"message\":\"\",\"alert\":null,\"data\":null}");
                 try
                 {
                     while (true)
