@@ -124,6 +124,16 @@ namespace Garberex.Tests
             Assert.Equal(mate, oute && board.automation.calcAllEscapeFromOute().Count == 0);
         }
 
+        [Fact]
+        public void AHandPieceBlocksTheCheckThoughOneOfItsTypeStandsOnTheBoard()
+        {
+            // The rook checks the king walled in by its own pawns; the board gold, listed first, can't help, the gold in hand can.
+            Setup(K(1, KomaType.HISYA, true, 4, 5), K(2, KomaType.OU, false, 4, 8), K(3, KomaType.KIN, false, 0, 1), K(4, KomaType.KIN, false),
+                K(5, KomaType.FU, false, 3, 7), K(6, KomaType.FU, false, 5, 7), K(7, KomaType.FU, false, 3, 8), K(8, KomaType.FU, false, 5, 8));
+            Assert.True(board.automation.calcIfOute());
+            Assert.Equal(HistoryManager.ActionType.DROP, board.automation.calcEscapeFromOute()[0].actionType);
+        }
+
         [Theory]
         [InlineData(ConstCommon.AttrType.Sin, ConstCommon.AttrType.Gi, 1.3f)]
         [InlineData(ConstCommon.AttrType.Gi, ConstCommon.AttrType.Sin, 0.7f)]
@@ -151,6 +161,10 @@ namespace Garberex.Tests
             buffs.updateExpire(false);
             Assert.Equal(0f, buffs.calcSummedBuffValue(BuffType.AddGoodTime));
             Assert.Equal(1f, buffs.calcSummedBuffValue(BuffType.AddExcellentTime));
+            // A stage change is one buff whatever its expiry: a turn stage and a combo stage add up.
+            buffs.addTurnBuff(null, BuffType.AttackLevel, 1f, 2, null);
+            buffs.addComboBuff(null, BuffType.AttackLevel, 1f, null);
+            Assert.Equal(2f, buffs.currentBuffList.Single(b => b.type == BuffType.AttackLevel).value1);
         }
 
         [Theory]

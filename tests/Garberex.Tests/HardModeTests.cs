@@ -44,8 +44,12 @@ namespace Garberex.Tests
                 var dialog = Object.FindObjectOfType<Difficult.UI.DifficultResultDialog>();
                 Assert.Equal("No.003", dialog.transform.Find("questionNumber").GetComponent<UILabel>().text);
                 dialog.onResultOKClick();
-                GameHost.UntilScene<DifficultScene>();
+                var menu = GameHost.UntilScene<DifficultScene>();
                 GameHost.Until(() => host.Requests("/api/poser/top").Length == 2, "menu again");
+                // Today's puzzle is new and not yet cleared, and the menu marks it so.
+                GameHost.Until(() => menu.transform.Find("_poserTitle").GetComponent<UILabel>().text == "飛車の捨て駒", "today's puzzle");
+                Assert.True(menu.transform.Find("_isNew").gameObject.activeSelf);
+                Assert.False(menu.transform.Find("_isCleared").gameObject.activeSelf);
             }
         }
 

@@ -217,7 +217,9 @@ namespace Garberex.Tests
                 GameHost.Until(() => host.Requests("/api/mitama/union/check").Length == 1, "union check");
                 scene.OnClickRegistButton();
                 GameHost.Click(Shown<MitamaUnionDialog>().buttonOK);
-                Shown<MitamaUnionDialog>(d => d.displayType == ConstMitamaLab.UnionDialogType.COIN_SHORTAGE);
+                GameHost.Click(Shown<MitamaUnionDialog>(d => d.displayType == ConstMitamaLab.UnionDialogType.COIN_SHORTAGE).buttonOK);
+                PlayerLoop.RunFor(2f);
+                Assert.Single(host.Requests("/api/mitama/union/exec"));
                 Assert.Equal(10000, GameDataManager.Instance.User.coin);
             }
         }

@@ -144,12 +144,14 @@ namespace Garberex.Tests
             }
         }
 
-        [Fact]
-        public void BannedNameIsRefusedAndThePresetComesBack()
+        [Theory]
+        [InlineData("api/system/ng_word", 0, "{\"result\":false}")] // the word check bans the name
+        [InlineData("api/user/update_name", 1, "{}")]                // the server refuses the name update
+        public void BannedNameIsRefusedAndThePresetComesBack(string api, int status, string data)
         {
             using (var host = new GameHost())
             {
-                host.Reply("api/system/ng_word", 0, "{\"result\":false}");
+                host.Reply(api, "{\"status\":" + status + ",\"result\":0,\"message\":\"\",\"alert\":null,\"data\":" + data + "}");
                 AdvEngine.Scenarios.Clear();
                 AdvEngine.Scenarios["SC50000"] = new[] { new AdvCommandSendMessage("InputWait") }.ToList();
                 Boot(host, 3);
@@ -165,7 +167,8 @@ namespace Garberex.Tests
                 PlayerLoop.RunFor(1f);
                 Assert.Equal("コタロウ", story.inputObject.value);
                 Assert.True(story.inputPanel.gameObject.activeSelf && !story.engine.IsEndScenario);
-                Assert.Empty(host.Requests("/api/user/update_name"));
+                Assert.Equal(api == "api/user/update_name", host.Requests("/api/user/update_name").Any());
+                Assert.Empty(host.Requests("/api/user/update_sex"));
                 Assert.Empty(host.Requests("/api/user/update_tutorial"));
             }
         }
