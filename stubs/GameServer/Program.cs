@@ -25,7 +25,7 @@ namespace GameServer
                 }
             }
             data = data ?? FindUp("stubs/GameServer/data", "data") ?? "data";
-            bundles = bundles ?? Path.Combine(FindUp("002_Garberex", null) ?? "002_Garberex", "Data", "bundle");
+            bundles = bundles ?? FindUp(Path.Combine("Data", "bundle"), null) ?? Path.Combine("Data", "bundle");
 
             var stop = new ManualResetEventSlim();
             Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };

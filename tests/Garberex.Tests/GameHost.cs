@@ -30,8 +30,8 @@ namespace Garberex.Tests
             DataDir = Path.Combine(root, "data");
             CopyDir(Path.Combine(RepoRoot, "stubs", "GameServer", "data"), DataDir);
             PlayerLoop.PersistentDataPath = SaveDir;
-            PlayerLoop.DataPath = Path.Combine(RepoRoot, "002_Garberex", "Data");
-            Server = new GameServer.Server(FreePort(), DataDir, Path.Combine(RepoRoot, "002_Garberex", "Data", "bundle"));
+            PlayerLoop.DataPath = Path.Combine(RepoRoot, "Data");
+            Server = new GameServer.Server(FreePort(), DataDir, Path.Combine(RepoRoot, "Data", "bundle"));
             Server.Start();
             Garberex.Const.ConstConfig.API_SERVER_BASE_URL = Server.BaseUrl;
             Garberex.Const.ConstConfig.isForceToStageEnabled = false;

@@ -101,7 +101,7 @@ namespace UnityEngine
                 foreach (var start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
                     for (var d = new DirectoryInfo(start); d != null; d = d.Parent)
                     {
-                        string p = Path.Combine(d.FullName, "002_Garberex", "Data");
+                        string p = Path.Combine(d.FullName, "Data");
                         if (Directory.Exists(p)) return s_DataPath = p;
                     }
                 return Path.Combine(Directory.GetCurrentDirectory(), "Data");
