@@ -54,7 +54,7 @@ namespace Garberex.Tests
         }
 
         [Fact]
-        public void J10_CorrectAnswerEndsRoundAndBattleWithQuestEndAndItsHash()
+        public void CorrectAnswerEndsRoundAndBattleWithQuestEndAndItsHash()
         {
             using (var host = new GameHost())
             using (new BattleStage())
@@ -144,7 +144,7 @@ namespace Garberex.Tests
         }
 
         [Fact]
-        public void J11_SavedBattleResumesAtItsRound()
+        public void SavedBattleResumesAtItsRound()
         {
             using (var host = new GameHost())
             using (new BattleStage())
@@ -208,7 +208,7 @@ namespace Garberex.Tests
         [Theory]
         [InlineData(50, true)]
         [InlineData(4, false)]
-        public void J12_ResultShowsDropsAndPaidExtraDropOnlyIfMagatamaIsEnough(int magatama, bool bought)
+        public void ResultShowsDropsAndPaidExtraDropOnlyIfMagatamaIsEnough(int magatama, bool bought)
         {
             using (var host = new GameHost())
             using (new BattleStage())

@@ -64,7 +64,7 @@ namespace Garberex.Tests
         }
 
         [Fact]
-        public void J25_GuildChatMessagesReachTheChatView()
+        public void GuildChatMessagesReachTheChatView()
         {
             using (var host = new GameHost())
             {
@@ -92,7 +92,7 @@ namespace Garberex.Tests
         }
 
         [Fact]
-        public void J27_LauncherOpensHardModeTestSceneWhoseAnswerButtonMates()
+        public void LauncherOpensHardModeTestSceneWhoseAnswerButtonMates()
         {
             using (var host = new GameHost())
             {
@@ -114,7 +114,7 @@ namespace Garberex.Tests
         }
 
         [Fact]
-        public void J27_ApiTestSceneShowsTheMitamaIdsItFetched()
+        public void ApiTestSceneShowsTheMitamaIdsItFetched()
         {
             using (var host = new GameHost())
             {
@@ -128,7 +128,7 @@ namespace Garberex.Tests
         }
 
         [Fact]
-        public void J27_GeneratedPuzzleIsWrittenAndAutomationSolvesIt()
+        public void GeneratedPuzzleIsWrittenAndAutomationSolvesIt()
         {
             using (var host = new GameHost())
             {
@@ -159,7 +159,7 @@ namespace Garberex.Tests
         }
 
         [Fact]
-        public void J27_SaveLoadTestSceneDataSurvivesSaveAndLoad()
+        public void SaveLoadTestSceneDataSurvivesSaveAndLoad()
         {
             using (var host = new GameHost())
             {
@@ -176,7 +176,7 @@ namespace Garberex.Tests
         }
 
         [Fact]
-        public void J27_EffectTestButtonSpawnsTheEffectItNames()
+        public void EffectTestButtonSpawnsTheEffectItNames()
         {
             using (new GameHost())
             {

@@ -33,7 +33,7 @@ namespace Garberex.Tests
         }
 
         [Fact]
-        public void J24_NonCheckingMoveFailsThePuzzleAndTheResultDialogLeadsBackToTheMenu()
+        public void NonCheckingMoveFailsThePuzzleAndTheResultDialogLeadsBackToTheMenu()
         {
             using (var host = new GameHost())
             {
@@ -54,7 +54,7 @@ namespace Garberex.Tests
         }
 
         [Fact]
-        public void J24_RetireFromTheSettingDialogLeavesWithoutPoserEnd()
+        public void RetireFromTheSettingDialogLeavesWithoutPoserEnd()
         {
             using (var host = new GameHost())
             {
@@ -71,7 +71,7 @@ namespace Garberex.Tests
         [Theory]
         [InlineData(1, "kifu.unity3d/kifu_00000.json", "問題No.002")]
         [InlineData(2, "kifuhard.unity3d/kifu_00001.json", "問題No.001")]
-        public void J24_ArchivePuzzleLoadsItsKifuFromTheSetForItsMoves(int row, string file, string number)
+        public void ArchivePuzzleLoadsItsKifuFromTheSetForItsMoves(int row, string file, string number)
         {
             using (var host = new GameHost())
             {
@@ -94,7 +94,7 @@ namespace Garberex.Tests
         }
 
         [Fact]
-        public void J24_DailyPuzzleSolvedSendsPoserEndWithResult()
+        public void DailyPuzzleSolvedSendsPoserEndWithResult()
         {
             using (var host = new GameHost())
             {

@@ -9,7 +9,7 @@ namespace Garberex.Tests
     public class MenuTests : ShopHomeLayout
     {
         [Fact]
-        public void J5_ReceivingAllMailSendsMailReceiveAllAndEmptiesTheList()
+        public void ReceivingAllMailSendsMailReceiveAllAndEmptiesTheList()
         {
             using (var host = new GameHost())
             {
@@ -32,7 +32,7 @@ namespace Garberex.Tests
         }
 
         [Fact]
-        public void J5_ReceivingOneMailSendsItsIdAndLowersTheBadge()
+        public void ReceivingOneMailSendsItsIdAndLowersTheBadge()
         {
             using (var host = new GameHost())
             {
@@ -59,7 +59,7 @@ namespace Garberex.Tests
         }
 
         [Fact]
-        public void J6_AChangedHeroIsSentAndAChosenPieceStyleSaved()
+        public void AChangedHeroIsSentAndAChosenPieceStyleSaved()
         {
             using (var host = new GameHost())
             {
@@ -84,7 +84,7 @@ namespace Garberex.Tests
         }
 
         [Fact]
-        public void J7_SettingATitleSendsItAndShowsItInTheHeader()
+        public void SettingATitleSendsItAndShowsItInTheHeader()
         {
             using (var host = new GameHost())
             {
@@ -122,7 +122,7 @@ namespace Garberex.Tests
         [Theory]
         [InlineData(1)]   // already the current title
         [InlineData(3)]   // not yet earned (status 0)
-        public void J7_ATitleThatIsCurrentOrNotEarnedCannotBeSet(int id)
+        public void ATitleThatIsCurrentOrNotEarnedCannotBeSet(int id)
         {
             using (var host = new GameHost())
             {
@@ -137,7 +137,7 @@ namespace Garberex.Tests
         [Theory]
         [InlineData(0, 2)]   // accepted: tap mode
         [InlineData(1, 1)]   // refused: swipe mode stays
-        public void J6_TheBattleOperationChangesOnlyWhenTheServerTakesIt(int result, int operation)
+        public void TheBattleOperationChangesOnlyWhenTheServerTakesIt(int result, int operation)
         {
             using (var host = new GameHost())
             {

@@ -59,7 +59,7 @@ namespace Garberex.Tests
         static string Label(Component c, string child) { return c.transform.Find(child).GetComponent<UILabel>().text; }
 
         [Fact]
-        public void J13_ChangedPartyIsSentWithPartyUpdate()
+        public void ChangedPartyIsSentWithPartyUpdate()
         {
             using (var host = new GameHost())
             {
@@ -76,7 +76,7 @@ namespace Garberex.Tests
         }
 
         [Fact]
-        public void J13_LeaderChangeIsSentWithPartyUpdate()
+        public void LeaderChangeIsSentWithPartyUpdate()
         {
             using (var host = new GameHost())
             {
@@ -97,7 +97,7 @@ namespace Garberex.Tests
         [Theory]
         [InlineData(2)]
         [InlineData(5)]
-        public void J13_RefusedPartyShowsDialogAndStays(int result)
+        public void RefusedPartyShowsDialogAndStays(int result)
         {
             using (var host = new GameHost())
             {
@@ -128,7 +128,7 @@ namespace Garberex.Tests
         }
 
         [Fact]
-        public void J17_CapacityRisesAndMagatamaFalls()
+        public void CapacityRisesAndMagatamaFalls()
         {
             using (var host = new GameHost())
             {
@@ -144,7 +144,7 @@ namespace Garberex.Tests
         }
 
         [Fact]
-        public void J17_TooLittleMagatamaIsRefused()
+        public void TooLittleMagatamaIsRefused()
         {
             using (var host = new GameHost())
             {
@@ -176,7 +176,7 @@ namespace Garberex.Tests
         }
 
         [Fact]
-        public void J14_FusionSendsBaseAndMaterialsAndShowsResultLevel()
+        public void FusionSendsBaseAndMaterialsAndShowsResultLevel()
         {
             using (var host = new GameHost())
             {
@@ -196,7 +196,7 @@ namespace Garberex.Tests
         [Theory]
         [InlineData("mitama_1")]    // a party member
         [InlineData("mitama_3")]    // the base itself
-        public void J14_PartyMemberOrBaseIsNoMaterial(string material)
+        public void PartyMemberOrBaseIsNoMaterial(string material)
         {
             using (var host = new GameHost())
             {
@@ -208,7 +208,7 @@ namespace Garberex.Tests
         }
 
         [Fact]
-        public void J14_CoinShortageIsReported()
+        public void CoinShortageIsReported()
         {
             using (var host = new GameHost())
             {
@@ -236,7 +236,7 @@ namespace Garberex.Tests
         static UIButton ExecButton() { return GameObject.Find("_evolutionExecButton").GetComponent<UIButton>(); }
 
         [Fact]
-        public void J15_EvolutionSendsTheChosenMitama()
+        public void EvolutionSendsTheChosenMitama()
         {
             using (var host = new GameHost())
             {
@@ -252,7 +252,7 @@ namespace Garberex.Tests
         }
 
         [Fact]
-        public void J15_MissingMaterialDisablesExecAndShortageIsReported()
+        public void MissingMaterialDisablesExecAndShortageIsReported()
         {
             using (var host = new GameHost())
             {
@@ -276,7 +276,7 @@ namespace Garberex.Tests
         }
 
         [Fact]
-        public void J16_SaleSendsTheChosenMitamaAndUpdatesCoins()
+        public void SaleSendsTheChosenMitamaAndUpdatesCoins()
         {
             using (var host = new GameHost())
             {
@@ -298,7 +298,7 @@ namespace Garberex.Tests
         }
 
         [Fact]
-        public void J16_ItemSaleSendsItemAndCount()
+        public void ItemSaleSendsItemAndCount()
         {
             using (var host = new GameHost())
             {
@@ -318,7 +318,7 @@ namespace Garberex.Tests
         }
 
         [Fact]
-        public void J16_PartyMemberCannotBeSold()
+        public void PartyMemberCannotBeSold()
         {
             using (var host = new GameHost())
             {
@@ -330,7 +330,7 @@ namespace Garberex.Tests
         }
 
         [Fact]
-        public void J18_BookListsOwnedAndUnseenEntries()
+        public void BookListsOwnedAndUnseenEntries()
         {
             using (var host = new GameHost())
             {
@@ -346,7 +346,7 @@ namespace Garberex.Tests
         }
 
         [Fact]
-        public void J18_BookEvolutionItemsOpenTheirOwnSortChoices()
+        public void BookEvolutionItemsOpenTheirOwnSortChoices()
         {
             using (var host = new GameHost())
             {
@@ -375,7 +375,7 @@ namespace Garberex.Tests
         [InlineData("StatusATK", false, "1,4,3,2")]
         [InlineData("StatusDEF", true, "3,4,2,1")]
         [InlineData("StatusAGI", false, "2,1,3,4")]
-        public void J19_SortOrderPutsTheListInOrder(string sortType, bool descending, string ids)
+        public void SortOrderPutsTheListInOrder(string sortType, bool descending, string ids)
         {
             using (var host = new GameHost())
             {
@@ -396,7 +396,7 @@ namespace Garberex.Tests
         [Theory]
         [InlineData("StatusHP", "Upper", "1,4,2,3")]
         [InlineData("Level", "Lower", "3,2,4,1")]
-        public void J19_PartyListSortOrder(string sortType, string order, string ids)
+        public void PartyListSortOrder(string sortType, string order, string ids)
         {
             using (var host = new GameHost())
             {

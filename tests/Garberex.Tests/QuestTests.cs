@@ -98,7 +98,7 @@ namespace Garberex.Tests
         }
 
         [Fact]
-        public void J8_DistrictStageHelperAndPartyLeadToBattleScene()
+        public void DistrictStageHelperAndPartyLeadToBattleScene()
         {
             using (var host = new GameHost())
             {
@@ -119,7 +119,7 @@ namespace Garberex.Tests
         }
 
         [Fact]
-        public void J9_StoryQuestPlaysItsScenarioThenMovesToBattleScene()
+        public void StoryQuestPlaysItsScenarioThenMovesToBattleScene()
         {
             using (var host = new GameHost())
             {

@@ -101,7 +101,7 @@ namespace Garberex.Tests
         }
 
         [Fact]
-        public void J22_BuyingAnItemSendsItAndUpdatesCoins()
+        public void BuyingAnItemSendsItAndUpdatesCoins()
         {
             using (var host = new GameHost())
             {
@@ -120,7 +120,7 @@ namespace Garberex.Tests
         }
 
         [Fact]
-        public void J23_MagatamaPurchaseSendsTheReceiptOnlyWhenTheStorePaid()
+        public void MagatamaPurchaseSendsTheReceiptOnlyWhenTheStorePaid()
         {
             using (var host = new GameHost())
             {
@@ -148,7 +148,7 @@ namespace Garberex.Tests
         [InlineData(3, 1, 0, 3001, 2)]    // a purchase limit: what is left of it
         [InlineData(3, 3, 0, 3001, 0)]    // the limit reached: refused
         [InlineData(0, 0, 99, 3001, 0)]   // the cap owned: refused
-        public void J22_TheCountABuyMayTakeIsCapped(int limit, int purchased, int owned, int itemId, int most)
+        public void TheCountABuyMayTakeIsCapped(int limit, int purchased, int owned, int itemId, int most)
         {
             using (var host = new GameHost())
             {
@@ -172,7 +172,7 @@ namespace Garberex.Tests
         [InlineData(3, 5000, true, false)]    // the yen limit reached: the limit dialog, no purchase
         [InlineData(1, 3000, false, false)]   // a limit left, the agreement declined: no purchase
         [InlineData(1, 3000, true, true)]     // a limit left, the agreement given: the confirm panel
-        public void J23_TheYenLimitCheckGatesThePurchase(int status, int limited, bool submit, bool proceeds)
+        public void TheYenLimitCheckGatesThePurchase(int status, int limited, bool submit, bool proceeds)
         {
             using (var host = new GameHost())
             {
@@ -192,7 +192,7 @@ namespace Garberex.Tests
         }
 
         [Fact]
-        public void J23_AReceiptTheServerDidNotTakeIsSentAgainFromTheHomeAlert()
+        public void AReceiptTheServerDidNotTakeIsSentAgainFromTheHomeAlert()
         {
             using (var host = new GameHost())
             {
@@ -225,7 +225,7 @@ namespace Garberex.Tests
         [Theory]
         [InlineData("")]   // owning no items at all
         [InlineData("{\"id\":9,\"num\":1}")]   // owning others
-        public void J22_AnItemNotOwnedBeforeCountsWhatWasBought(string owned)
+        public void AnItemNotOwnedBeforeCountsWhatWasBought(string owned)
         {
             using (var host = new GameHost())
             {

@@ -20,7 +20,7 @@ using Res = Garberex.Scene.ExpenditionResult;
 
 namespace Garberex.Tests
 {
-    /// <summary>J20 friends and J21 expeditions, driven through their scene roots and panels.</summary>
+    /// <summary>Friends and expeditions, driven through their scene roots and panels.</summary>
     public sealed class SocialTests : IDisposable
     {
         readonly GameHost host = new GameHost();

@@ -71,7 +71,7 @@ namespace Garberex.Tests
         static void TermsRead() { PersistentData.Save(new UserData { isReadedRegulation = true }, UserData.SAVE_FILENAME); }
 
         [Fact]
-        public void J1_FirstStartRegistersPassesTermsBirthdayAndDownloadAndReachesHome()
+        public void FirstStartRegistersPassesTermsBirthdayAndDownloadAndReachesHome()
         {
             using (var host = new GameHost())
             {
@@ -111,7 +111,7 @@ namespace Garberex.Tests
         }
 
         [Fact]
-        public void J2_TransferOnTheNewDeviceWritesTheNewCredentialsAndReloadsTheTitle()
+        public void TransferOnTheNewDeviceWritesTheNewCredentialsAndReloadsTheTitle()
         {
             using (var host = new GameHost())
             {
@@ -136,7 +136,7 @@ namespace Garberex.Tests
         }
 
         [Fact]
-        public void J4_HomeShowsTheHomeReplysUserDataAndGatesFeatures()
+        public void HomeShowsTheHomeReplysUserDataAndGatesFeatures()
         {
             using (var host = new GameHost())
             {

@@ -87,7 +87,7 @@ namespace Garberex.Tests
         static bool In(string scene) { return !SceneLoader.Instance.isLoading && SceneLoader.Instance.currentSceneName == scene; }
 
         [Fact]
-        public void J3_FirstRunSavesEachStepAndEndsAtHome()
+        public void FirstRunSavesEachStepAndEndsAtHome()
         {
             using (var host = new GameHost())
             using (new TutorialStage())
@@ -174,7 +174,7 @@ namespace Garberex.Tests
         }
 
         [Fact]
-        public void J3b_MenuLessonStartsTheTutorialBattleAndReturns()
+        public void MenuLessonStartsTheTutorialBattleAndReturns()
         {
             using (var host = new GameHost())
             using (new TutorialStage())
