@@ -85,68 +85,68 @@ public class effect_test1 : MonoBehaviour
 		// moving or rotating this object in the scene moves where all test effects appear. A field
 		// left unassigned in the Inspector makes Instantiate throw when its button is pressed; the
 		// other buttons keep working on later frames.
-		if (GUI.Button(new Rect(0, 0, 150, 40), (string)("味方攻撃開始"))) UnityEngine.Object.Instantiate(this.ef_player_attack, base.transform.position, base.transform.rotation);
-		if (GUI.Button(new Rect(0, 40, 150, 40), (string)("敵攻撃開始"))) UnityEngine.Object.Instantiate(this.ef_enemy_attack, base.transform.position, base.transform.rotation);
-		if (GUI.Button(new Rect(0, 80, 150, 40), (string)("特技発動"))) UnityEngine.Object.Instantiate(this.ef_player_skill, base.transform.position, base.transform.rotation);
-		if (GUI.Button(new Rect(0, 120, 150, 40), (string)("必殺技発動"))) UnityEngine.Object.Instantiate(this.ef_deathbrow, base.transform.position, base.transform.rotation);
-		if (GUI.Button(new Rect(0, 160, 150, 40), (string)("カットイン"))) UnityEngine.Object.Instantiate(this.ef_cutin, base.transform.position, base.transform.rotation);
-		if (GUI.Button(new Rect(0, 200, 150, 40), (string)("ウラ技発動"))) UnityEngine.Object.Instantiate(this.ef_ef_urawaza, base.transform.position, base.transform.rotation);
-		if (GUI.Button(new Rect(0, 240, 150, 40), (string)("ボス出現"))) UnityEngine.Object.Instantiate(this.ef_warning, base.transform.position, base.transform.rotation);
-		if (GUI.Button(new Rect(0, 280, 150, 40), (string)("敵心攻撃（小）"))) UnityEngine.Object.Instantiate(this.ef_enemy_sin_01, base.transform.position, base.transform.rotation);
-		if (GUI.Button(new Rect(0, 320, 150, 40), (string)("敵心攻撃（大）"))) UnityEngine.Object.Instantiate(this.ef_enemy_sin_02, base.transform.position, base.transform.rotation);
-		if (GUI.Button(new Rect(0, 360, 150, 40), (string)("敵技攻撃（小）"))) UnityEngine.Object.Instantiate(this.ef_enemy_gi_01, base.transform.position, base.transform.rotation);
-		if (GUI.Button(new Rect(0, 400, 150, 40), (string)("敵技攻撃（大）"))) UnityEngine.Object.Instantiate(this.ef_enemy_gi_02, base.transform.position, base.transform.rotation);
-		if (GUI.Button(new Rect(0, 440, 150, 40), (string)("敵体攻撃（小）"))) UnityEngine.Object.Instantiate(this.ef_enemy_tai_01, base.transform.position, base.transform.rotation);
-		if (GUI.Button(new Rect(0, 480, 150, 40), (string)("敵体攻撃（大）"))) UnityEngine.Object.Instantiate(this.ef_enemy_tai_02, base.transform.position, base.transform.rotation);
-		if (GUI.Button(new Rect(0, 520, 150, 40), (string)("味方心攻撃（小）"))) UnityEngine.Object.Instantiate(this.ef_player_sin_01, base.transform.position, base.transform.rotation);
-		if (GUI.Button(new Rect(0, 560, 150, 40), (string)("味方心攻撃（大）"))) UnityEngine.Object.Instantiate(this.ef_player_sin_02, base.transform.position, base.transform.rotation);
-		if (GUI.Button(new Rect(0, 600, 150, 40), (string)("味方技攻撃（小）"))) UnityEngine.Object.Instantiate(this.ef_player_gi_01, base.transform.position, base.transform.rotation);
-		if (GUI.Button(new Rect(0, 640, 150, 40), (string)("味方技攻撃（大）"))) UnityEngine.Object.Instantiate(this.ef_player_gi_02, base.transform.position, base.transform.rotation);
-		if (GUI.Button(new Rect(0, 680, 150, 40), (string)("味方体攻撃（小）"))) UnityEngine.Object.Instantiate(this.ef_player_tai_01, base.transform.position, base.transform.rotation);
-		if (GUI.Button(new Rect(0, 720, 150, 40), (string)("味方体攻撃（大）"))) UnityEngine.Object.Instantiate(this.ef_player_tai_02, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(0, 0, 150, 40), "味方攻撃開始")) UnityEngine.Object.Instantiate(this.ef_player_attack, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(0, 40, 150, 40), "敵攻撃開始")) UnityEngine.Object.Instantiate(this.ef_enemy_attack, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(0, 80, 150, 40), "特技発動")) UnityEngine.Object.Instantiate(this.ef_player_skill, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(0, 120, 150, 40), "必殺技発動")) UnityEngine.Object.Instantiate(this.ef_deathbrow, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(0, 160, 150, 40), "カットイン")) UnityEngine.Object.Instantiate(this.ef_cutin, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(0, 200, 150, 40), "ウラ技発動")) UnityEngine.Object.Instantiate(this.ef_ef_urawaza, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(0, 240, 150, 40), "ボス出現")) UnityEngine.Object.Instantiate(this.ef_warning, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(0, 280, 150, 40), "敵心攻撃（小）")) UnityEngine.Object.Instantiate(this.ef_enemy_sin_01, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(0, 320, 150, 40), "敵心攻撃（大）")) UnityEngine.Object.Instantiate(this.ef_enemy_sin_02, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(0, 360, 150, 40), "敵技攻撃（小）")) UnityEngine.Object.Instantiate(this.ef_enemy_gi_01, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(0, 400, 150, 40), "敵技攻撃（大）")) UnityEngine.Object.Instantiate(this.ef_enemy_gi_02, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(0, 440, 150, 40), "敵体攻撃（小）")) UnityEngine.Object.Instantiate(this.ef_enemy_tai_01, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(0, 480, 150, 40), "敵体攻撃（大）")) UnityEngine.Object.Instantiate(this.ef_enemy_tai_02, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(0, 520, 150, 40), "味方心攻撃（小）")) UnityEngine.Object.Instantiate(this.ef_player_sin_01, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(0, 560, 150, 40), "味方心攻撃（大）")) UnityEngine.Object.Instantiate(this.ef_player_sin_02, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(0, 600, 150, 40), "味方技攻撃（小）")) UnityEngine.Object.Instantiate(this.ef_player_gi_01, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(0, 640, 150, 40), "味方技攻撃（大）")) UnityEngine.Object.Instantiate(this.ef_player_gi_02, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(0, 680, 150, 40), "味方体攻撃（小）")) UnityEngine.Object.Instantiate(this.ef_player_tai_01, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(0, 720, 150, 40), "味方体攻撃（大）")) UnityEngine.Object.Instantiate(this.ef_player_tai_02, base.transform.position, base.transform.rotation);
 		// The miss label spawns a text prefab rather than an effect, but it is placed the same way
 		// as the effects.
-		if (GUI.Button(new Rect(0, 760, 150, 40), (string)("回避"))) UnityEngine.Object.Instantiate(this.txt_miss, base.transform.position, base.transform.rotation);
-		if (GUI.Button(new Rect(0, 800, 150, 40), (string)("たいりょく回復(小)"))) UnityEngine.Object.Instantiate(this.ef_heal_s, base.transform.position, base.transform.rotation);
-		if (GUI.Button(new Rect(0, 840, 150, 40), (string)("たいりょく回復(大)"))) UnityEngine.Object.Instantiate(this.ef_heal_l, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(0, 760, 150, 40), "回避")) UnityEngine.Object.Instantiate(this.txt_miss, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(0, 800, 150, 40), "たいりょく回復(小)")) UnityEngine.Object.Instantiate(this.ef_heal_s, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(0, 840, 150, 40), "たいりょく回復(大)")) UnityEngine.Object.Instantiate(this.ef_heal_l, base.transform.position, base.transform.rotation);
 		// The second column starts again at y = 0 once the first column reaches 840, keeping
 		// buttons on a screen about 880 pixels tall.
-		if (GUI.Button(new Rect(150, 0, 150, 40), (string)("ステータスアップ"))) UnityEngine.Object.Instantiate(this.ef_status_up, base.transform.position, base.transform.rotation);
-		if (GUI.Button(new Rect(150, 40, 150, 40), (string)("ステータスダウン"))) UnityEngine.Object.Instantiate(this.ef_status_down, base.transform.position, base.transform.rotation);
-		if (GUI.Button(new Rect(150, 80, 150, 40), (string)("閉塞成功"))) UnityEngine.Object.Instantiate(this.ef_correct, base.transform.position, base.transform.rotation);
-		if (GUI.Button(new Rect(150, 120, 150, 40), (string)("閉塞失敗"))) UnityEngine.Object.Instantiate(this.ef_incorrect, base.transform.position, base.transform.rotation);
-		if (GUI.Button(new Rect(150, 160, 150, 40), (string)("王手成功"))) UnityEngine.Object.Instantiate(this.txt_oute, base.transform.position, base.transform.rotation);
-		if (GUI.Button(new Rect(150, 200, 150, 40), (string)("詰めれず"))) UnityEngine.Object.Instantiate(this.txt_oshii, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(150, 0, 150, 40), "ステータスアップ")) UnityEngine.Object.Instantiate(this.ef_status_up, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(150, 40, 150, 40), "ステータスダウン")) UnityEngine.Object.Instantiate(this.ef_status_down, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(150, 80, 150, 40), "閉塞成功")) UnityEngine.Object.Instantiate(this.ef_correct, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(150, 120, 150, 40), "閉塞失敗")) UnityEngine.Object.Instantiate(this.ef_incorrect, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(150, 160, 150, 40), "王手成功")) UnityEngine.Object.Instantiate(this.txt_oute, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(150, 200, 150, 40), "詰めれず")) UnityEngine.Object.Instantiate(this.txt_oshii, base.transform.position, base.transform.rotation);
 		// This column skips y = 240 through 320, so two 40-pixel slots stay empty between the
 		// previous button and this one. A new button can go there without moving the others.
-		if (GUI.Button(new Rect(150, 360, 150, 40), (string)("ガード"))) UnityEngine.Object.Instantiate(this.ef_shield, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(150, 360, 150, 40), "ガード")) UnityEngine.Object.Instantiate(this.ef_shield, base.transform.position, base.transform.rotation);
 		// Each new button needs a Rect that no other button uses, or the two overlap and both can
 		// fire on one click.
-		if (GUI.Button(new Rect(150, 400, 150, 40), (string)("詰めなおし"))) UnityEngine.Object.Instantiate(this.ef_retry, base.transform.position, base.transform.rotation);
-		if (GUI.Button(new Rect(150, 440, 150, 40), (string)("斬撃系（小）"))) UnityEngine.Object.Instantiate(this.ef_slash_s, base.transform.position, base.transform.rotation);
-		if (GUI.Button(new Rect(150, 480, 150, 40), (string)("斬撃系（大）"))) UnityEngine.Object.Instantiate(this.ef_slash_l, base.transform.position, base.transform.rotation);
-		if (GUI.Button(new Rect(150, 520, 150, 40), (string)("水系（小）"))) UnityEngine.Object.Instantiate(this.ef_water_s, base.transform.position, base.transform.rotation);
-		if (GUI.Button(new Rect(150, 560, 150, 40), (string)("水系（大）"))) UnityEngine.Object.Instantiate(this.ef_water_l, base.transform.position, base.transform.rotation);
-		if (GUI.Button(new Rect(150, 600, 150, 40), (string)("爆発系（小）"))) UnityEngine.Object.Instantiate(this.ef_explosion_s, base.transform.position, base.transform.rotation);
-		if (GUI.Button(new Rect(150, 640, 150, 40), (string)("爆発系（大）"))) UnityEngine.Object.Instantiate(this.ef_explosion_l, base.transform.position, base.transform.rotation);
-		if (GUI.Button(new Rect(150, 680, 150, 40), (string)("電撃系（小）"))) UnityEngine.Object.Instantiate(this.ef_thunder_s, base.transform.position, base.transform.rotation);
-		if (GUI.Button(new Rect(150, 720, 150, 40), (string)("電撃系（大）"))) UnityEngine.Object.Instantiate(this.ef_thunder_l, base.transform.position, base.transform.rotation);
-		if (GUI.Button(new Rect(150, 760, 150, 40), (string)("火炎系（小）"))) UnityEngine.Object.Instantiate(this.ef_fire_s, base.transform.position, base.transform.rotation);
-		if (GUI.Button(new Rect(150, 800, 150, 40), (string)("火炎系（大）"))) UnityEngine.Object.Instantiate(this.ef_fire_l, base.transform.position, base.transform.rotation);
-		if (GUI.Button(new Rect(150, 840, 150, 40), (string)("風系（小）"))) UnityEngine.Object.Instantiate(this.ef_tornado_s, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(150, 400, 150, 40), "詰めなおし")) UnityEngine.Object.Instantiate(this.ef_retry, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(150, 440, 150, 40), "斬撃系（小）")) UnityEngine.Object.Instantiate(this.ef_slash_s, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(150, 480, 150, 40), "斬撃系（大）")) UnityEngine.Object.Instantiate(this.ef_slash_l, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(150, 520, 150, 40), "水系（小）")) UnityEngine.Object.Instantiate(this.ef_water_s, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(150, 560, 150, 40), "水系（大）")) UnityEngine.Object.Instantiate(this.ef_water_l, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(150, 600, 150, 40), "爆発系（小）")) UnityEngine.Object.Instantiate(this.ef_explosion_s, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(150, 640, 150, 40), "爆発系（大）")) UnityEngine.Object.Instantiate(this.ef_explosion_l, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(150, 680, 150, 40), "電撃系（小）")) UnityEngine.Object.Instantiate(this.ef_thunder_s, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(150, 720, 150, 40), "電撃系（大）")) UnityEngine.Object.Instantiate(this.ef_thunder_l, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(150, 760, 150, 40), "火炎系（小）")) UnityEngine.Object.Instantiate(this.ef_fire_s, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(150, 800, 150, 40), "火炎系（大）")) UnityEngine.Object.Instantiate(this.ef_fire_l, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(150, 840, 150, 40), "風系（小）")) UnityEngine.Object.Instantiate(this.ef_tornado_s, base.transform.position, base.transform.rotation);
 		// The third column takes over after y = 840 in the second column, so this effect's large
 		// variant sits at the top of a different column from its small variant.
-		if (GUI.Button(new Rect(300, 0, 150, 40), (string)("風系（大）"))) UnityEngine.Object.Instantiate(this.ef_tornado_l, base.transform.position, base.transform.rotation);
-		if (GUI.Button(new Rect(300, 40, 150, 40), (string)("光系（小）"))) UnityEngine.Object.Instantiate(this.ef_light_s, base.transform.position, base.transform.rotation);
-		if (GUI.Button(new Rect(300, 80, 150, 40), (string)("光系（大）"))) UnityEngine.Object.Instantiate(this.ef_light_l, base.transform.position, base.transform.rotation);
-		if (GUI.Button(new Rect(300, 120, 150, 40), (string)("闇系（小）"))) UnityEngine.Object.Instantiate(this.ef_dark_s, base.transform.position, base.transform.rotation);
-		if (GUI.Button(new Rect(300, 160, 150, 40), (string)("闇系（大）"))) UnityEngine.Object.Instantiate(this.ef_dark_l, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(300, 0, 150, 40), "風系（大）")) UnityEngine.Object.Instantiate(this.ef_tornado_l, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(300, 40, 150, 40), "光系（小）")) UnityEngine.Object.Instantiate(this.ef_light_s, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(300, 80, 150, 40), "光系（大）")) UnityEngine.Object.Instantiate(this.ef_light_l, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(300, 120, 150, 40), "闇系（小）")) UnityEngine.Object.Instantiate(this.ef_dark_s, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(300, 160, 150, 40), "闇系（大）")) UnityEngine.Object.Instantiate(this.ef_dark_l, base.transform.position, base.transform.rotation);
 		// The fields used here have a doubled prefix; Inspector assignments are stored under field
 		// names, so renaming a field drops the prefab already assigned to it.
-		if (GUI.Button(new Rect(300, 200, 150, 40), (string)("地震系（小）"))) UnityEngine.Object.Instantiate(this.ef_ef_rock_s, base.transform.position, base.transform.rotation);
-		if (GUI.Button(new Rect(300, 240, 150, 40), (string)("地震系（大）"))) UnityEngine.Object.Instantiate(this.ef_ef_rock_l, base.transform.position, base.transform.rotation);
-		if (GUI.Button(new Rect(300, 280, 150, 40), (string)("味方ヒット"))) UnityEngine.Object.Instantiate(this.ef_hit_01, base.transform.position, base.transform.rotation);
-		if (GUI.Button(new Rect(300, 320, 150, 40), (string)("敵ヒット"))) UnityEngine.Object.Instantiate(this.ef_hit_02, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(300, 200, 150, 40), "地震系（小）")) UnityEngine.Object.Instantiate(this.ef_ef_rock_s, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(300, 240, 150, 40), "地震系（大）")) UnityEngine.Object.Instantiate(this.ef_ef_rock_l, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(300, 280, 150, 40), "味方ヒット")) UnityEngine.Object.Instantiate(this.ef_hit_01, base.transform.position, base.transform.rotation);
+		if (GUI.Button(new Rect(300, 320, 150, 40), "敵ヒット")) UnityEngine.Object.Instantiate(this.ef_hit_02, base.transform.position, base.transform.rotation);
 	}
 
 	/// <summary>
