@@ -84,7 +84,7 @@ public class OutgameHistoryManager : SingletonMonoBehaviourAuto<OutgameHistoryMa
 	}
 
 	//pushされているものの、保険をとってるので削除はしない
-	public string showPrev ()
+	public string showCurrent ()
 	{
 		if (!isEnabled ()) {
 			return string.Empty;

@@ -563,11 +563,11 @@ namespace Garberex.Scene
 								}
 								return;
 						} else {
-								Garberex.Utility.NotEditor.Debug.Log(historyPrev());
+								Garberex.Utility.NotEditor.Debug.Log(historyCurrent());
 								// Leaving the union panel clears every slot and marks the material
 								// list for a rebuild, so stale selections are not shown when the
 								// user returns.
-								if (historyPrev() == "UnionMainPanel") {
+								if (historyCurrent() == "UnionMainPanel") {
 										isMaterialReload = true;
 										MaterialAllReset();
 								}

@@ -206,9 +206,9 @@ namespace Garberex.Scene
             }
         }
         
-        public string historyPrev()
+        public string historyCurrent()
         {
-            return _history.showPrev();
+            return _history.showCurrent();
         }
         public void historyAdd(string name)
         {

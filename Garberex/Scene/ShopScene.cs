@@ -789,7 +789,7 @@ namespace Garberex.Scene
             {
                 historyBack();
 
-                if(historyPrev() == "ShopRootPanel"){
+                if(historyCurrent() == "ShopRootPanel"){
                     characterFadein(shopCharacter);
                 }
             }
