@@ -544,11 +544,7 @@ namespace Garberex.Battle
             {
                 NotEditor.Debug.LogError("AssetBundleLoadAssetOperation is null");
                 // A missing request still counts toward completion, like a failed load.
-                sspjLoadCounter++;
-                if (sspjLoadCounter == sspjMaxLoadCount)
-                {
-                    isReadyForSspj = true;
-                }
+                countSspjLoad();
                 yield break;
             }
 
@@ -569,6 +565,11 @@ namespace Garberex.Battle
             }
             
             // ロード完了処理
+            countSspjLoad();
+        }
+
+        private void countSspjLoad()
+        {
             sspjLoadCounter++;
             // The counter is never reset, so a second call to loadAllEnemySspjsCR will not match
             // the new maximum.

@@ -153,8 +153,7 @@ namespace Garberex.Scene
 			// Only the first daily puzzle is shown; an empty posers array would throw here.
 			if (poserTopData.today != null) {
 				Debug.Log(poserTopData.today.posers.Length);
-				// The sprites are shown when the puzzle is new or
-				// cleared.
+				// The sprites are shown when the puzzle is new or cleared.
 				NGUITools.SetActive(_isNew.gameObject, poserTopData.today.posers[0].is_new);
 
 				NGUITools.SetActive(_isCleared.gameObject, poserTopData.today.posers[0].is_cleared);
