@@ -46,10 +46,10 @@ namespace Garberex.Tests
             File.WriteAllText(file, json);
         }
 
-        /// <summary>A reply in the client's response shape with the given result and data.</summary>
-        public void Reply(string apiPath, int result, string data)
+        /// <summary>A reply in the client's response shape with the given result, data and status.</summary>
+        public void Reply(string apiPath, int result, string data, int status = 0)
         {
-            Reply(apiPath, "{\"status\":0,\"result\":" + result + ",\"message\":\"\",\"alert\":{\"code\":" + result
+            Reply(apiPath, "{\"status\":" + status + ",\"result\":" + result + ",\"message\":\"\",\"alert\":{\"code\":" + result
                 + ",\"message\":\"alert " + result + "\"},\"data\":" + data + "}");
         }
 

@@ -151,7 +151,7 @@ namespace Garberex.Tests
         {
             using (var host = new GameHost())
             {
-                host.Reply(api, "{\"status\":" + status + ",\"result\":0,\"message\":\"\",\"alert\":null,\"data\":" + data + "}");
+                host.Reply(api, 0, data, status);
                 AdvEngine.Scenarios.Clear();
                 AdvEngine.Scenarios["SC50000"] = new[] { new AdvCommandSendMessage("InputWait") }.ToList();
                 Boot(host, 3);
