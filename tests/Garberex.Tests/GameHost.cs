@@ -36,6 +36,8 @@ namespace Garberex.Tests
             Garberex.Const.ConstConfig.API_SERVER_BASE_URL = Server.BaseUrl;
             Garberex.Const.ConstConfig.isForceToStageEnabled = false;
             Billing.Store.PayForTest(false);
+            // A new process starts in drag mode; a test that chose tap mode must not leave it to the next.
+            Garberex.Battle.Onboard.Koma.SetTapMode(false);
         }
 
         /// <summary>Writes the server's reply for an API path, e.g. Reply("api/startup/home", json).</summary>
