@@ -199,9 +199,7 @@ namespace Garberex.Scene
                 if (this.QuestTopData.current != null && 0 < this.QuestTopData.current.world_id) {
                     this.CurrentWorld = this.QuestTopData.worlds.FirstOrDefault(a => a.id == this.QuestTopData.current.world_id);
                 }
-                // This step reads current.symbol_id without checking current for null; only the
-                // first step guards current.
-                if (this.CurrentWorld == null && 0 < this.QuestTopData.current.symbol_id) {
+                if (this.CurrentWorld == null && this.QuestTopData.current != null && 0 < this.QuestTopData.current.symbol_id) {
                     this.CurrentWorld = this.QuestTopData.worlds.FirstOrDefault(world => {
                         foreach (var area in world.areas) {
                             foreach (var district in area.districts) {
@@ -236,7 +234,7 @@ namespace Garberex.Scene
                 if (this.QuestTopData.current != null && 0 < this.QuestTopData.current.area_id && this.CurrentWorld != null) {
                     this.CurrentArea = this.CurrentWorld.areas.FirstOrDefault(a => a.id == this.QuestTopData.current.area_id);
                 }
-                if (this.CurrentArea == null && 0 < this.QuestTopData.current.symbol_id) {
+                if (this.CurrentArea == null && this.QuestTopData.current != null && 0 < this.QuestTopData.current.symbol_id) {
                     this.CurrentArea = this.CurrentWorld.areas.FirstOrDefault(area => {
                         foreach (var district in area.districts) {
                             foreach (var stage in district.stages) {
@@ -580,10 +578,19 @@ namespace Garberex.Scene
                 }
             }
 
-            // Create returns null if any of the three responses is missing.
+            // Create returns null if any of the three responses is missing. A failed request has
+            // already shown its dialog, which takes the player back to the title.
             this._quest_data = QuestParam.Create(quest_top_data, quest_helper_data, quest_party_data);
+            if (this.QuestData == null) {
+                yield break;
+            }
 
             // マップ読み込みと初期開始
+            if (this.QuestData.CurrentDistrict == null) {
+                // With no district there is no map; MapLoad sends the player back to HomeScene.
+                this.updateViewState(QuestTopScene.State.MapLoad, true);
+                yield break;
+            }
             this.StartCoroutine(this.mapLoad(this.QuestData.CurrentDistrict.map_id,true));
 
             // The max-info data is awaited before the scene reports ready, because stage selection
@@ -616,9 +623,8 @@ namespace Garberex.Scene
                 Debug.Log("open_notifications 無し");
                 yield break;
             }
-            // Holds one entry per kind of unlock. Dictionary.Add throws ArgumentException if the
-            // same key is added twice, so each kind expects at most one entry.
-            Dictionary<string, OpenInfo> openDic = new Dictionary<string, OpenInfo>();
+            // Holds one entry per unlock, keyed by its kind, in the order they were added.
+            List<KeyValuePair<string, OpenInfo>> openDic = new List<KeyValuePair<string, OpenInfo>>();
             string key_world = "world";
             string key_area = "area";
             string key_district = "district";
@@ -646,9 +652,9 @@ namespace Garberex.Scene
                         {
                             switch (systemAlertLevel)
                             {
-                                case 1: openDic.Add(key_feature, new OpenInfo() { name = "ショップ", description = "アイテムや勾玉を購入してクエストの\n攻略やみたまの育成に役立てよう！" }); break;
-                                case 2: openDic.Add(key_feature, new OpenInfo() { name = "みたまラボ", description = "みたまを合体させたり進化させて\nいろんなみたまに出会おう！" }); break;
-                                case 3: openDic.Add(key_feature, new OpenInfo() { name = "パトロール", description = "パトロールのアイコンをタップして\nみたまをパトロールに行かせてみよう！" }); break;
+                                case 1: openDic.Add(new KeyValuePair<string, OpenInfo>(key_feature, new OpenInfo() { name = "ショップ", description = "アイテムや勾玉を購入してクエストの\n攻略やみたまの育成に役立てよう！" })); break;
+                                case 2: openDic.Add(new KeyValuePair<string, OpenInfo>(key_feature, new OpenInfo() { name = "みたまラボ", description = "みたまを合体させたり進化させて\nいろんなみたまに出会おう！" })); break;
+                                case 3: openDic.Add(new KeyValuePair<string, OpenInfo>(key_feature, new OpenInfo() { name = "パトロール", description = "パトロールのアイコンをタップして\nみたまをパトロールに行かせてみよう！" })); break;
                                 // Levels not listed here add nothing.
                                 default: break;
                             }
@@ -657,10 +663,10 @@ namespace Garberex.Scene
                         {
                             switch (systemAlertLevel)
                             {
-                                case 1: openDic.Add(key_character, new OpenInfo() { name = "「トウマ」「アスミ」「ツバサ」", description = "みたまラボの「編成」より\nキャラクターを変更してみよう！" }); break;
-                                case 2: openDic.Add(key_character, new OpenInfo() { name = "「カノン」", description = "みたまラボの「編成」より\nキャラクターを変更してみよう！" }); break;
-                                case 3: openDic.Add(key_character, new OpenInfo() { name = "「ギンガ」", description = "みたまラボの「編成」より\nキャラクターを変更してみよう！" }); break;
-                                case 4: openDic.Add(key_character, new OpenInfo() { name = "「カナメ」", description = "みたまラボの「編成」より\nキャラクターを変更してみよう！" }); break;
+                                case 1: openDic.Add(new KeyValuePair<string, OpenInfo>(key_character, new OpenInfo() { name = "「トウマ」「アスミ」「ツバサ」", description = "みたまラボの「編成」より\nキャラクターを変更してみよう！" })); break;
+                                case 2: openDic.Add(new KeyValuePair<string, OpenInfo>(key_character, new OpenInfo() { name = "「カノン」", description = "みたまラボの「編成」より\nキャラクターを変更してみよう！" })); break;
+                                case 3: openDic.Add(new KeyValuePair<string, OpenInfo>(key_character, new OpenInfo() { name = "「ギンガ」", description = "みたまラボの「編成」より\nキャラクターを変更してみよう！" })); break;
+                                case 4: openDic.Add(new KeyValuePair<string, OpenInfo>(key_character, new OpenInfo() { name = "「カナメ」", description = "みたまラボの「編成」より\nキャラクターを変更してみよう！" })); break;
                                 default: break;
                             }
                         }
@@ -691,28 +697,28 @@ namespace Garberex.Scene
             {
                 foreach (var info in open_notifications.worlds)
                 {
-                    openDic.Add(key_world, new OpenInfo() { name = info.name, description = info.description });
+                    openDic.Add(new KeyValuePair<string, OpenInfo>(key_world, new OpenInfo() { name = info.name, description = info.description }));
                 }
             }
             if (open_notifications.areas != null)
             {
                 foreach (var info in open_notifications.areas)
                 {
-                    openDic.Add(key_area, new OpenInfo() { name = info.name, description = info.description });
+                    openDic.Add(new KeyValuePair<string, OpenInfo>(key_area, new OpenInfo() { name = info.name, description = info.description }));
                 }
             }
             if (open_notifications.districts != null)
             {
                 foreach (var info in open_notifications.districts)
                 {
-                    openDic.Add(key_district, new OpenInfo() { name = info.name, description = info.description });
+                    openDic.Add(new KeyValuePair<string, OpenInfo>(key_district, new OpenInfo() { name = info.name, description = info.description }));
                 }
             }
             if (open_notifications.stages != null)
             {
                 foreach (var info in open_notifications.stages)
                 {
-                    openDic.Add(key_stage, new OpenInfo() { name = info.name, description = info.description });
+                    openDic.Add(new KeyValuePair<string, OpenInfo>(key_stage, new OpenInfo() { name = info.name, description = info.description }));
                 }
             }
 
@@ -722,8 +728,6 @@ namespace Garberex.Scene
                 yield break;
             }
 
-            // Dictionary enumeration order is not guaranteed, so the order of the pop-ups is not
-            // fixed.
             foreach (var pair in openDic) {
 
                 string dialogText = string.Empty;

@@ -12,14 +12,20 @@ namespace Garberex.Tests
 {
     public class QuestTests
     {
-        /// <summary>Boots to the title, fetches home and the master data, then opens the quest map.</summary>
-        static QuestTopScene Open(GameHost host)
+        /// <summary>Boots to the title, fetches home and the master data, then loads the quest map.</summary>
+        static void Load(GameHost host)
         {
             host.BootToLogin();
             SceneLoader.Instance.StartCoroutine(GameDataManager.Instance.refresh(null));
             SceneLoader.Instance.StartCoroutine(Master.MasterManager.Instance.Load());
             GameHost.Until(() => GameDataManager.Instance.User != null && Master.MasterManager.Instance.MitamaTable != null, "home and master");
             SceneLoader.Instance.loadScene("QuestTopScene");
+        }
+
+        /// <summary>Loads the quest map and waits until it is ready.</summary>
+        static QuestTopScene Open(GameHost host)
+        {
+            Load(host);
             QuestTopScene top = GameHost.UntilScene<QuestTopScene>();
             GameHost.Until(() => top.isReady, "QuestTopScene ready");
             PlayerLoop.RunFor(1f);
@@ -213,7 +219,7 @@ namespace Garberex.Tests
             using (var host = new GameHost())
             {
                 EditTop(host, "\"alerts\": []", "\"alerts\": [{\"message\":\"system.up_released_feature.2\"}]");
-                EditTop(host, "\"stages\": []", "\"stages\": [{\"name\":\"森の入口\",\"description\":\"里のはずれ\"}]");
+                EditTop(host, "\"stages\": []", "\"stages\": [{\"name\":\"森の入口\",\"description\":\"里のはずれ\"},{\"name\":\"森の奥\",\"description\":\"里のはずれ\"}]");
                 // The pop-up prefab's text label, which the scene finds by name.
                 System.Action<UnityEngine.SceneManagement.Scene, UnityEngine.SceneManagement.LoadSceneMode> layout = (s, m) =>
                 {
@@ -224,7 +230,7 @@ namespace Garberex.Tests
                 {
                     Open(host);
                     var texts = new System.Collections.Generic.List<string>();
-                    for (int i = 0; i < 3; i++)
+                    for (int i = 0; i < 4; i++)
                     {
                         var dialog = Object.FindObjectsOfType<SimpleYesNoDialog>().FirstOrDefault();
                         if (dialog == null) break;
@@ -234,9 +240,21 @@ namespace Garberex.Tests
                     }
                     Assert.Equal(new[] {
                         "[ffff00]< 新機能解放！ >[-]\n\n[ffff00]みたまラボ[-] が解放されました。\n\n[ffffff]みたまを合体させたり進化させて\nいろんなみたまに出会おう！[-]",
-                        "[ffff00]< 新ステージ開放！ >[-]\n\n[ffff00]里のはずれ[-] の\n[ffff00]森の入口[-] が開放されました。" }, texts);
+                        "[ffff00]< 新ステージ開放！ >[-]\n\n[ffff00]里のはずれ[-] の\n[ffff00]森の入口[-] が開放されました。",
+                        "[ffff00]< 新ステージ開放！ >[-]\n\n[ffff00]里のはずれ[-] の\n[ffff00]森の奥[-] が開放されました。" }, texts);
                 }
                 finally { UnityEngine.SceneManagement.SceneManager.sceneLoaded -= layout; }
+            }
+        }
+
+        [Fact]
+        public void WithoutACurrentEntryTheMapHasNoDistrictAndGoesBackHome()
+        {
+            using (var host = new GameHost())
+            {
+                EditTop(host, "\"current\": {", "\"unused\": {");
+                Load(host);
+                GameHost.Until(() => Object.FindObjectOfType<HomeScene>() != null, "HomeScene", 10f);
             }
         }
     }
