@@ -741,6 +741,11 @@ public class MitamaSelectPanel : MonoBehaviour
     {
         UIWidget[] widget = mTableItems[mCurrentTabIdx];
 
+        foreach( MitamaItem item in selectMitamasDic.Values ){
+            if( item != null ){
+                item.SetMitamaItemState(false, -1);
+            }
+        }
         selectMitamasDic = new Dictionary<int, MitamaItem>();
         for(int key = 0; key < maxSelectMitamaNum; key++){
             selectMitamasDic.Add(key + 1, null);

@@ -318,6 +318,19 @@ namespace Garberex.Tests
         }
 
         [Fact]
+        public void CancelledPicksAreUnmarkedAndNumberingStartsAgain()
+        {
+            using (var host = new GameHost())
+            {
+                Sell(host, "mitama_3", "mitama_4");
+                Press("cancelSelectButton", Object.FindObjectOfType<MitamaSelectPanel>().OnClickCancelButton);
+                Assert.Equal(-1, Item<MitamaSelectPanel>("mitama_3").selectedNum);
+                GameHost.Click(Item<MitamaSelectPanel>("mitama_4"));
+                Assert.Equal(1, Item<MitamaSelectPanel>("mitama_4").selectedNum);
+            }
+        }
+
+        [Fact]
         public void PartyMemberCannotBeSold()
         {
             using (var host = new GameHost())
