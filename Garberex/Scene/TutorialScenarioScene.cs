@@ -282,7 +282,7 @@ public class TutorialScenarioScene : SceneRoot<TutorialScenarioScene> {
 					// The gender update completes no matter what the server returns.
 					connectComplete = true;
 				};
-				yield return SingletonMonoBehaviourAuto<ServerConnectionManager>.Instance.Request<UserUpdateName>(service);
+				yield return SingletonMonoBehaviourAuto<ServerConnectionManager>.Instance.Request<UserUpdateSex>(service);
 			}
 
 			// 通信完了まで待機
